@@ -1,0 +1,10 @@
+using System.Text;
+
+namespace Ellemex.Recode.Encoding
+{
+    public enum PttDvdMediaSourceType
+    {
+        DvdToFile,
+        DvdToDvd
+    }
+}

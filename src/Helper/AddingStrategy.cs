@@ -1,0 +1,9 @@
+namespace Ellemex.Recode.Helper
+{
+    public enum AddingStrategy
+    {
+        Default,
+        Add,
+        Replace
+    }
+}

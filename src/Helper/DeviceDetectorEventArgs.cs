@@ -1,0 +1,4 @@
+namespace Ellemex.Recode.Helper
+{
+    public delegate void DeviceDetectorEventHandler(object sender, DeviceDetectorEventArgs e);
+}

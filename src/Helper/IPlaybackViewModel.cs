@@ -1,0 +1,7 @@
+namespace Ellemex.Recode.Helper
+{
+    public interface IPlaybackViewModel
+    {
+        GenericPlaybackController Controller { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellemex.Recode.Helper.JobProcessing
+{
+    public enum JobStackMode
+    {
+        Idle,
+        Running,
+        Terminating
+    }
+}

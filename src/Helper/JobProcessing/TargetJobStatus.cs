@@ -1,0 +1,3 @@
+namespace Ellemex.Recode.Helper.JobProcessing
+{
+}

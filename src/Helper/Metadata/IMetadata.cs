@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Ellemex.Recode.Helper.Metadata
+{
+    public interface IMetadata
+    {
+        string GetProperty(Property property);
+        IEnumerable<Property> Properties { get; }
+    }
+}

@@ -1,0 +1,5 @@
+using Ellemex.Recode.Helper.Tracers;
+
+namespace Ellemex.Recode.Helper
+{
+}

@@ -1,0 +1,7 @@
+namespace Ellemex.Recode.ViewModels
+{
+    public enum HDDPriorityOption
+    {
+        Unknown = 0
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellemex.Recode.ViewModels
+{
+    public enum HorizontalEdge
+    {
+        None,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ellemex.Recode.ViewModels
+{
+    internal interface IDefaultButtonFocus
+    {
+        void FireMoveFocusToDefaultButtonEvent(object sender, EventArgs e);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ellemex.Recode.ViewModels
+{
+    public enum JobListState
+    {
+        Uninitialized,
+        ImportingNewJob,
+        LoadingExistingJob,
+        Initialized
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ellemex.Recode.ViewModels
+{
+    public class RenameTargetArgs : EventArgs
+    {
+        public string RenamedTo;
+    }
+}

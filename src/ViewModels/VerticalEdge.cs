@@ -1,0 +1,9 @@
+namespace Ellemex.Recode.ViewModels
+{
+    public enum VerticalEdge
+    {
+        None,
+        Top,
+        Bottom
+    }
+}

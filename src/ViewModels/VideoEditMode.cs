@@ -1,0 +1,10 @@
+namespace Ellemex.Recode.ViewModels
+{
+    public enum VideoEditMode
+    {
+        None,
+        Trim,
+        Crop,
+        Rotate
+    }
+}
