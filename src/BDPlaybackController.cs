@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NMPlaybackComponentLib;
 using Ellemex.Recode.CommonContracts;
+using Ellemex.Recode.Helper;
 using Ellemex.Framework.Toolkit;
 using Ellemex.Recode.ViewModels;
 using Ellemex.Recode.Encoding;
@@ -48,7 +49,7 @@ namespace Ellemex.Recode
             }
             else
             {
-                UriWithSetupCallback.OnPlayerSetup setup = delegate(NMPCAdvancedMediaPlaybackClass mediaPlayer)
+                OnPlayerSetup setup = delegate(NMPCAdvancedMediaPlaybackClass mediaPlayer)
                                            {
                                                mediaPlayer.RunSetupInterface<INMPCBDItemSelector>((v) =>
                                                                                                   {

@@ -58,7 +58,7 @@ namespace Ellemex.Recode
 
                     var preSelectedTwoLetterCodes = LangHelper.CreateLanguageItems(Helper.Locator.Options.OutputOptions.ListOfPreselectedLanguagesForAudio, true).Select(a => a.TwoLetterCode).ToArray();
 
-                    var preferedAudioEncoding = Serializer.AudioPreferences.GetAudioEncoding();
+                    var preferedAudioEncoding = Helper.Serializer.AudioPreferences.GetAudioEncoding();
 
                     for (int i = 0; i < stackSize; i++)
                     {

@@ -18,7 +18,7 @@ using Ellemex.Recode.Helper;
 using Ellemex.Recode.Encoding;
 using Ellemex.Recode.ViewModels;
 using Ellemex.Recode.CommonContracts;
-namespace Ellemex.Recode.Controllers
+namespace Ellemex.Recode.Helper
 {
     using Encoding = CommonContracts.Encoding;
 

@@ -148,7 +148,7 @@ namespace Ellemex.Recode.Controls
 
             child.Activated += child_Activated;
             child.SizeChanged += child_SizeChanged;
-            child.Owner = ZOrder == ZOrder.BelowMainWindow ? host.Owner : host;
+            child.Owner = ZOrder == ZOrder.BelowCurrentWindow ? host.Owner : host;
 
             UpdateChildPosition();
 

@@ -20,7 +20,7 @@ namespace Ellemex.Recode.Converters
             var target = values[0] as Target;
 
             // if current target is Rip to Disc
-            if (target != null && target.ID == TargetType.Rip2Disc)
+            if (target != null && target.ID == TargetType.DISC)
             {
                 var control = values[1] as GlobalOutputSettingsControl;
                 if (control != null && control.DataContext != null)

@@ -9,7 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 
 using Ellemex.Recode.Resources;
-using Ellemex.Recode.ViewModels.TaskListVM;
+using static Ellemex.Recode.ViewModels.TaskListVM;
 
 namespace Ellemex.Recode.Dialogs
 {

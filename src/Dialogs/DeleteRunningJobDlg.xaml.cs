@@ -2,7 +2,7 @@
  * Asks what to do with running jobs when the job list is cleared: remove everything including
  * running jobs, or everything except them. Closing without a choice yields Cancel.
  */
-using Ellemex.Recode.ViewModels.TaskListVM;
+using static Ellemex.Recode.ViewModels.TaskListVM;
 using Ellemex.Recode.Resources;
 using Ellemex.Recode.CommonContracts;
 namespace Ellemex.Recode.Dialogs

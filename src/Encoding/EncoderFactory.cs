@@ -117,7 +117,7 @@ namespace Ellemex.Recode.Encoding
                     }
                 }
                 var encoderProperty = audioEncoder.Channels;
-                if (!encoderProperty.SetValueIfSupported(channelProperty) && encoderProperty.Restriction == PropertyRestriction.Enum)
+                if (!encoderProperty.SetValueIfSupported(channelProperty) && encoderProperty.Restriction == PropertyRestriction.List)
                 {
                     // Fallback for inconsistent selected profiles (SCKM return a more complex supported channel list on dual audio tracks than the profile settings)
                     AudioChannel supported = AudioChannel.Mono;

@@ -38,7 +38,7 @@ namespace Ellemex.Recode.Encoding
             {
                 SupportedHWAPresenters = (from o in SupportedHWA
                     select new HwaModePresenter(o)).ToArray();
-                DefaultHwaMode = ((SupportedHWA.Any()) ? SupportedHWA.First() : HardwareAccelerationMode.None);
+                DefaultHwaMode = ((SupportedHWA.Any()) ? SupportedHWA.First() : HardwareAccelerationMode.NoneOnly);
                 MultipleHWAModes = (SupportedHWA.Count() > 1);
             }
         }

@@ -73,7 +73,7 @@ namespace Ellemex.Recode.Encoding
                     return LicenseLimitationId.FLACCodec;
                 case AudioEncoding.WAV:
                     return LicenseLimitationId.WAVCodec;
-                case AudioEncoding.MP3:
+                case AudioEncoding.Mp3:
                     return LicenseLimitationId.MP3Codec;
                 case AudioEncoding.WMA:
                     return LicenseLimitationId.WMACodec;

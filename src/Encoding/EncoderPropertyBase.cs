@@ -25,11 +25,11 @@ namespace Ellemex.Recode.Encoding
 
             switch (restriction)
             {
-            case PropertyRestriction.FREE:
+            case PropertyRestriction.Infinite:
                 // simply allow everything
                 return true;
 
-            case PropertyRestriction.VALUES_ONLY:
+            case PropertyRestriction.List:
                 foreach (T item in SupportedValues)
                 {
                     if (item.Equals(value))

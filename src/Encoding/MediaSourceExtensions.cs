@@ -74,7 +74,7 @@ namespace Ellemex.Recode.Encoding
             return consumed;
         }
 
-        public static void ReindexStreams(IEnumerable<IItem> items)
+        public static void ReindexStreams(this IEnumerable<IItem> items)
         {
             var sortedAudioStreams = items.Where(a => a is IAudioStream).OrderBy(a => (a as IAudioStream).Language).ThenBy(a => (a as IAudioStream).Format).ToArray();
             int index = 0;
@@ -125,7 +125,7 @@ namespace Ellemex.Recode.Encoding
 
         public static void SetDefaultAudioAttributes(this IMediaSource mediaSource, RecodeBaseProfile baseProfile, bool forceUpdate)
         {
-            if (mediaSource != null && baseProfile != null && baseProfile.VideoFormatID.ID != VideoEncoding.NONE)
+            if (mediaSource != null && baseProfile != null && baseProfile.VideoFormatID.ID != VideoEncoding.None)
             {
                 var audioStreamWithProfiles = mediaSource.Descendants().OfType<IAudioStreamWithProfile>().Select(a => a as IAudioStreamWithProfile).ToArray();
                 foreach (var audioStream in audioStreamWithProfiles)

@@ -17,13 +17,13 @@ namespace Ellemex.Recode.Encoding
 
             switch (property.Restriction)
             {
-                case PropertyRestriction.VALUES_ONLY:
+                case PropertyRestriction.List:
                     {
                         var values = property.SupportedValues;
                         return values != null && values.Any();
                     }
 
-                case PropertyRestriction.RANGE:
+                case PropertyRestriction.Range:
                     {
                         var range = property.SupportedRange;
                         return range != null && !range.Max.Equals(range.Min);
@@ -46,7 +46,7 @@ namespace Ellemex.Recode.Encoding
 
             switch (numProperty.Restriction)
             {
-                case PropertyRestriction.VALUES_ONLY:
+                case PropertyRestriction.List:
                     {
                         // find the closest value in set (smaller or equal than the desired value)
                         int closestValue = 0;
@@ -65,7 +65,7 @@ namespace Ellemex.Recode.Encoding
                         return closestValue;
                     }
 
-                case PropertyRestriction.RANGE:
+                case PropertyRestriction.Range:
                     {
 
                         var range = numProperty.SupportedRange;
@@ -122,7 +122,7 @@ namespace Ellemex.Recode.Encoding
 
             switch (numProperty.Restriction)
             {
-                case PropertyRestriction.VALUES_ONLY:
+                case PropertyRestriction.List:
                     {
                         // find the closest value in set (smaller than the desired value)
                         double closestValue = 0;
@@ -141,7 +141,7 @@ namespace Ellemex.Recode.Encoding
                         return closestValue;
                     }
 
-                case PropertyRestriction.RANGE:
+                case PropertyRestriction.Range:
                     {
                         var range = numProperty.SupportedRange;
                         if (range == null)
@@ -196,7 +196,7 @@ namespace Ellemex.Recode.Encoding
 
             switch (numProperty.Restriction)
             {
-                case PropertyRestriction.VALUES_ONLY:
+                case PropertyRestriction.List:
                     {
                         // find the maximum value in set
                         int maxValue = 0;
@@ -210,7 +210,7 @@ namespace Ellemex.Recode.Encoding
                         return maxValue;
                     }
 
-                case PropertyRestriction.RANGE:
+                case PropertyRestriction.Range:
                     {
                         var range = numProperty.SupportedRange;
                         if (range != null)

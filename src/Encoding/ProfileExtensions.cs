@@ -48,7 +48,7 @@ namespace Ellemex.Recode.Encoding
 
         public static string AddAudioCodec(this AudioEncoding audio, string codecList)
         {
-            if (audio == AudioEncoding.UNKNOWN || audio == AudioEncoding.PCM_HD)
+            if (audio == AudioEncoding.Unknown || audio == AudioEncoding.PCM_HD)
                 return codecList;
 
             string localizedEncoding = PassThroughFormats.Contains(audio) ? PassThroughStrings[audio] : audio.GetLocalizedDescription();

@@ -2,6 +2,7 @@ using System;
 using Ellemex.License;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 using Ellemex.Recode.Helper;
 using Ellemex.Recode.JobManager;
 using System.Linq;
@@ -137,7 +138,7 @@ namespace Ellemex.Recode.Encoding
             protected set;
         }
 
-        private static PttStringToTypeConverter<AudioEncoding> _converterEncoding = new PttStringToTypeConverter<AudioEncoding>(AudioEncoding.UNKNOWN)
+        private static PttStringToTypeConverter<AudioEncoding> _converterEncoding = new PttStringToTypeConverter<AudioEncoding>(AudioEncoding.Unknown)
             {
                 { @"BdItem.MetaData.Audio.Codec.AC3", AudioEncoding.AC3 },
                 { @"BdItem.MetaData.Audio.Codec.HDA", AudioEncoding.PCM_HD },
@@ -192,7 +193,7 @@ namespace Ellemex.Recode.Encoding
                 VideoResolution = new Resolution(width, height);
 
                 BitRate = Convert.ToInt32(_metaInfo.GetValue(@"BdItem.MetaData.Video.BitRate"));
-                ScanType = Convert.ToInt32(_metaInfo.GetValue(@"BdItem.MetaData.Video.Interlaced")) != 0 ? VideoScanType.INTERLACED : VideoScanType.PROGRESSIVE;
+                ScanType = Convert.ToInt32(_metaInfo.GetValue(@"BdItem.MetaData.Video.Interlaced")) != 0 ? VideoScanType.Interlaced : VideoScanType.Progressive;
             }
         }
 
@@ -285,7 +286,7 @@ namespace Ellemex.Recode.Encoding
         {
             get
             {
-                return this.GetStreams<IAudioStream>().Where(item => item.Format != AudioEncoding.PCM_HD && item.Format != AudioEncoding.UNKNOWN);
+                return this.GetStreams<IAudioStream>().Where(item => item.Format != AudioEncoding.PCM_HD && item.Format != AudioEncoding.Unknown);
             }
         }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Encoding.Resolution;
 using Ellemex.Recode.Encoding.PTT;
 using Ellemex.Recode.JobManager;
 
@@ -124,7 +125,7 @@ namespace Ellemex.Recode.Encoding
             }
 
             IMediaItem mediaItem = item as IMediaItem;
-            if (mediaItem != null && (VideoEncoding)((ProfileAttribute<VideoEncoding>)_baseProfile.VideoFormatID).ID != VideoEncoding.NONE && mediaItem.Crop != null && !mediaItem.Crop.IsEmpty && base.Default.Video.SquarePixelsOnly.Value)
+            if (mediaItem != null && (VideoEncoding)((ProfileAttribute<VideoEncoding>)_baseProfile.VideoFormatID).ID != VideoEncoding.None && mediaItem.Crop != null && !mediaItem.Crop.IsEmpty && base.Default.Video.SquarePixelsOnly.Value)
             {
                 return true;
             }

@@ -16,7 +16,7 @@ namespace Ellemex.Recode.Encoding
         {
             get
             {
-                return FilterItems<IAudioStream>().Where(item => item.Format != AudioEncoding.PCM_HD && item.Format != AudioEncoding.UNKNOWN);
+                return FilterItems<IAudioStream>().Where(item => item.Format != AudioEncoding.PCM_HD && item.Format != AudioEncoding.Unknown);
             }
         }
 

@@ -178,7 +178,7 @@ namespace Ellemex.Recode.Encoding
         /// </summary>
         public IDvdCategory Extras { get; protected set; }
 
-        public MediaSourceType SourceType { get { return MediaSourceType.Dvd; } }
+        public MediaSourceType SourceType { get { return MediaSourceType.DVD; } }
 
         public Uri Uri { get; private set; }
 

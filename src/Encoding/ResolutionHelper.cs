@@ -34,7 +34,7 @@ namespace Ellemex.Recode.Encoding
 					newRes = new Resolution(0, 0);
 				}
 			}
-			else if (profile.ResolutionID.ID == Ellemex.Recode.CommonContracts.Encoding.Resolution.Manual)
+			else if (profile.ResolutionID.ID == Ellemex.Recode.CommonContracts.Encoding.Resolution.Custom)
 			{
 				newRes = new Resolution(profile.ResolutionX, profile.ResolutionY);
 				if (sourceRes != null)
@@ -103,7 +103,7 @@ namespace Ellemex.Recode.Encoding
                 int maxHeight = NumericPropertiesHelper.GetMaxValue(verticalScaling, newRes.Vertical);
 
                 if ((profile.ResolutionID.ID == Ellemex.Recode.CommonContracts.Encoding.Resolution.SameAsSource) ||
-                    (profile.ResolutionID.ID == Ellemex.Recode.CommonContracts.Encoding.Resolution.Manual))
+                    (profile.ResolutionID.ID == Ellemex.Recode.CommonContracts.Encoding.Resolution.Custom))
                 {
                     if (masterProfile != null)
                     {

@@ -39,7 +39,7 @@ namespace Ellemex.Recode.Helper
 		{
 			switch (target)
 			{
-				case TargetType.Disc:
+				case TargetType.DISC:
 				{
 					Import = 0.3;   //import progress
 					Shrink = 0.35;   //Progress of transcoding
@@ -47,7 +47,7 @@ namespace Ellemex.Recode.Helper
 					WriteISO = 0;   //Progress of writing ISO
 					break;
 				}
-				case TargetType.File:
+				case TargetType.LocalDrive:
 				{
 					Import = 0.3;   //import progress
 					Shrink = 0.7;   //raw transcoding progress

@@ -18,6 +18,7 @@ using Ellemex.License;
 using System.IO;
 using System.Diagnostics;
 using Ellemex.Recode.Helper.JobProcessing;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 
 namespace Ellemex.Recode.Helper
 {

@@ -256,11 +256,11 @@ namespace Ellemex.Recode.Helper
                     type = MetadataHelper.DetermineMediaSourceType(path);
                 }
 
-                if (type == MediaSourceType.ContentVideo)
+                if ((type & MediaSourceType.ContentVideo) == MediaSourceType.ContentVideo)
                 {
                     AddFoundItem(MediaSourceType.ContentVideo, path);
                 }
-                else if (type == MediaSourceType.ContentAudio)
+                else if ((type & MediaSourceType.ContentAudio) == MediaSourceType.ContentAudio)
                 {
                     AddFoundItem(MediaSourceType.ContentAudio, path);
                 }

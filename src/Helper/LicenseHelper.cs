@@ -239,7 +239,7 @@ namespace Ellemex.Recode.Helper
             return CompleteString.Substring(CompleteString.IndexOf('_') + 1);
         }
 
-        public static int GetLimitation(LicenseLimitationId id, int flag)
+        public static int GetLimitation(LicenseLimitationId id, int flag = (int)GetLimitation_Flag.getOnly_dontAdvertise_dontConsume)
         {
             if (App.Current.License is IApplicationLicense Lic)
             {

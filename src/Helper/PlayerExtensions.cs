@@ -18,7 +18,7 @@ namespace Ellemex.Recode.Helper
         /// <returns>
         /// The string value corresponding to the current value.
         /// </returns>
-        public static string ToPlatformString(object value)
+        public static string ToPlatformString(this object value)
         {
             if (value == null)
             {

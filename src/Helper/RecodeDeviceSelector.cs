@@ -49,8 +49,8 @@ namespace Ellemex.Recode.Helper
                 case MediaSourceType.Filesystem:
                     return Locator.Options.Transcoding;
 
-                case MediaSourceType.Dvd:
-                case MediaSourceType.Cd:
+                case MediaSourceType.DVD:
+                case MediaSourceType.CD:
                     return Locator.Options.BD;
 
                 case MediaSourceType.Audio:

@@ -31,7 +31,7 @@ namespace Ellemex.Recode.Helper
         {
             if (renderTarget == null)
             {
-                if (TargetType.External == mediaPlayer.TargetType)
+                if (RenderingTargetType.D3DImage == mediaPlayer.TargetType)
                 {
                     renderTarget = new Image
                     {

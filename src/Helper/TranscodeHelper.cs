@@ -44,16 +44,16 @@ namespace Ellemex.Recode.Helper
 						{
 							if (type == "HardwareAcceleration.NVidiaCuda")
 							{
-								hwAcceleration.Add(HardwareAccelerationMode.HwNVidiaCuda);
+								hwAcceleration.Add(HardwareAccelerationMode.NVIDIA);
 							}
 							else if (type == "HardwareAcceleration.AtiStream")
 							{
 								IsInterlacedForATI = hwEnumerator.get_IsInterlaced(type);
-								hwAcceleration.Add(HardwareAccelerationMode.HwAmdQuickSync);
+								hwAcceleration.Add(HardwareAccelerationMode.AMD);
 							}
 							else if (type == "HardwareAcceleration.IntelMsdk")
 							{
-								hwAcceleration.Add(HardwareAccelerationMode.HwIntelMsdk);
+								hwAcceleration.Add(HardwareAccelerationMode.Intel);
 							}
 						}
 					}

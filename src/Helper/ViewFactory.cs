@@ -267,7 +267,7 @@ namespace Ellemex.Recode.Helper
         {
             // A view is built only when the encoder imposes no restriction; any other restriction
             // mode yields an empty list.
-            if (encoderProperty == null || !encoderProperty.IsSupported || !encoderProperty.HasSupportedItems() || (encoderProperty.Restriction != PropertyRestriction.Off))
+            if (encoderProperty == null || !encoderProperty.IsSupported || !encoderProperty.HasSupportedItems() || (encoderProperty.Restriction != PropertyRestriction.Infinite))
             {
                 return new CollectionViewSource().View;
             }

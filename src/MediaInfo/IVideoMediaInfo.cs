@@ -2,6 +2,7 @@ using System;
 using System.Windows.Media.Imaging;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 
 namespace Ellemex.Recode.MediaInfo
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 using Ellemex.Recode.Converters;
 using Ellemex.Recode.Encoding;
 using Ellemex.Recode.Encoding.PTT.MediaSource;

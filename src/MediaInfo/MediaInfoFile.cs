@@ -7,6 +7,7 @@ using Ellemex.Framework.SmmBasics;
 using Ellemex.Framework.SmmContracts;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 using Ellemex.Recode.Converters;
 using Ellemex.Recode.Encoding;
 using Ellemex.Recode.Encoding.PTT.MediaSource;

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using Ellemex.Recode.Converters;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Ellemex.Recode.Helper;
 using Ellemex.Recode.ViewModels;
 
 namespace Ellemex.Recode.ValueConverters

@@ -6,6 +6,7 @@ using Ellemex.Framework.SmmBasics;
 using Ellemex.License;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Resolution = Ellemex.Recode.CommonContracts.Resolution;
 using Ellemex.Recode.Encoding.PTT.MediaSource;
 using Ellemex.Recode.Helper;
 using Ellemex.Recode.Utilities;

@@ -181,7 +181,7 @@ namespace Ellemex.Recode.ViewModels
 		{
 			get
 			{
-				return LicenseHelper.CheckLimitationState(LicenseLimitationId.RecodeEncodingDisabled, true) == RecodeLimitationState.Advertize;
+				return LicenseHelper.CheckLimitationState(LicenseLimitationId.RecodeEncodingDisabled, true) == RecodeLimitationState.Advertise;
 			}
 		}
 
@@ -310,7 +310,7 @@ namespace Ellemex.Recode.ViewModels
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
 				//Load a trial license if applicable 
-				EncoderLicenseHandling.GetVideoEncoderLicenseState(profilePresenter.Value);
+				EncoderLicenseHandling.GetVideoEncoderLicenseState(profilePresenter.Value, true);
 
 			}), null);
 		}
@@ -329,7 +329,7 @@ namespace Ellemex.Recode.ViewModels
 						item => (Encoder.Video.EncodingPass.SupportsValue(item.ID) &&
 								   (item.ID == EncodingPassValues.OnePass ||
 									CurrentProfile.HardwareAcceleration ==
-									HardwareAccelerationMode.Disabled)));
+									HardwareAccelerationMode.NoneOnly)));
 
 					_encodingMethods = ListPropertyPresenter<EncodingPassValues>.Create(
 						CurrentProfile.EncodingMethodID, view, OnValueChangedWithRefresh);
@@ -457,7 +457,7 @@ namespace Ellemex.Recode.ViewModels
 			Dispatcher.BeginInvoke(new Action(() =>
 			{
 				//Load a trial license if applicable 
-				EncoderLicenseHandling.GetAudioEncoderLicenseState(profilePresenter.Value);
+				EncoderLicenseHandling.GetAudioEncoderLicenseState(profilePresenter.Value, 0, true);
 
 			}), null);
 		}
@@ -607,9 +607,9 @@ namespace Ellemex.Recode.ViewModels
 
 			if (!updateOriginalUserProfile)
 			{
-				if (EncoderLicenseHandling.GetVideoEncoderLicenseState(CurrentProfile.VideoFormatID.ID) == RecodeLimitationState.ForceEllemex)
+				if (EncoderLicenseHandling.GetVideoEncoderLicenseState(CurrentProfile.VideoFormatID.ID, false) == RecodeLimitationState.ForceEllemex)
 				{
-					EncoderLicenseHandling.GetAudioEncoderLicenseState(CurrentProfile.Audio.AudioFormatID.ID);
+					EncoderLicenseHandling.GetAudioEncoderLicenseState(CurrentProfile.Audio.AudioFormatID.ID, 0, true);
 				}
 
 				OriginalProfile.CopyFrom(CurrentProfile);
@@ -830,7 +830,7 @@ namespace Ellemex.Recode.ViewModels
 		{
 			if (resetXYvalues)
 			{
-				CommonContracts.Resolution res = ResolutionHelper.GetResolutionValues(CurrentProfile);
+				CommonContracts.Resolution res = ResolutionHelper.GetResolutionValues(CurrentProfile, null);
 				CurrentProfile.ResolutionX = res.Horizontal;
 				CurrentProfile.ResolutionY = res.Vertical;
 

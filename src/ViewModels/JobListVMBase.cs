@@ -219,7 +219,7 @@ namespace Ellemex.Recode.ViewModels
             ReportPropertyChanged("OverallVideoQuality");
         }
 
-        public void UpdateJobViewModels(bool forceStateUpdate)
+        public void UpdateJobViewModels(bool forceStateUpdate = false)
         {
             CustomUpdateJobViewModels(item => UpdateJobViewModel(item, forceStateUpdate));
         }
@@ -500,7 +500,7 @@ namespace Ellemex.Recode.ViewModels
             else
             {
                 JobViewModel.Job.CopyFrom(_cachedJob);
-                Serializer.MediaSourceItemSerializer.Read(JobViewModel.MediaSource, JobViewModel.Job);
+                Helper.Serializer.MediaSourceItemSerializer.Read(JobViewModel.MediaSource, JobViewModel.Job);
                 JobViewModel.ReportAllPropertiesChanged();
                 OverlayIsActive = false;
             }

@@ -549,8 +549,8 @@ namespace Ellemex.Recode.ViewModels
 
         private void StartPreviewOrEditVideo(bool edit)
         {
-            if (EncoderLicenseHandling.CheckLimitationID(LicenseLimitationId.PlaybackVideo) != RecodeLimitationState.Enabled
-                || (edit && EncoderLicenseHandling.CheckLimitationID(LicenseLimitationId.EditVideoBasic) != RecodeLimitationState.Enabled))
+            if (EncoderLicenseHandling.CheckLimitationID(LicenseLimitationId.PlaybackVideo, true) != RecodeLimitationState.Enabled
+                || (edit && EncoderLicenseHandling.CheckLimitationID(LicenseLimitationId.EditVideoBasic, true) != RecodeLimitationState.Enabled))
             {
                 Logger.Warn("Preview/Edit not allowed by license");
                 return;
@@ -859,7 +859,7 @@ namespace Ellemex.Recode.ViewModels
 
         public virtual void UpdateEncoder(RecodeBaseProfile baseProfile)
         {
-            Dispatcher.Invoke(() => UIHelper.Utils.SetBusyState());
+            Dispatcher.Invoke(() => Helper.UIHelper.Utils.SetBusyState());
 
             if (baseProfile != null)
             {

@@ -130,7 +130,7 @@ namespace Ellemex.Recode.ViewModels
             if( encoder != null )
             {
                 EncoderFactory.SetEncoderProperties( encoder, newProfile, null, false );
-                EditProfileDlg dlgCreateCustomProfile = new EditProfileDlg( newProfile, currentRecodeDevice, encoder, MediaSourceType.Dvd, null, false );
+                EditProfileDlg dlgCreateCustomProfile = new EditProfileDlg( newProfile, currentRecodeDevice, encoder, MediaSourceType.DVD, null, false );
                 if( dlgCreateCustomProfile != null )
                 {
                     dlgCreateCustomProfile.Owner = _dialog;
@@ -217,8 +217,8 @@ namespace Ellemex.Recode.ViewModels
                     return false;
 
                 MediaSourceType targetType = MediaSourceType.Vcd;
-                if( origProfileFromImport.SupportedMediaTypes.Contains( MediaSourceType.Dvd ) )
-                    targetType = MediaSourceType.Dvd;
+                if( origProfileFromImport.SupportedMediaTypes.Contains( MediaSourceType.DVD ) )
+                    targetType = MediaSourceType.DVD;
 
                 string profileName = importProfile.ProfileName;
 
@@ -269,8 +269,8 @@ namespace Ellemex.Recode.ViewModels
                             return;
 
                         MediaSourceType targetType = MediaSourceType.Vcd;
-                        if( originProfile.SupportedMediaTypes.Contains( MediaSourceType.Dvd ) )
-                            targetType = MediaSourceType.Dvd;
+                        if( originProfile.SupportedMediaTypes.Contains( MediaSourceType.DVD ) )
+                            targetType = MediaSourceType.DVD;
 
                         string originalProfileName = dlgCopy.NewProfileName;
 

@@ -13,7 +13,7 @@ namespace Ellemex.Recode.ViewModels
       _masterVM = masterVM;
 
       var audioItems = _masterVM.CurrentlyPlayingTitle != null
-        ? _masterVM.CurrentlyPlayingTitle.Descendants().Where(o => o is IAudioStream && ((IAudioStream)o).Format != CommonContracts.Encoding.AudioEncoding.UNKNOWN && (int)((IAudioStream)o).Format != 0)
+        ? _masterVM.CurrentlyPlayingTitle.Descendants().Where(o => o is IAudioStream && ((IAudioStream)o).Format != CommonContracts.Encoding.AudioEncoding.Unknown && (int)((IAudioStream)o).Format != 0)
         : Enumerable.Empty<IItem>();
 
       IAudioStream currentAudio = _masterVM.Controller.CurrentAudioTrack;

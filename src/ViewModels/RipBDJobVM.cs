@@ -26,7 +26,7 @@ namespace Ellemex.Recode.ViewModels
         Job.UniqueMediaID = mediaId;
         Title = Name;
         CurrentTargetPath = CurrentTargetPath;
-        Serializer.AudioPreferences.Apply(MediaSource, item => item is PttBdTitle && item.Enabled);
+        Helper.Serializer.AudioPreferences.Apply(MediaSource, item => item is PttBdTitle && item.Enabled);
       }
       else
       {

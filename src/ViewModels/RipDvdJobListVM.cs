@@ -356,7 +356,7 @@ namespace Ellemex.Recode.ViewModels
                 RipDvdJobVM jobVM = JobViewModel as RipDvdJobVM;
                 CurrentBaseProfileInfo.TargetTypeID.ID = value;
                 Locator.Options.DiscRipping.LastSelectedTargetType = value;
-                if (value == TargetType.TargetProfile)
+                if (value == TargetType.DISC)
                 {
                     // handle BD-ROM only pc case
                     if (jobVM != null && jobVM.IsBurnToDiscAvailable && !jobVM.IsRecorderAvailable)
@@ -401,11 +401,11 @@ namespace Ellemex.Recode.ViewModels
                 var ripDvdJobVM = (RipDvdJobVM)JobViewModel;
                 if (ripDvdJobVM.RippingMediaSource != null)
                 {
-                    ripDvdJobVM.RippingMediaSource.Update(model_changed: true);
+                    ripDvdJobVM.RippingMediaSource.Update(recursive: true);
                 }
                 if (ripDvdJobVM.ShrinkingMediaSource != null)
                 {
-                    ripDvdJobVM.ShrinkingMediaSource.Update(model_changed: true);
+                    ripDvdJobVM.ShrinkingMediaSource.Update(recursive: true);
                 }
 
                 // If no video streams are present, enable main movies
@@ -422,7 +422,7 @@ namespace Ellemex.Recode.ViewModels
                         // Nothing found: enable main movies
                         var ptt = (PttDvdMediaSource)ripDvdJobVM.MediaSource;
                         ptt.MainMovies.Enabled = true;
-                        ptt.Update(model_changed: true);
+                        ptt.Update(recursive: true);
                     }
                 }
             }

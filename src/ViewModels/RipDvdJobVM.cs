@@ -136,7 +136,7 @@ namespace Ellemex.Recode.ViewModels
                             LoadMediaSourceSelectionFromJob();
                         }
 
-                        ((PttDvdItem)MediaSource).Update(updateSelection: true, updateProperties: true);
+                        ((PttDvdItem)MediaSource).Update(recursive: true, silent: false);
 
                         UpdateMediaInfo();
                         UpdateState();
@@ -234,7 +234,7 @@ namespace Ellemex.Recode.ViewModels
 
                 Job.TargetPath = originalTargetPath; // shrink task overrides this
 
-                if (this.CurrentTargetID == TargetType.DVDVideoImage)
+                if (this.CurrentTargetID == TargetType.ISO)
                 {
                     if (!Directory.Exists(Job.TargetPath))
                     {
@@ -247,9 +247,9 @@ namespace Ellemex.Recode.ViewModels
 
                     RenameTargetArgs args = new RenameTargetArgs();
                     yield return new DVDSaveISOTask(
-                        progress: evenSplitter.WriteISO,
-                        movieSource: intermediatePath,
-                        targetFilename: DefaultPaths.AddTrailingSlash(Job.TargetPath) + Job.DiscName + ".iso",
+                        progressRange: evenSplitter.WriteISO,
+                        sourcePath: intermediatePath,
+                        targetPath: DefaultPaths.AddTrailingSlash(Job.TargetPath) + Job.DiscName + ".iso",
                         discName: Job.DiscName,
                         args: args
                         );
@@ -259,7 +259,7 @@ namespace Ellemex.Recode.ViewModels
                         Job.TargetPath = args.RenamedTo;
                     }
                 }
-                else if (this.CurrentTargetID == TargetType.CD_DVD_BD)
+                else if (this.CurrentTargetID == TargetType.DISC)
                 {
                     yield return new DVDBurnTask(this, evenSplitter.Burn, intermediatePath, 1, Job);
                 }
@@ -323,7 +323,7 @@ namespace Ellemex.Recode.ViewModels
                     {
                         Directory.Delete(Path.Combine(Locator.Options.Pathes.TempPath, Job.GUID), true);
 
-                        if (removeTargetOutput && CurrentTargetID != TargetType.CD_DVD_BD)
+                        if (removeTargetOutput && CurrentTargetID != TargetType.DISC)
                         {
                             // remove the ISO image target if exists
                             File.Delete(Job.TargetPath);
@@ -464,7 +464,7 @@ namespace Ellemex.Recode.ViewModels
             OutputSizeTypes sizeType = CurrentBaseProfileInfo.OutputSizeTypeID.ID;
             var m = false;
 
-            if (CurrentTargetID != TargetType.CD_DVD_BD)
+            if (CurrentTargetID != TargetType.DISC)
             {
                 m |= string.IsNullOrEmpty(CurrentTargetPath);
             }
@@ -572,7 +572,7 @@ namespace Ellemex.Recode.ViewModels
                         (PttDvdShrinkingMediaSource)ShrinkingMediaSource, false))
                     {
                         ForceUpdateTargetSize(); //force udpdate before item update!
-                        ShrinkingMediaSource.Update(updateSelection: true, updateProperties: false); /*gets the size and select named items like main*/
+                        ShrinkingMediaSource.Update(recursive: true, silent: true); /*gets the size and select named items like main*/
                     }
                 }));
             }

@@ -19,7 +19,7 @@ namespace Ellemex.Recode.ViewModels
             {
                 switch (ID)
                 {
-                    case TargetType.HARD_DISK:
+                    case TargetType.LocalDrive:
                         return Resources.StringLoader.Load("idsJobTargetHDD");
                     case TargetType.ISO:
                         return Resources.StringLoader.Load("idsJobTargetISO");

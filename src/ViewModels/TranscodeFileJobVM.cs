@@ -39,7 +39,7 @@ namespace Ellemex.Recode.ViewModels
         protected override void PreviewOrEditVideo(bool edit)
         {
             Locator.Instance.VideoPlaybackVM.ViewModeToReturnTo = Locator.Instance.MasterVM.ViewMode;
-            PreviewOrEditVideo(MainViewMode.VideoPlayback, edit);
+            PreviewOrEditVideo("MainViewMode.VideoPlayback", edit);
         }
 
         #endregion

@@ -189,7 +189,7 @@ namespace Ellemex.Recode.Views
       if (sourceButton != null)
       {
         sourceButton.ContextMenu.PlacementTarget = sourceButton;
-        sourceButton.ContextMenu.DataContext = (DataContext as MasterPlaybackVM).GetPlaybackSelection();
+        sourceButton.ContextMenu.DataContext = (DataContext as MasterPlaybackVM).GetPlaybackSelection(false);
         sourceButton.ContextMenu.IsOpen = true;
       }
     }

@@ -68,7 +68,7 @@ namespace Ellemex.Recode.Encoding.PTT
                 return;
             }
 
-            if (profile.HardwareAcceleration != HardwareAccelerationMode.None && !EncoderGlobalSettings.SupportedHWA.Contains(profile.HardwareAcceleration))
+            if (profile.HardwareAcceleration != HardwareAccelerationMode.NoneOnly && !EncoderGlobalSettings.SupportedHWA.Contains(profile.HardwareAcceleration))
             {
                 profile.HardwareAcceleration = EncoderGlobalSettings.DefaultHwaMode;
             }
@@ -76,8 +76,8 @@ namespace Ellemex.Recode.Encoding.PTT
 
         public static bool IsHWASupported(RecodeBaseProfile baseProfile)
         {
-            return (EncoderGlobalSettings.DefaultHwaMode != HardwareAccelerationMode.None
-                    && (baseProfile.ContainerID.ID == ContainerFormats.Mpeg4
+            return (EncoderGlobalSettings.DefaultHwaMode != HardwareAccelerationMode.NoneOnly
+                    && (baseProfile.ContainerID.ID == ContainerFormats.MPEG4
                         || (baseProfile.ContainerID.ID == ContainerFormats.MATROSKA
                             && baseProfile.VideoFormatID.ID == VideoEncoding.AVC)));
         }

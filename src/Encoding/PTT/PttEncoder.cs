@@ -6,7 +6,6 @@ using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
 using Ellemex.Recode.Encoding.PTT;
 using Ellemex.Recode.Helper;
-using Ellemex.Recode.Helper.Encoding;
 using Ellemex.Recode.JobManager;
 using NMCoFoundationLib;
 using NMTTranscoderLib;

@@ -24,7 +24,7 @@ namespace Ellemex.Recode.Encoding.PTT
 				{0, AudioChannel.Original},
 				{1, AudioChannel.Mono},
 				{2, AudioChannel.Stereo},
-				{6, AudioChannel.FiveDotOne}
+				{6, AudioChannel.FiveOne}
 			};
 			return new PttCustomTypeProperty<long, AudioChannel>(container, "NMT.AudioProperty.Channels",
 				PttAudioChannelsConverter);
@@ -87,12 +87,12 @@ namespace Ellemex.Recode.Encoding.PTT
 				{"Encoding.Audio.Mp3", AudioEncoding.Mp3},
 				{"Encoding.Audio.Hda", AudioEncoding.Ac3Hda},
 				{"Encoding.Audio.Mp3.Pro", AudioEncoding.MpegProAdts},
-				{"Encoding.Audio.Aac", AudioEncoding.Aac},
+				{"Encoding.Audio.Aac", AudioEncoding.AAC},
 				{"Encoding.Audio.Aac.LowComplexity", AudioEncoding.AacLcAdts},
 				{"Encoding.Audio.Aac.HighDefinition", AudioEncoding.AacHdAdts},
 				{"Encoding.Audio.Aac.HighEfficiency", AudioEncoding.AacHeAdts},
 				{"Encoding.Audio.Aac.ParametricStereo", AudioEncoding.AacPsAdts},
-				{"Encoding.Audio.Ac3", AudioEncoding.Ac3},
+				{"Encoding.Audio.Ac3", AudioEncoding.AC3},
 				{"Encoding.Audio.Lpcm", AudioEncoding.Pcm},
 				{"Encoding.Audio.Mpeg2", AudioEncoding.MpegBcAdts}
 			};
@@ -113,12 +113,12 @@ namespace Ellemex.Recode.Encoding.PTT
 
 		public static IEncoderProperty<HardwareAccelerationMode> CreateHWAModeProperty(INMProfilePropertyContainer container)
 		{
-            HWAModePropertyConverter = new PropertyConverter<string, HardwareAccelerationMode>(string.Empty, HardwareAccelerationMode.None)
+            HWAModePropertyConverter = new PropertyConverter<string, HardwareAccelerationMode>(string.Empty, HardwareAccelerationMode.NoneOnly)
 			{
-				{"HardwareAcceleration.None", HardwareAccelerationMode.None},
-				{"HardwareAcceleration.NVidiaCuda", HardwareAccelerationMode.CUDA},
-				{"HardwareAcceleration.IntelMsdk", HardwareAccelerationMode.IntelMsdk},
-				{"HardwareAcceleration.AtiStream", HardwareAccelerationMode.AmdAMF }
+				{"HardwareAcceleration.None", HardwareAccelerationMode.NoneOnly},
+				{"HardwareAcceleration.NVidiaCuda", HardwareAccelerationMode.NVIDIA},
+				{"HardwareAcceleration.IntelMsdk", HardwareAccelerationMode.Intel},
+				{"HardwareAcceleration.AtiStream", HardwareAccelerationMode.AMD }
             };
 			return new PttCustomTypeProperty<string, HardwareAccelerationMode>(container, "NMT.GeneralProperty.HardwareAcceleration", HWAModePropertyConverter);
 		}

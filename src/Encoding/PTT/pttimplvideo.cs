@@ -194,7 +194,7 @@ namespace Ellemex.Recode.Encoding.PTT
 
 		public IEncoderProperty<int> InterlacedEnc
 		{
-			get	{ return new PttEncodingPropertyFake<int>(); }
+			get	{ return new PttEncodingPropertyFake<int>(0); }
 		}
 
 		public IEncoderProperty<int> QuaterPixelPrecision
@@ -242,10 +242,10 @@ namespace Ellemex.Recode.Encoding.PTT
 		// Converter
 		protected static PropertyConverter<string, VideoEncoding> _converter = new PropertyConverter<string, VideoEncoding>("", VideoEncoding.Unavailable) 
 		{
-			{ "Encoding.Video.H263",						VideoEncoding.h263 },
-			{ "Encoding.Video.Avc",							VideoEncoding.avc	},
-			{ "Encoding.Video.Mpeg2",						VideoEncoding.mpeg2	},
-			{ "Encoding.Video.Mpeg4",						VideoEncoding.mpeg4	},
+			{ "Encoding.Video.H263",						VideoEncoding.H263 },
+			{ "Encoding.Video.Avc",							VideoEncoding.AVC	},
+			{ "Encoding.Video.Mpeg2",						VideoEncoding.MPEG2	},
+			{ "Encoding.Video.Mpeg4",						VideoEncoding.MPEG4	},
 			{ "Encoding.Video.Wmv9.AdvancedProfile.VC-1",	VideoEncoding.wmv	},
 			{ "Encoding.Video.Wmv9.MainProfile",			VideoEncoding.wmv9	}
 		};

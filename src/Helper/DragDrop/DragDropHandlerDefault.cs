@@ -58,7 +58,7 @@ namespace Ellemex.Recode.Helper.DragDrop
                 // The preview is attached to the scroll viewer the helper reports, else the first
                 // ScrollViewer found inside the control, else the control itself. With no adorner
                 // layer there, no preview is shown.
-                this._draggedAdornerAdornedElement = DragDropHelper.GetTargetScrollViewer(this.ItemsControl) ?? this.FindChild<ScrollViewer>(this.ItemsControl) ?? this.ItemsControl;
+                this._draggedAdornerAdornedElement = DragDropHelper.GetTargetScrollViewer(this.ItemsControl) ?? this.FindChild<ScrollViewer>(this.ItemsControl) ?? (FrameworkElement)this.ItemsControl;
 
                 AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(this._draggedAdornerAdornedElement);
 

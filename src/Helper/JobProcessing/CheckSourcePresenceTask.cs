@@ -33,7 +33,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                 {
                     SourceNotFoundDlg dlg = new SourceNotFoundDlg(_jobItem.Job);
                     dlg.ShowDialog();
-                    if (dlg.Result == SourceNotFoundDlg.Replacement.Browse)
+                    if (dlg.Result == InteractionResult.Browse)
                     {
                         string path = string.Empty;
                         if (_isFolder)

@@ -19,6 +19,8 @@ namespace Ellemex.Recode.Helper.JobProcessing
         eDiscTooSmall,                  // The actual disc is too small.
         eDiscNotEmpty,                  // The disc is formatted according to NLD & NDS, but contains files
         eDiscOkRandomAccessNonEmpty,    // The disc is empty and can be used as RandomAccess media but is NOT formatted based on NLD and NDS.
+        eUnusableDisc,                  // The disc is not supported by the recorder.
+        eWrongDisc,                     // The disc is of a type that cannot take the compilation.
     }
 
     public enum FrameDuration

@@ -86,8 +86,8 @@ namespace Ellemex.Recode.Helper.JobProcessing
         {
             int timeStart = System.Environment.TickCount;
             if (Locator.Options.GeneralOptions.PreventSleepMode)
-                Utilities.NativeMethods.SetThreadExecutionState(Utilities.NativeMethods.EXECUTION_STATE.ES_SYSTEM_REQUIRED
-                                                              | Utilities.NativeMethods.EXECUTION_STATE.ES_CONTINUOUS);
+                Utilities.NativeMethods.SetThreadExecutionState(Utilities.NativeMethods.ExecutionState.EsSystemRequired
+                                                              | Utilities.NativeMethods.ExecutionState.EsContinuous);
 
             TaskState = TaskState.Running;
             int cookie = -1;
@@ -420,7 +420,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                     {
                         TargetType tt = this._jobViewModel.Job.BaseProfile.TargetTypeID.ID;
 
-                        if (tt == TargetType.DVDVIDEODEVICE)
+                        if (tt == TargetType.DISC)
                         {
                             GAnalyticsHelper.Instance.TrackEvent("Level 1", "Rip DVD to DVD", "General", "Global Output Settings screen");
                             GAnalyticsHelper.Instance.TrackEvent("Level 2", "Rip DVD to DVD disc", "Rip DVD to DVD", "Global Output Settings screen");
@@ -432,12 +432,12 @@ namespace Ellemex.Recode.Helper.JobProcessing
                             else
                                 GAnalyticsHelper.Instance.TrackEvent("Level 3", "Rip DVD to DVD 5", "Rip DVD to DVD disc", "Global Output Settings screen");
                         }
-                        else if (tt == TargetType.DVDVIDEODVDFOLDER)
+                        else if (tt == TargetType.LocalDrive)
                         {
                             GAnalyticsHelper.Instance.TrackEvent("Level 1", "Rip DVD to DVD", "General", "Global Output Settings screen");
                             GAnalyticsHelper.Instance.TrackEvent("Level 2", "Rip DVD to hard drive structure", "Rip DVD to DVD", "Global Output Settings screen");
                         }
-                        else if (tt == TargetType.DVDVIDEODISKIMAGE)
+                        else if (tt == TargetType.ISO)
                         {
                             GAnalyticsHelper.Instance.TrackEvent("Level 1", "Rip DVD to DVD", "General", "Global Output Settings screen");
                             GAnalyticsHelper.Instance.TrackEvent("Level 2", "Rip DVD to disc image", "Rip DVD to DVD", "Global Output Settings screen");
@@ -503,7 +503,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                         Locator.Instance.SimpleLogger.WriteLine(String.Format("    Transcoding failed in {0} at {1}%", DateTime.Now.Subtract(timeStart).ToString(), progressValue), true);
                         ReportChildItemsProgress(progress);
                         String message = GetTranscoderError(progress);
-                        TaskState taskState = _isStopped ? TaskState.Stopped : TaskState.Failed;
+                        TaskState taskState = _isStopped ? TaskState.Aborted : TaskState.Failed;
                         if (session != null && taskState == TaskState.Failed)
                         {
                             DisplayMessagesResult dialogResult = session.DisplayMessages("");
@@ -537,7 +537,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                         {
                             session.DisplayMessages("");
                         }
-                        this.TaskState = _isStopped ? TaskState.Stopped : TaskState.Success;
+                        this.TaskState = _isStopped ? TaskState.Aborted : TaskState.Done;
                         result = false;
                         break;
                 }

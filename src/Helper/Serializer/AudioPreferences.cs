@@ -45,7 +45,7 @@ namespace Ellemex.Recode.Helper.Serializer
                     break;
 
                 case AudioFormat.LinearPCM:
-                    encoding = AudioEncoding.PCM;
+                    encoding = AudioEncoding.Pcm;
                     break;
             }
             return encoding;

@@ -1,6 +1,6 @@
 namespace Ellemex.Recode.Encoding.PTT.Helpers
 {
-    internal class Subtitles
+    internal static class Subtitles
     {
         // If changed also change CommonContracts.SubtitleExtension
         public enum SubtitleFormat
@@ -13,7 +13,7 @@ namespace Ellemex.Recode.Encoding.PTT.Helpers
             Text_Ass,
         }
 
-        public static bool IsTextSubtitleFormat(SubtitleFormat format)
+        public static bool IsTextSubtitleFormat(this SubtitleFormat format)
         {
             return format == SubtitleFormat.Text_Utf8 ||
                    format == SubtitleFormat.Text_Srt ||

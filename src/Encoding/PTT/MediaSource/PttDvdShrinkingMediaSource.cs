@@ -154,7 +154,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 				}
 				else
 				{
-					item.Update(reset: true);
+					item.Update(recursive: true);
 
 					// Notify UI that an item changed target information
 					if (EnableSendChangeEvents)

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using Ellemex.License;
 using Ellemex.Framework.SmmBasics;
+using Ellemex.Framework.SmmContracts;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Devices;
 using Ellemex.Recode.CommonContracts.Encoding;
@@ -120,7 +121,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 					break;
 
 				case "AAC":
-					encoding = AudioEncoding.Aac;
+					encoding = AudioEncoding.AAC;
 					limitation = LicenseLimitationId.EDT_NRV_MEENC_AAC;
 					break;
 
@@ -148,7 +149,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 
 				// FillFX107
 				case "AC3":
-					encoding = AudioEncoding.Ac3;
+					encoding = AudioEncoding.AC3;
 					if (channels == 2)
 						limitation = LicenseLimitationId.EDT_NERORECODE_AC3_2MIX;
 					else if (channels == 6)
@@ -186,7 +187,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 					break;
 
 				case "FLAC":
-					encoding = AudioEncoding.Flac;
+					encoding = AudioEncoding.FLAC;
 					limitation = LicenseLimitationId.EDT_ELLEMEX_RECODE_AUDIO_FLAC;
 					break;
 
@@ -199,7 +200,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 				case "WMA":
 				case "WMA_LL":
 				case "WMA_VOICE9":
-					encoding = AudioEncoding.Wma;
+					encoding = AudioEncoding.WMA;
 					// Always default limitation, as we don't know yet which stream will be used
 					break;
 

@@ -1,0 +1,25 @@
+// Called from static constructors of views and controls. When such a class is created by the XAML designer
+// there is no running program, so an Application is provided for the resource lookups the class makes.
+using System.ComponentModel;
+using System.Windows;
+
+namespace Ellemex.Recode.CommonContracts
+{
+    public static class DesignerSupport
+    {
+        private static bool _initialized;
+
+        public static void Initialize()
+        {
+            if (_initialized)
+                return;
+
+            _initialized = true;
+
+            if (DesignerProperties.GetIsInDesignMode(new DependencyObject()) && Application.Current == null)
+            {
+                new Application();
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+// Video codecs of source streams, profiles and encoder settings.
+namespace Ellemex.Recode.CommonContracts.Encoding
+{
+    public enum VideoEncoding
+    {
+        None = 0,
+        Invalid,
+        Unavailable,
+        NoEncoding,
+        NoVideo,
+        MPEG1,
+        MPEG2,
+        MPEG2PS,
+        MPEG2_DVD,
+        DVD,
+        DVDVideo,
+        AvCodecDVD,
+        MPEG4,
+        Xvid,
+        AVI,
+        H263,
+        H264,
+        H264HP,
+        AVC,
+        AVCHD,
+        H265,
+        FlashVideo,
+        wmv,
+        wmv9,
+        EllemexDigital,
+        EllemexDigitalV2,
+    }
+}

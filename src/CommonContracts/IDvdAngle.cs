@@ -1,0 +1,7 @@
+// One camera angle of a multi-angle DVD title.
+namespace Ellemex.Recode.CommonContracts
+{
+    public interface IDvdAngle : IItem
+    {
+    }
+}

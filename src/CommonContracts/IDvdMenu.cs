@@ -1,0 +1,7 @@
+// A menu of a DVD.
+namespace Ellemex.Recode.CommonContracts
+{
+    public interface IDvdMenu : IDvdTitle
+    {
+    }
+}

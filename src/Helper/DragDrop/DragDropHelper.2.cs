@@ -1,6 +1,0 @@
-using System.Windows;
-using System.Windows.Controls;
-
-namespace Ellemex.Recode.Helper.DragDrop
-{
-}
