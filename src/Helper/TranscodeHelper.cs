@@ -27,6 +27,24 @@ namespace Ellemex.Recode.Helper
             return null;
         }
 
+		public static void AddSourceFile(INMTranscoder transcoder, string path)
+		{
+			var source = transcoder.GetTranscoderSource().GetSourceConfigurator("NMT.Configurator.Source.File") as INMTranscoderConfiguratorSourceFile;
+			source.AddSourceFile(path);
+		}
+
+		public static void SetSourcePath(INMTranscoder transcoder, string path)
+		{
+			var source = transcoder.GetTranscoderSource().GetSourceConfigurator("NMT.Configurator.Source.File") as INMTranscoderConfiguratorSourceFile;
+			source.SourcePath = path;
+		}
+
+		public static void SetTargetFolder(INMTranscoder transcoder, string folder)
+		{
+			var option = transcoder.GetTranscoderOptions().GetOption("NMT.Option.TargetFolder") as INMTranscoderOptionValue;
+			option.Value = folder;
+		}
+
 		public static IEnumerable<HardwareAccelerationMode> CreateAccelerationEnumerator()
 		{
 			List<HardwareAccelerationMode> hwAcceleration = new List<HardwareAccelerationMode>();

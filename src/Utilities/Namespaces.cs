@@ -47,6 +47,7 @@ namespace Ellemex.Recode.UXFramework.Dialogs { internal static class NamespacePl
 namespace Ellemex.Recode.Utilities.Collections { internal static class NamespacePlaceholder { } }
 namespace Ellemex.Recode.Utilities.Managers { internal static class NamespacePlaceholder { } }
 namespace Ellemex.Recode.Utilities.XML { internal static class NamespacePlaceholder { } }
+namespace Ellemex.Recode.Helper.Validation { internal static class NamespacePlaceholder { } }
 namespace Ellemex.Recode.UtilityClasses { internal static class NamespacePlaceholder { } }
 namespace Ellemex.Recode.ViewModels.Burning { internal static class NamespacePlaceholder { } }
 namespace Ellemex.Recode.ViewModels.Commands { internal static class NamespacePlaceholder { } }
