@@ -31,12 +31,9 @@ namespace Ellemex.Recode.CommonContracts
         HighDefinition = 1L << 17,
         DVDVideo = 1L << 18,
         BluRayAV = 1L << 19,
-        EncodedMediaContent = 1L << 20,
         AudioDisc = 1L << 21,
         VideoDisc = 1L << 22,
         Music = 1L << 23,
-        Ds = 1L << 24,
-        Filesystem = 1L << 25,
         MediaStore_AVCHD_BD = 1L << 26,
         MediaStore_BD_AVCHD = 1L << 27,
 

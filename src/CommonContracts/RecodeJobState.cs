@@ -1,4 +1,5 @@
-// States of a job and of a job container in the job stack.
+// States of a job and of a job container in the job stack. The job stack sets Running, Suspended and
+// Completed; the displays read the same states under the names InProgress/Encoding, Paused and Done/Finished.
 namespace Ellemex.Recode.CommonContracts
 {
     public enum RecodeJobState
@@ -13,16 +14,16 @@ namespace Ellemex.Recode.CommonContracts
         Scheduled,
         Waiting,
         Running,
-        InProgress,
-        Encoding,
-        Paused,
+        InProgress = Running,
+        Encoding = Running,
         Suspended,
+        Paused = Suspended,
         Stopped,
         Cancelled,
         Failed,
         Completed,
-        Done,
-        Finished,
+        Done = Completed,
+        Finished = Completed,
         Copied,
     }
 }

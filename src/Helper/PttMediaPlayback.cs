@@ -703,6 +703,9 @@ namespace Ellemex.Recode.Helper
 
             UpdatePosition();
             UpdateSpeed();
+            mediaPlayback.RunControlInterface<INMPCRTPlayback>(p => { State = p.IsStopped() ? MediaPlayerState.Stopped : p.IsPaused() ? MediaPlayerState.Paused : MediaPlayerState.Playing; });
+            mediaPlayback.RunControlInterface<INMPCRTPlaybackSpeed>(UpdateCurrentSpeed);
+            mediaPlayback.RunControlInterface<INMPCRTItemSelection>(UpdateCurrentTrack);
 
             if (displayArea != null)
             {

@@ -43,14 +43,14 @@ namespace Ellemex.Recode.Helper
         {
             switch (mediaType)
             {
-                case MediaSourceType.Ds:
+                case MediaSourceType.Disc:
                     return Locator.Options.DiscRipping;
 
-                case MediaSourceType.Filesystem:
+                case MediaSourceType.VideoFile:
                     return Locator.Options.Transcoding;
 
                 case MediaSourceType.DVD:
-                case MediaSourceType.CD:
+                case MediaSourceType.BD:
                     return Locator.Options.BD;
 
                 case MediaSourceType.Audio:

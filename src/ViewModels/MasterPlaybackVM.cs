@@ -138,7 +138,7 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return MediaSource != null && MediaSource.SourceType == MediaSourceType.EncodedMediaContent && _currentJobViewModel is MediaContentJobVM && !(_currentJobViewModel as MediaContentJobVM).IsAudioOnlyProfile;
+                return MediaSource != null && MediaSource.SourceType == MediaSourceType.Video && _currentJobViewModel is MediaContentJobVM && !(_currentJobViewModel as MediaContentJobVM).IsAudioOnlyProfile;
             }
         }
 

@@ -6,9 +6,7 @@
 // Order (int), GenericProfile (INMTranscoderProfileGeneric), AudioOnly (bool). An unsupported option gives null.
 // Sources are set through GetTranscoderSource().GetSourceConfigurator(any id): AddSourceFile, SourcePath, VideoDvd, Timeline.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using NMCoFoundationLib;
 using IStream = System.Runtime.InteropServices.ComTypes.IStream;
@@ -257,7 +255,7 @@ namespace NMTTranscoderLib
         static NMLanguageEnumeratorClass() { Register(); }
 
         private readonly CultureInfo[] _cultures = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
-            .Where(c => c.TwoLetterISOLanguageName.Length == 2).GroupBy(c => c.TwoLetterISOLanguageName).Select(g => g.First()).ToArray();
+            .Where(c => !string.IsNullOrEmpty(c.Name) && c.TwoLetterISOLanguageName.Length == 2).GroupBy(c => c.TwoLetterISOLanguageName).Select(g => g.First()).ToArray();
 
         public int Count { get { return _cultures.Length; } }
 

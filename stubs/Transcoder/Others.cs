@@ -93,11 +93,10 @@ namespace AppFormatCOM.Interop
         AppTypes ApplicationType { get; }
     }
 
-    /// <summary>Tells the disc format by folder structure: VIDEO_TS (DVD-Video), BDMV (Blu-ray), AVCHD (camcorder BD structure).</summary>
-    public class AppFormatDetectorClass : ComStandIn
+    /// <summary>Tells the disc format by folder structure: VIDEO_TS (DVD-Video), BDMV (Blu-ray), AVCHD (camcorder BD structure).
+    /// A plain object: callers use it as `new AppFormatDetectorClass().Detect(path)`, which Mono's COM proxies do not take.</summary>
+    public class AppFormatDetectorClass
     {
-        static AppFormatDetectorClass() { Register(); }
-
         public IAppFormat Detect(string path)
         {
             Func<string[], bool> has = parts => Directory.Exists(Path.Combine(new[] { path }.Concat(parts).ToArray()));
@@ -113,10 +112,8 @@ namespace AppFormatCOM.Interop
             return new AppFormat(type);
         }
 
-        private sealed class AppFormat : ComStandIn, IAppFormat
+        private sealed class AppFormat : IAppFormat
         {
-            static AppFormat() { Register(); }
-
             internal AppFormat(AppTypes type) { ApplicationType = type; }
 
             public AppTypes ApplicationType { get; private set; }

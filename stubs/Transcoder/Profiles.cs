@@ -2,7 +2,6 @@
 // A profile is a set of property containers (general, video, audio per stream) holding typed values with their restrictions.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 using NMCoFoundationLib;
 
@@ -115,32 +114,36 @@ namespace NMTTranscoderLib
 
             _audioEncodings = audio;
             HasVideo = video != null;
-            General = new PropertyContainer()
-                .Add("NMT.GeneralProperty.NDProfileType", string.Empty)
-                .Add("NMT.GeneralProperty.EncodingPass", 1L, new object[] { 1L, 2L })
-                .Add("NMT.GeneralProperty.HardwareAcceleration", "HardwareAcceleration.None", new object[] { "HardwareAcceleration.None" })
-                .Add("NMT.GeneralProperty.TargetSize", 0L)
-                .Add("NMT.GeneralProperty.SplitSize", 0L)
-                .Add("NMT.GeneralProperty.QualityFocus", "QualityFocus.None", new object[] { "QualityFocus.None", "QualityFocus.MainMovie", "QualityFocus.ExtraTitles" })
-                .Add("NMT.GeneralProperty.KeepMenus", 0L)
-                .Add("NMT.GeneralProperty.Puo", 1L)
-                .Add("NMT.GeneralProperty.LayerBreak", 1L);
+            var general = new PropertyContainer();
+            general.Add("NMT.GeneralProperty.NDProfileType", string.Empty);
+            general.Add("NMT.GeneralProperty.EncodingPass", 1L, new object[] { 1L, 2L });
+            general.Add("NMT.GeneralProperty.HardwareAcceleration", "HardwareAcceleration.None", new object[] { "HardwareAcceleration.None" });
+            general.Add("NMT.GeneralProperty.TargetSize", 0L);
+            general.Add("NMT.GeneralProperty.SplitSize", 0L);
+            general.Add("NMT.GeneralProperty.QualityFocus", "QualityFocus.None", new object[] { "QualityFocus.None", "QualityFocus.MainMovie", "QualityFocus.ExtraTitles" });
+            general.Add("NMT.GeneralProperty.KeepMenus", 0L);
+            general.Add("NMT.GeneralProperty.Puo", 1L);
+            general.Add("NMT.GeneralProperty.LayerBreak", 1L);
+            General = general;
             if (HasVideo)
-                Video = new PropertyContainer()
-                    .Add("NMT.VideoProperty.Encoding", video[0], video)
-                    .Add("NMT.VideoProperty.Width", 0)
-                    .Add("NMT.VideoProperty.Height", 0)
-                    .Add("NMT.VideoProperty.AspectRatioX", 0)
-                    .Add("NMT.VideoProperty.AspectRatioY", 0)
-                    .Add("NMT.VideoProperty.FrameRate", 0.0)
-                    .Add("NMT.VideoProperty.Bitrate", 2000, null, 100, 20000, 100)
-                    .Add("NMT.VideoProperty.BitrateMode", Modes[0], Modes)
-                    .Add("NMT.VideoProperty.EncodingQuality", 0.5, null, 0.0, 1.0, 0.01)
-                    .Add("NMT.VideoProperty.SquarePixel", 1L)
-                    .Add("NMT.VideoProperty.Resizing", "Resizing.Bicubic", new object[] { "Resizing.Bilinear", "Resizing.Bicubic", "Resizing.Lanczos" })
-                    .Add("NMT.VideoProperty.Deinterlacing", "Deinterlacing.Blend", new object[] { "Deinterlacing.Weave", "Deinterlacing.Blend", "Deinterlacing.Interpolate" })
-                    .Add("NMT.VideoProperty.FramePlacement", "FramePlacement.Letterbox", new object[] { "FramePlacement.Letterbox", "FramePlacement.PanAndScan", "FramePlacement.Stretch" })
-                    .Add("NMT.VideoProperty.SignalType", "SignalType.Progressive", new object[] { "SignalType.Progressive", "SignalType.TopFieldFirst", "SignalType.BottomFieldFirst", "SignalType.PassThrough" });
+            {
+                var v = new PropertyContainer();
+                v.Add("NMT.VideoProperty.Encoding", video[0], video);
+                v.Add("NMT.VideoProperty.Width", 0);
+                v.Add("NMT.VideoProperty.Height", 0);
+                v.Add("NMT.VideoProperty.AspectRatioX", 0);
+                v.Add("NMT.VideoProperty.AspectRatioY", 0);
+                v.Add("NMT.VideoProperty.FrameRate", 0.0);
+                v.Add("NMT.VideoProperty.Bitrate", 2000, null, 100, 20000, 100);
+                v.Add("NMT.VideoProperty.BitrateMode", Modes[0], Modes);
+                v.Add("NMT.VideoProperty.EncodingQuality", 0.5, null, 0.0, 1.0, 0.01);
+                v.Add("NMT.VideoProperty.SquarePixel", 1L);
+                v.Add("NMT.VideoProperty.Resizing", "Resizing.Bicubic", new object[] { "Resizing.Bilinear", "Resizing.Bicubic", "Resizing.Lanczos" });
+                v.Add("NMT.VideoProperty.Deinterlacing", "Deinterlacing.Blend", new object[] { "Deinterlacing.Weave", "Deinterlacing.Blend", "Deinterlacing.Interpolate" });
+                v.Add("NMT.VideoProperty.FramePlacement", "FramePlacement.Letterbox", new object[] { "FramePlacement.Letterbox", "FramePlacement.PanAndScan", "FramePlacement.Stretch" });
+                v.Add("NMT.VideoProperty.SignalType", "SignalType.Progressive", new object[] { "SignalType.Progressive", "SignalType.TopFieldFirst", "SignalType.BottomFieldFirst", "SignalType.PassThrough" });
+                Video = v;
+            }
             AddAudioStream();
         }
 
@@ -163,17 +166,17 @@ namespace NMTTranscoderLib
         {
             if (Audio.Count >= SupportedAudioStreamCount)
                 throw new InvalidOperationException("No more audio streams supported");
-            var c = new PropertyContainer()
-                .Add("NMT.AudioProperty.Bitrate", 128, null, 32, 320, 32)
-                .Add("NMT.AudioProperty.BitrateMode", Modes[1], Modes)
-                .Add("NMT.AudioProperty.SampleRate", 48000, new object[] { 44100, 48000 })
-                .Add("NMT.AudioProperty.Channels", 2L, new object[] { 0L, 1L, 2L, 6L })
-                .Add("NMT.AudioProperty.BitsPerSample", 16, new object[] { 16, 24 })
-                .Add("NMT.AudioProperty.PassThrough", "PassThrough.Disabled", new object[] { "PassThrough.Enabled", "PassThrough.Disabled" })
-                .Add("NMT.AudioProperty.Quality", 0.5, null, 0.0, 1.0, 0.01)
-                .Add("NMT.AudioProperty.VbrQuality", 0.5, null, 0.0, 1.0, 0.01)
-                .Add("NMT.AudioProperty.CompressionLevel", 5.0, null, 0.0, 8.0, 1.0)
-                .Add("NMT.AudioProperty.AmpFactor", 1.0);
+            var c = new PropertyContainer();
+            c.Add("NMT.AudioProperty.Bitrate", 128, null, 32, 320, 32);
+            c.Add("NMT.AudioProperty.BitrateMode", Modes[1], Modes);
+            c.Add("NMT.AudioProperty.SampleRate", 48000, new object[] { 44100, 48000 });
+            c.Add("NMT.AudioProperty.Channels", 2L, new object[] { 0L, 1L, 2L, 6L });
+            c.Add("NMT.AudioProperty.BitsPerSample", 16, new object[] { 16, 24 });
+            c.Add("NMT.AudioProperty.PassThrough", "PassThrough.Disabled", new object[] { "PassThrough.Enabled", "PassThrough.Disabled" });
+            c.Add("NMT.AudioProperty.Quality", 0.5, null, 0.0, 1.0, 0.01);
+            c.Add("NMT.AudioProperty.VbrQuality", 0.5, null, 0.0, 1.0, 0.01);
+            c.Add("NMT.AudioProperty.CompressionLevel", 5.0, null, 0.0, 8.0, 1.0);
+            c.Add("NMT.AudioProperty.AmpFactor", 1.0);
             if (_audioEncodings != null)
                 c.Add("NMT.AudioProperty.Encoding", _audioEncodings[0], _audioEncodings);
             Audio.Add(c);
@@ -197,12 +200,11 @@ namespace NMTTranscoderLib
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         private readonly Dictionary<string, PropertyValues> _restrictions = new Dictionary<string, PropertyValues>();
 
-        internal PropertyContainer Add(string name, object value, object[] list = null, object min = null, object max = null, object step = null)
+        internal void Add(string name, object value, object[] list = null, object min = null, object max = null, object step = null)
         {
             _names.Add(name);
             _values[name] = value;
             _restrictions[name] = new PropertyValues(list != null ? "RestrictionType.List" : min != null ? "RestrictionType.Range" : "RestrictionType.Infinite", list, min, max, step);
-            return this;
         }
 
         public int SupportedPropertyCount { get { return _names.Count; } }

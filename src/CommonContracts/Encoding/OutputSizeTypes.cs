@@ -1,4 +1,5 @@
-// How the output size or quality of a job is chosen.
+// How the output size or quality of a job is chosen. The job lists set FitToTarget; the encoder setup reads it
+// under the names FitToTargetMedia and FitToTargetSizeFileSize.
 namespace Ellemex.Recode.CommonContracts.Encoding
 {
     public enum OutputSizeTypes
@@ -9,8 +10,8 @@ namespace Ellemex.Recode.CommonContracts.Encoding
         BestQuality,
         OriginalSize,
         FitToTarget,
-        FitToTargetMedia,
-        FitToTargetSizeFileSize,
+        FitToTargetMedia = FitToTarget,
+        FitToTargetSizeFileSize = FitToTarget,
         TargetSize,
         OsDVDHighQuality,
         SmallSize,

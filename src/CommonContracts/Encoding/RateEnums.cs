@@ -7,7 +7,7 @@ namespace Ellemex.Recode.CommonContracts.Encoding
         Constant,
         Variable,
         Average,
-        VBR,
+        VBR = Variable,
         CRF,
         Lossless,
     }
