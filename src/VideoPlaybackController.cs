@@ -49,7 +49,7 @@ namespace Ellemex.Recode
             }
             else
             {
-                OnPlayerSetup setup = delegate(NMPCAdvancedMediaPlaybackClass mediaPlayer)
+                UriWithSetupCallback.OnPlayerSetup setup = delegate(NMPCAdvancedMediaPlaybackClass mediaPlayer)
                                              {
                                                  if (CurrentAudioTrack != null && CurrentAudioTrack.InternalIndex > 0)
                                                  {

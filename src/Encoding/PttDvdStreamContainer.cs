@@ -15,7 +15,7 @@ namespace Ellemex.Recode.Encoding
         }
         private IEnumerable<T> GetStreams<T>()
         {
-            return Descendants().Where(a => a is T).Select(a => (T)(object)a);
+            return this.Descendants().Where(a => a is T).Select(a => (T)(object)a);
         }
 
         public IEnumerable<IAudioStream> AudioStreams

@@ -38,6 +38,11 @@ namespace Ellemex.Recode.MediaInfo
             get { return 0; }
         }
 
+        public int BitRate
+        {
+            get { return 0; }
+        }
+
         public AudioExtension Extension
         {
             get { return AudioExtension.None; }

@@ -160,5 +160,15 @@ namespace Ellemex.Recode.MediaInfo
                 return 0;
             }
         }
+
+        int IItem.Index { get { return Index; } set { } }
+        string IItem.UniqueId { get { return string.Empty; } }
+        bool IItem.CanSetName { get { return false; } }
+        bool IItem.CanChangeEnabled { get { return true; } }
+        IItem IItem.Parent { get { return null; } }
+        IItem IItem.Next { get { return null; } }
+        IItem IItem.Previous { get { return null; } }
+        IItem IItem.FirstChild { get { return null; } }
+        IEnumerable<IItem> IMediaItem.Children { get { return Enumerable.Empty<IItem>(); } }
     }
 }

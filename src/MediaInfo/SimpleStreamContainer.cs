@@ -79,6 +79,24 @@ namespace Ellemex.Recode.MediaInfo
             }
         }
 
+        int IItem.Index { get { return Index; } set { } }
+        string IItem.Name { get { return string.Empty; } set { } }
+        bool IItem.Enabled { get { return true; } set { } }
+        long IItem.Size { get { return 0; } }
+        string IItem.UniqueId { get { return string.Empty; } }
+        bool IItem.CanSetName { get { return false; } }
+        bool IItem.CanChangeEnabled { get { return false; } }
+        IItem IItem.Parent { get { return null; } }
+        IItem IItem.Next { get { return null; } }
+        IItem IItem.Previous { get { return null; } }
+        IItem IItem.FirstChild { get { return null; } }
+        IEnumerable<IItem> IMediaItem.Children { get { return Enumerable.Empty<IItem>(); } }
+        long IMediaItem.Duration { get { return 0; } }
+        TrimRange IMediaItem.Trim { get { return new TrimRange(); } set { } }
+        CropRect IMediaItem.Crop { get { return new CropRect(); } set { } }
+        CropMode IMediaItem.CropMode { get { return default(CropMode); } set { } }
+        CropAspectRatio IMediaItem.CropAspect { get { return default(CropAspectRatio); } set { } }
+
         #endregion IItem Members
 
         #region INotifyPropertyChanged Members

@@ -237,7 +237,7 @@ namespace Ellemex.Recode.ViewModels
             this.Dispatcher.BeginInvoke(
                         new Action(() =>
                         {
-                            EncoderLicenseHandling.GetAudioEncoderLicenseState(profilePresenter.Value, marginalVisibility: true);
+                            EncoderLicenseHandling.GetAudioEncoderLicenseState(profilePresenter.Value, 0, true);
                         }));
         }
 

@@ -443,7 +443,7 @@ namespace Ellemex.Recode.ViewModels
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (Locator.Instance.MasterVM.ViewMode == MainViewMode.DiscPlayback && _playbackController != null)
+                if (Locator.Instance.MasterVM.ViewMode == "MainViewMode.DiscPlayback" && _playbackController != null)
                 {
                     _playbackController.Stop();
                 }

@@ -140,7 +140,7 @@ namespace Ellemex.Recode.ViewModels
             {
                 return new RelayCommand(o =>
                 {
-                    TargetMediaType targetType = o is TargetMediaType ? (TargetMediaType)o : TargetMediaType.Video2Disc;
+                    TargetMediaType targetType = o is TargetMediaType ? (TargetMediaType)o : TargetMediaType.DVD_Video;
                     EllemexVideoProjectBuilder.Launch(ActiveJobsList, targetType);
                 });
             }

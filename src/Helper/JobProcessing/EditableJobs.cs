@@ -1,6 +1,6 @@
 // The jobs currently open in a job list view for editing (RecodeJobStack.ActiveJobs); the stack does not
 // run them meanwhile. A job leaves the list when its editing is finished (the list view sets it to
-// Scheduled or Stopped) or when the editing is cancelled: RestoreFromCache then removes the jobs that
+// Scheduled or Stopped, the disc lists Waiting or Paused) or when the editing is cancelled: RestoreFromCache then removes the jobs that
 // were new and gives the others back their stored settings and their state from before the editing.
 using System;
 using System.Collections.Generic;
@@ -91,7 +91,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
         private void OnJobPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var job = sender as JobVMBase;
-            if (e.PropertyName == "State" && job != null && (job.State == RecodeJobState.Scheduled || job.State == RecodeJobState.Stopped))
+            if (e.PropertyName == "State" && job != null && (job.State == RecodeJobState.Scheduled || job.State == RecodeJobState.Stopped || job.State == RecodeJobState.Waiting || job.State == RecodeJobState.Paused))
             {
                 // Queued: the list view sets the states while it walks through Items.
                 job.Dispatcher.BeginInvoke(new Action(() => Remove(job)));

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ellemex.Framework.SmmContracts;
-using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.ViewModels;
 
 namespace Ellemex.Recode.Helper.JobProcessing

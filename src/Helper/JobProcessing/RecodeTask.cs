@@ -2,7 +2,8 @@
  * Base of the steps a job runs one after the other (JobVMBase runs the list its GenerateTasksList gives).
  * A task owns a share of the job's progress (ProgressRange) and reports its own progress (TaskProgress,
  * 0..1) and its state: Start sets it going, and it ends in Done (or a DoneWith... result), Failed (with
- * ErrorMessage) or Aborted, either inside Start or later from a thread of its own.
+ * ErrorMessage) or Aborted, either inside Start or later from a thread of its own (such a task is Running
+ * when Start returns; one still Idle then counts as done).
  */
 using System;
 

@@ -2,7 +2,6 @@
 // together. Its state follows from the states of its jobs (a group that has finished some jobs and
 // still has queued ones counts as running, so the stack goes on with it first); setting the state hands
 // it to the jobs that are not completed. Its commands act through the job stack.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -161,9 +160,12 @@ namespace Ellemex.Recode.Helper.JobProcessing
             }
         }
 
+        /// <summary>
+        /// Asks (unless told not to, or the program is closing) and stops the jobs through the stack.
+        /// </summary>
         public void Stop(bool askConfirmation = true)
         {
-            JobStack.StopContainer(this, askConfirmation);
+            JobStack.StopContainer(this, askConfirmation && !Locator.Instance.MasterVM.IsAppClosing);
         }
 
         public void Dispose()
