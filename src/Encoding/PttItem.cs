@@ -303,6 +303,7 @@ namespace Ellemex.Recode.Encoding
 
 		public IEnumerable<ChaptersHelper.Chapter> GetChapters()
 		{
+			IEnumerable<ChaptersHelper.Chapter> chapters = Enumerable.Empty<ChaptersHelper.Chapter>();
 			try
 			{
 				INMTranscoderOptions optionSet = PttConfigurator.GetItemOptions();
@@ -311,7 +312,7 @@ namespace Ellemex.Recode.Encoding
 					INMTranscoderOptionChapters option = OptionsHelper.GetSafeOption<INMTranscoderOptionChapters>(optionSet, "NMT.Option.Chapters..{C6394028-4D19-4B1B-9CBA-46DFA0923CEE}");
 					if (option != null)
 					{
-						ChaptersHelper.GetChapters(option);
+						chapters = ChaptersHelper.GetChapters(option).ToList();
 						System.Runtime.InteropServices.Marshal.ReleaseComObject(option);
 					}
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(optionSet);
@@ -321,7 +322,7 @@ namespace Ellemex.Recode.Encoding
 			{
 			}
 
-			return Enumerable.Empty<ChaptersHelper.Chapter>();
+			return chapters;
 		}
 
 		public void SetChapters(IEnumerable<ChaptersHelper.Chapter> chapters)

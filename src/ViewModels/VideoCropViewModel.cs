@@ -71,7 +71,7 @@ namespace Ellemex.Recode.ViewModels
 
         public CropRect ToCropRect()
         {
-            return new CropRect { Left = (int)Left, Right = (int)Right, Top = (int)Top, Bottom = (int)Bottom };
+            return new CropRect { Left = (int)Math.Round(Left), Right = (int)Math.Round(Right), Top = (int)Math.Round(Top), Bottom = (int)Math.Round(Bottom) };
         }
 
     }
@@ -192,7 +192,7 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return (int)_rect.Left;
+                return (int)Math.Round(_rect.Left);
             }
             set
             {
@@ -214,7 +214,7 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return (int)_rect.Top;
+                return (int)Math.Round(_rect.Top);
             }
             set
             {
@@ -236,7 +236,7 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return (int)_rect.Right;
+                return (int)Math.Round(_rect.Right);
             }
             set
             {
@@ -258,7 +258,7 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return (int)_rect.Bottom;
+                return (int)Math.Round(_rect.Bottom);
             }
             set
             {

@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using CommonContracts;
+using Ellemex.Recode.CommonContracts;
+using Ellemex.Recode.Encoding;
+using Ellemex.Recode.Encoding.PTT.Helpers;
+using Ellemex.Recode.Encoding.PTT.MediaSource;
+using Ellemex.Recode.Helper.JobProcessing;
+using Xunit;
+
+namespace Ellemex.Recode.Tests
+{
+    // Source analysis of the imports: a media file (J04, J05) and a DVD-Video folder (J08). The file import
+    // itself (FileImportTask, PttFileMediaSource) can't be built under Mono: see the report.
+    public class AnalysisTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public AnalysisTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void FileAnalysisSucceedsOnAMediaFileAndFailsOnAMissingOrNonMediaFile()
+        {
+            string clip = Path.Combine(_dir, "clip.mp4");
+            File.WriteAllBytes(clip, new byte[1 << 20]);
+            string text = Path.Combine(_dir, "notes.txt");
+            File.WriteAllText(text, "not media");
+            var analysis = new FileAnalysis(clip);
+            double reported = 0;
+            analysis.PropertyChanged += (s, e) => { if (e.PropertyName == "Progress") reported = analysis.Progress; };
+
+            analysis.Start();
+
+            Assert.Equal(ProgressedOperationResult.ProgressedOperationResult_Succeeded, analysis.State);
+            Assert.Equal(1.0, reported);
+            Assert.NotNull(analysis.CropRectangle);
+            Assert.NotNull(analysis.Chapters);
+            foreach (string path in new[] { Path.Combine(_dir, "gone.mp4"), text })
+            {
+                var failed = new FileAnalysis(path);
+                failed.Start();
+                Assert.Equal(ProgressedOperationResult.ProgressedOperationResult_Failed, failed.State);
+            }
+        }
+
+        // As DVDImportTask opens it: the VIDEO_TS folder as a shrinking (DvdToDvd) source whose titles carry the
+        // streams of their title set; a folder without DVD-Video gives no source (the import then fails).
+        [Fact]
+        public void DvdImportOpensAVideoTsFolderIntoItsTitlesAndAnyOtherFolderIntoNothing()
+        {
+            using (PttDvdMediaSource source = PttDvdMediaSourceFactory.Create(MakeDvdFolder(), PttDvdMediaSourceType.DvdToDvd))
+            {
+                Assert.IsType<PttDvdShrinkingMediaSource>(source);
+                Assert.Equal("MYMOVIE", source.Name);
+                Assert.Equal(2, source.MediaTitles(false).Count());
+                IItem main = source.MainTitle;
+                Assert.Same(main, ((IItem)source.MainMovies).FirstChild);
+                Assert.Single(main.ImmediateChildren().OfType<IVideoStream>());
+                Assert.Equal("English AC3 5.1", main.ImmediateChildren().OfType<IAudioStream>().Single().Name);
+            }
+            string photos = Directory.CreateDirectory(Path.Combine(_dir, "Photos")).FullName;
+            Assert.Null(PttDvdMediaSourceFactory.Create(photos, PttDvdMediaSourceType.DvdToDvd));
+        }
+
+        // The chapters the DVD analysis finds (here one per VOB part) are put on the source's titles, where the
+        // program reads them back through PttItem.GetChapters (JobListVMBase.WarnAboutIncompatibleSettings).
+        [Fact]
+        public void DvdAnalysisChaptersReachTheTitles()
+        {
+            using (PttDvdMediaSource source = PttDvdMediaSourceFactory.Create(MakeDvdFolder(), PttDvdMediaSourceType.DvdToDvd))
+            {
+                var analysis = new DvdAnalysis(source);
+
+                Assert.True(analysis.Run(new ProgressTask()));
+                analysis.ApplyChapters(source);
+
+                Assert.Equal(2, ((PttItem)source.MainTitle).GetChapters().Count());
+            }
+        }
+
+        /// <summary>
+        /// MYMOVIE\VIDEO_TS: title set 1 (two VOB parts, 1 MB) and title set 2 (0.1 MB), each with an IFO giving
+        /// PAL 16:9 MPEG-2 video and one English AC-3 5.1 track (5.1: a mono or stereo track is named through
+        /// StringLoader, which needs Application, not under Mono).
+        /// </summary>
+        private string MakeDvdFolder()
+        {
+            string videoTs = Path.Combine(_dir, "MYMOVIE", "VIDEO_TS");
+            Directory.CreateDirectory(videoTs);
+            File.WriteAllBytes(Path.Combine(videoTs, "VIDEO_TS.IFO"), new byte[2048]);
+            WriteTitleSetIfo(Path.Combine(videoTs, "VTS_01_0.IFO"));
+            File.WriteAllBytes(Path.Combine(videoTs, "VTS_01_0.VOB"), new byte[1000]);
+            File.WriteAllBytes(Path.Combine(videoTs, "VTS_01_1.VOB"), new byte[600000]);
+            File.WriteAllBytes(Path.Combine(videoTs, "VTS_01_2.VOB"), new byte[400000]);
+            WriteTitleSetIfo(Path.Combine(videoTs, "VTS_02_0.IFO"));
+            File.WriteAllBytes(Path.Combine(videoTs, "VTS_02_1.VOB"), new byte[100000]);
+            return videoTs;
+        }
+
+        private static void WriteTitleSetIfo(string path)
+        {
+            var ifo = new byte[0x400];
+            System.Text.Encoding.ASCII.GetBytes("DVDVIDEO-VTS").CopyTo(ifo, 0);
+            ifo[0x200] = 0x5C;                       // video: MPEG-2, PAL, 16:9
+            ifo[0x203] = 1;                          // one audio stream:
+            ifo[0x204] = 0x04;                       //   AC-3, language given
+            ifo[0x205] = 5;                          //   6 channels
+            ifo[0x206] = (byte)'e';
+            ifo[0x207] = (byte)'n';
+            File.WriteAllBytes(path, ifo);
+        }
+
+        private sealed class ProgressTask : RecodeTask
+        {
+            public ProgressTask()
+                : base(1)
+            {
+            }
+        }
+    }
+}
