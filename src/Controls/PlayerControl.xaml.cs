@@ -64,6 +64,7 @@ namespace Ellemex.Recode.Controls
                 PlaybackModel.Controller.MediaPlayer.ClearSurface();
                 if (PlaybackModel.MediaSource != null)
                     IsAudioOnly = PlaybackModel.MediaSource.SourceType == MediaSourceType.NEROFILE;
+                StartPlayback();
             }
             else
                 Logger.Debug("Video rendering is broken. Is the DataContext set to an IPlaybackViewModel ?");

@@ -20,7 +20,7 @@ namespace Ellemex.Recode.Dialogs
 		public CopyCustomProfileDlg()
 		{
 			InitializeComponent();
-			DataContext = this;
+			Loaded += (s, e) => DataContext = this;
 		}
 
 		private void okButton_Click(object sender, RoutedEventArgs e)

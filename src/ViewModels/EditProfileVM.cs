@@ -673,7 +673,7 @@ namespace Ellemex.Recode.ViewModels
 		{
 			get
 			{
-				foreach (var temp in _aspectRatiosExt)
+				foreach (var temp in AspectRatios)
 				{
 					if (temp != null && temp.ID == CurrentProfile.AspectRatioID.ID)
 					{

@@ -652,7 +652,7 @@ namespace Ellemex.Recode.ViewModels
             set
             {
                 _selectedCustomProfile = value;
-                ReportPropertyChanged( "CurrentPage" );
+                ReportPropertyChanged( "SelectedCustomProfile" );
                 if(_customProfileCopyToDeviceCommand!=null)
                     _customProfileCopyToDeviceCommand.RaiseCanExecuteChanged();
                 if(_customProfileExportCommand!=null)
