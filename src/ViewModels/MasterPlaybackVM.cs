@@ -611,6 +611,9 @@ namespace Ellemex.Recode.ViewModels
             {
                 _videoEditCache = new VideoEditCache(MediaSource);
             }
+            ReportPropertyChanged("IsEditAvailable");
+            ReportPropertyChanged("IsCroppingAvailable");
+            ReportPropertyChanged("IsRotateAvailable");
         }
 
         private void SetCurrentViewModel(JobVMBase newValue)
