@@ -21,11 +21,20 @@ namespace Ellemex.Recode
         private const int WM_COPYDATA = 0x004A;
         private Mutex _singleInstanceMutex;
 
-        public static new App Current => (App)Application.Current;
+        public static new App Current
+        {
+            get { return (App)Application.Current; }
+        }
 
-        public static EllemexApplicationId EllemexAppId => EllemexApplicationId.EllemexAppIDRecode;
+        public static EllemexApplicationId EllemexAppId
+        {
+            get { return EllemexApplicationId.EllemexAppIDRecode; }
+        }
 
-        public static bool IsOSVistaOrHigher => Locator.Instance.IsOSVistaOrHigher;
+        public static bool IsOSVistaOrHigher
+        {
+            get { return Locator.Instance.IsOSVistaOrHigher; }
+        }
 
         public IApplicationLicense License { get; private set; }
 
@@ -35,9 +44,15 @@ namespace Ellemex.Recode
 
         public bool JobLoggingIsEnabled { get; set; }
 
-        public string Name => License?.GetProductName() ?? "Recode";
+        public string Name
+        {
+            get { return License?.GetProductName() ?? "Recode"; }
+        }
 
-        public IntPtr MainWindowHandle => MainWindow == null ? IntPtr.Zero : new WindowInteropHelper(MainWindow).Handle;
+        public IntPtr MainWindowHandle
+        {
+            get { return MainWindow == null ? IntPtr.Zero : new WindowInteropHelper(MainWindow).Handle; }
+        }
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -47,7 +62,7 @@ namespace Ellemex.Recode
             _singleInstanceMutex = new Mutex(true, SingleInstanceMutexName, out bool createdNew);
             if (!createdNew)
             {
-                HandOnToRunningInstance(string.Join("|", CommandLineArgs));
+                HandOnToRunningInstance();
                 Shutdown();
                 return;
             }
@@ -78,7 +93,9 @@ namespace Ellemex.Recode
         {
             var handle = Current?.MainWindowHandle ?? IntPtr.Zero;
             if (handle == IntPtr.Zero)
+            {
                 return;
+            }
 
             var info = new FLASHWINFO
             {
@@ -93,22 +110,26 @@ namespace Ellemex.Recode
 
         /// <summary>
         /// Sends the command line of a second start to the main window of the running instance.
-        /// A single launch info file goes as its path, anything else as "/nerolaunchimportfile a|b|c".
+        /// A single launch info file goes as its path, anything else as "/nerolaunchimportfile" followed by the paths joined by '|'.
         /// </summary>
-        private void HandOnToRunningInstance(string files)
+        private void HandOnToRunningInstance()
         {
             if (CommandLineArgs.Length == 0)
+            {
                 return;
+            }
 
             string text = CommandLineArgs.Length == 1 && CommandLineArgs[0].EndsWith(".launchinfo.xml", StringComparison.OrdinalIgnoreCase)
                 ? CommandLineArgs[0]
-                : "/nerolaunchimportfile" + files;
+                : "/nerolaunchimportfile" + string.Join("|", CommandLineArgs);
 
             var current = Process.GetCurrentProcess();
             foreach (var process in Process.GetProcessesByName(current.ProcessName))
             {
                 if (process.Id == current.Id || process.MainWindowHandle == IntPtr.Zero)
+                {
                     continue;
+                }
 
                 IntPtr data = Marshal.StringToHGlobalAuto(text);
                 try

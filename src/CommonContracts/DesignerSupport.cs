@@ -7,15 +7,8 @@ namespace Ellemex.Recode.CommonContracts
 {
     public static class DesignerSupport
     {
-        private static bool _initialized;
-
         public static void Initialize()
         {
-            if (_initialized)
-                return;
-
-            _initialized = true;
-
             if (DesignerProperties.GetIsInDesignMode(new DependencyObject()) && Application.Current == null)
             {
                 new Application();

@@ -1,13 +1,13 @@
 /*
  * Shows a number of audio channels (an int or an AudioChannel value) as "Mono", "Stereo", "5.1",
- * "7.1" or "<n> channels", with the same strings as the audio stream names; a value of 0 or below
+ * "7.1" or "<n> channels", through the audio streams' own PttItem.GetChannelsDisplayString; a value of 0 or below
  * shows the enum's description, or nothing for a plain number.
  */
 using System;
 using System.Globalization;
 using System.Windows.Data;
 using Ellemex.Recode.Helper;
-using Ellemex.Recode.Resources;
+using Ellemex.Recode.Encoding;
 
 namespace Ellemex.Recode.Converters
 {
@@ -21,20 +21,9 @@ namespace Ellemex.Recode.Converters
             }
 
             int channels = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
-            switch (channels)
-            {
-                case 1:
-                    return StringLoader.Load("idsMono");
-                case 2:
-                    return StringLoader.Load("idsStereoShort");
-                case 6:
-                    return "5.1";
-                case 8:
-                    return "7.1";
-            }
             if (channels > 0)
             {
-                return string.Format(CultureInfo.CurrentCulture, "{0}{1}", channels, StringLoader.Load("idsChannelSuffix"));
+                return PttItem.GetChannelsDisplayString(channels);
             }
             return value is Enum ? ((Enum)value).GetLocalizedDescription() : string.Empty;
         }

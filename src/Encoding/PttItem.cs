@@ -596,7 +596,7 @@ namespace Ellemex.Recode.Encoding
 		/// </summary>
 		/// <param name="channels">The channels.</param>
 		/// <returns></returns>
-		protected static string GetChannelsDisplayString(int channels)
+		protected internal static string GetChannelsDisplayString(int channels)
 		{
 			switch(channels)
 			{

@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Xml.Linq;
 using Ellemex.Recode.CommonContracts;
+using Ellemex.Recode.Utilities;
 
 namespace Ellemex.Recode.JobManager
 {
@@ -149,11 +150,11 @@ namespace Ellemex.Recode.JobManager
         {
             var saved = new JobMediaSourceItem
             {
-                UniqueId = ProfileXml.GetString(node, "UniqueId", string.Empty),
-                _enabled = ProfileXml.GetBool(node, "Enabled", true),
-                _name = ProfileXml.GetString(node, "Name", null),
+                UniqueId = node.GetAttribute("UniqueId", string.Empty),
+                _enabled = node.GetBoolAttribute("Enabled", true),
+                _name = node.GetAttribute("Name", null),
             };
-            string[] crop = ProfileXml.GetString(node, "Crop", string.Empty).Split(',');
+            string[] crop = node.GetAttribute("Crop", string.Empty).Split(',');
             int left, top, right, bottom;
             if (crop.Length == 4
                 && int.TryParse(crop[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out left)
@@ -163,15 +164,15 @@ namespace Ellemex.Recode.JobManager
             {
                 saved._hasMediaSettings = true;
                 saved._crop = new[] { left, top, right, bottom };
-                saved._trimStart = TimeSpan.FromTicks(ProfileXml.GetLong(node, "TrimStart", 0));
-                saved._trimEnd = TimeSpan.FromTicks(ProfileXml.GetLong(node, "TrimEnd", -1));
-                Enum.TryParse(ProfileXml.GetString(node, "CropMode", null), out saved._cropMode);
-                Enum.TryParse(ProfileXml.GetString(node, "CropAspect", null), out saved._cropAspect);
-                saved._rotate = ProfileXml.GetInt(node, "Rotate", 0);
+                saved._trimStart = TimeSpan.FromTicks(node.GetLongAttribute("TrimStart", 0));
+                saved._trimEnd = TimeSpan.FromTicks(node.GetLongAttribute("TrimEnd", -1));
+                saved._cropMode = node.GetEnumAttribute("CropMode", default(CropMode));
+                saved._cropAspect = node.GetEnumAttribute("CropAspect", default(CropAspectRatio));
+                saved._rotate = node.GetIntAttribute("Rotate", 0);
             }
             if (node.Attribute("Quality") != null)
             {
-                saved._quality = ProfileXml.GetDouble(node, "Quality", 0);
+                saved._quality = node.GetDoubleAttribute("Quality", 0);
             }
             if (node.Element("Audio") != null)
             {

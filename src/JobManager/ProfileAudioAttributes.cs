@@ -1,10 +1,10 @@
 // Audio settings of a profile, and of each audio stream that is encoded with its own settings.
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Ellemex.Recode.Utilities;
 
 namespace Ellemex.Recode.JobManager
 {
@@ -59,10 +59,7 @@ namespace Ellemex.Recode.JobManager
             {
                 return;
             }
-            foreach (var pair in Attributes().Zip(source.Attributes(), (mine, theirs) => new { mine, theirs }))
-            {
-                pair.mine.Value.CopyValue(pair.theirs.Value);
-            }
+            ProfileXml.CopyValues(Attributes(), source.Attributes());
             AmpFactor = source.AmpFactor;
             AudioQuality = source.AudioQuality;
             CompressionLevel = source.CompressionLevel;
@@ -107,9 +104,9 @@ namespace Ellemex.Recode.JobManager
                 return;
             }
             ProfileXml.ReadAttributes(node, Attributes());
-            AmpFactor = ProfileXml.GetInt(node, "AmpFactor", AmpFactor);
-            AudioQuality = ProfileXml.GetInt(node, "AudioQuality", AudioQuality);
-            CompressionLevel = ProfileXml.GetInt(node, "CompressionLevel", CompressionLevel);
+            AmpFactor = node.GetIntAttribute("AmpFactor", AmpFactor);
+            AudioQuality = node.GetIntAttribute("AudioQuality", AudioQuality);
+            CompressionLevel = node.GetIntAttribute("CompressionLevel", CompressionLevel);
         }
 
         private static KeyValuePair<string, IProfileAttribute> Pair(string name, IProfileAttribute attribute)
@@ -119,7 +116,7 @@ namespace Ellemex.Recode.JobManager
     }
 
     /// <summary>
-    /// Reading helpers shared by the profile classes.
+    /// Reading and copying helpers shared by the profile classes.
     /// </summary>
     internal static class ProfileXml
     {
@@ -144,34 +141,12 @@ namespace Ellemex.Recode.JobManager
             }
         }
 
-        public static string GetString(XElement node, string name, string defaultValue)
+        public static void CopyValues(IEnumerable<KeyValuePair<string, IProfileAttribute>> target, IEnumerable<KeyValuePair<string, IProfileAttribute>> source)
         {
-            var attribute = node.Attribute(name);
-            return attribute != null ? attribute.Value : defaultValue;
-        }
-
-        public static int GetInt(XElement node, string name, int defaultValue)
-        {
-            int value;
-            return int.TryParse(GetString(node, name, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-        }
-
-        public static long GetLong(XElement node, string name, long defaultValue)
-        {
-            long value;
-            return long.TryParse(GetString(node, name, null), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-        }
-
-        public static double GetDouble(XElement node, string name, double defaultValue)
-        {
-            double value;
-            return double.TryParse(GetString(node, name, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
-        }
-
-        public static bool GetBool(XElement node, string name, bool defaultValue)
-        {
-            bool value;
-            return bool.TryParse(GetString(node, name, null), out value) ? value : defaultValue;
+            foreach (var pair in target.Zip(source, (mine, theirs) => new { mine, theirs }))
+            {
+                pair.mine.Value.CopyValue(pair.theirs.Value);
+            }
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.CommonContracts.Encoding;
+using Ellemex.Recode.Utilities;
 using Resolution = Ellemex.Recode.CommonContracts.Encoding.Resolution;
 
 namespace Ellemex.Recode.JobManager
@@ -247,14 +248,14 @@ namespace Ellemex.Recode.JobManager
             SupportedMediaTypes = new List<MediaSourceType>(source.SupportedMediaTypes);
             SupportedOptions = new List<SupportedProfileOptions>(source.SupportedOptions);
 
-            CopyValues(EncodingAttributes(), source.EncodingAttributes());
+            ProfileXml.CopyValues(EncodingAttributes(), source.EncodingAttributes());
             ResolutionX = source.ResolutionX;
             ResolutionY = source.ResolutionY;
             Audio.CopyFrom(source.Audio);
 
             if (copyJobSettings)
             {
-                CopyValues(JobAttributes(), source.JobAttributes());
+                ProfileXml.CopyValues(JobAttributes(), source.JobAttributes());
                 HardwareAcceleration = source.HardwareAcceleration;
                 VideoQuality = source.VideoQuality;
                 VBRVideoQuality = source.VBRVideoQuality;
@@ -333,21 +334,21 @@ namespace Ellemex.Recode.JobManager
         /// </summary>
         internal void Load(XElement node)
         {
-            GUID = ProfileXml.GetString(node, "GUID", GUID);
-            ParentGUID = ProfileXml.GetString(node, "ParentGUID", ParentGUID);
-            DeviceGUID = ProfileXml.GetString(node, "DeviceGUID", DeviceGUID);
-            MasterGUID = ProfileXml.GetString(node, "Master", MasterGUID);
-            ProfileName = ProfileXml.GetString(node, "Name", ProfileName);
-            MenuItemPath = ProfileXml.GetString(node, "MenuItemPath", MenuItemPath);
-            IsNew = ProfileXml.GetBool(node, "IsNew", IsNew);
-            IsUserDefined = ProfileXml.GetBool(node, "IsUserDefined", IsUserDefined);
-            SubProfile = ParseEnum(ProfileXml.GetString(node, "SubProfile", null), SubProfile);
-            HardwareAcceleration = ParseEnum(ProfileXml.GetString(node, "HardwareAcceleration", null), HardwareAcceleration);
-            ResolutionX = ProfileXml.GetInt(node, "ResolutionX", ResolutionX);
-            ResolutionY = ProfileXml.GetInt(node, "ResolutionY", ResolutionY);
-            VideoQuality = ProfileXml.GetDouble(node, "VideoQuality", VideoQuality);
-            VBRVideoQuality = ProfileXml.GetDouble(node, "VBRVideoQuality", VBRVideoQuality);
-            HasCustomVideoQuality = ProfileXml.GetBool(node, "HasCustomVideoQuality", HasCustomVideoQuality);
+            GUID = node.GetAttribute("GUID", GUID);
+            ParentGUID = node.GetAttribute("ParentGUID", ParentGUID);
+            DeviceGUID = node.GetAttribute("DeviceGUID", DeviceGUID);
+            MasterGUID = node.GetAttribute("Master", MasterGUID);
+            ProfileName = node.GetAttribute("Name", ProfileName);
+            MenuItemPath = node.GetAttribute("MenuItemPath", MenuItemPath);
+            IsNew = node.GetBoolAttribute("IsNew", IsNew);
+            IsUserDefined = node.GetBoolAttribute("IsUserDefined", IsUserDefined);
+            SubProfile = node.GetEnumAttribute("SubProfile", SubProfile);
+            HardwareAcceleration = node.GetEnumAttribute("HardwareAcceleration", HardwareAcceleration);
+            ResolutionX = node.GetIntAttribute("ResolutionX", ResolutionX);
+            ResolutionY = node.GetIntAttribute("ResolutionY", ResolutionY);
+            VideoQuality = node.GetDoubleAttribute("VideoQuality", VideoQuality);
+            VBRVideoQuality = node.GetDoubleAttribute("VBRVideoQuality", VBRVideoQuality);
+            HasCustomVideoQuality = node.GetBoolAttribute("HasCustomVideoQuality", HasCustomVideoQuality);
             if (node.Attribute("SupportedMediaTypes") != null)
             {
                 SupportedMediaTypes = ParseList<MediaSourceType>((string)node.Attribute("SupportedMediaTypes"));
@@ -365,7 +366,7 @@ namespace Ellemex.Recode.JobManager
                 VideoEncoding codec;
                 if (Enum.TryParse((string)limitation.Attribute("Codec"), true, out codec))
                 {
-                    _bitrateLimitations[codec] = Tuple.Create(ProfileXml.GetInt(limitation, "Min", 0), ProfileXml.GetInt(limitation, "Max", int.MaxValue));
+                    _bitrateLimitations[codec] = Tuple.Create(limitation.GetIntAttribute("Min", 0), limitation.GetIntAttribute("Max", int.MaxValue));
                 }
             }
         }
@@ -408,23 +409,9 @@ namespace Ellemex.Recode.JobManager
             yield return Pair("TargetTypeID", TargetTypeID);
         }
 
-        private static void CopyValues(IEnumerable<KeyValuePair<string, IProfileAttribute>> target, IEnumerable<KeyValuePair<string, IProfileAttribute>> source)
-        {
-            foreach (var pair in target.Zip(source, (mine, theirs) => new { mine, theirs }))
-            {
-                pair.mine.Value.CopyValue(pair.theirs.Value);
-            }
-        }
-
         private static KeyValuePair<string, IProfileAttribute> Pair(string name, IProfileAttribute attribute)
         {
             return new KeyValuePair<string, IProfileAttribute>(name, attribute);
-        }
-
-        private static T ParseEnum<T>(string text, T defaultValue) where T : struct
-        {
-            T value;
-            return Enum.TryParse(text, true, out value) ? value : defaultValue;
         }
 
         private static List<T> ParseList<T>(string text) where T : struct

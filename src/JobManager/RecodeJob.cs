@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Ellemex.Recode.CommonContracts;
+using Ellemex.Recode.Utilities;
 
 namespace Ellemex.Recode.JobManager
 {
@@ -152,32 +153,24 @@ namespace Ellemex.Recode.JobManager
         {
             var job = new RecodeJob
             {
-                GUID = ProfileXml.GetString(node, "GUID", string.Empty),
-                Title = ProfileXml.GetString(node, "Title", string.Empty),
-                DiscName = ProfileXml.GetString(node, "DiscName", string.Empty),
-                TargetPath = ProfileXml.GetString(node, "TargetPath", string.Empty),
-                MediaSourcePath = ProfileXml.GetString(node, "MediaSourcePath", string.Empty),
-                JobType = ProfileXml.GetInt(node, "JobType", 0),
-                Copies = ProfileXml.GetInt(node, "Copies", 1),
-                DeleteSource = ProfileXml.GetBool(node, "DeleteSource", false),
-                RecoderID = ProfileXml.GetString(node, "RecoderID", string.Empty),
-                RecorderSpeed = ProfileXml.GetInt(node, "RecorderSpeed", 0),
-                UniqueMediaID = ProfileXml.GetString(node, "UniqueMediaID", string.Empty),
-                CleanUpTargetPath = ProfileXml.GetString(node, "CleanUpTargetPath", string.Empty),
+                GUID = node.GetAttribute("GUID", string.Empty),
+                Title = node.GetAttribute("Title", string.Empty),
+                DiscName = node.GetAttribute("DiscName", string.Empty),
+                TargetPath = node.GetAttribute("TargetPath", string.Empty),
+                MediaSourcePath = node.GetAttribute("MediaSourcePath", string.Empty),
+                MediaType = node.GetEnumAttribute("MediaType", default(MediaSourceType)),
+                JobType = node.GetIntAttribute("JobType", 0),
+                Copies = node.GetIntAttribute("Copies", 1),
+                DeleteSource = node.GetBoolAttribute("DeleteSource", false),
+                RecoderID = node.GetAttribute("RecoderID", string.Empty),
+                RecorderSpeed = node.GetIntAttribute("RecorderSpeed", 0),
+                UniqueMediaID = node.GetAttribute("UniqueMediaID", string.Empty),
+                CleanUpTargetPath = node.GetAttribute("CleanUpTargetPath", string.Empty),
+                JobState = node.GetEnumAttribute("JobState", default(RecodeJobState)),
             };
-            MediaSourceType mediaType;
-            if (System.Enum.TryParse(ProfileXml.GetString(node, "MediaType", null), out mediaType))
-            {
-                job.MediaType = mediaType;
-            }
-            RecodeJobState state;
-            if (System.Enum.TryParse(ProfileXml.GetString(node, "JobState", null), out state))
-            {
-                job.JobState = state;
-            }
 
-            string deviceGuid = ProfileXml.GetString(node, "DeviceGUID", string.Empty);
-            string deviceName = ProfileXml.GetString(node, "DeviceName", string.Empty);
+            string deviceGuid = node.GetAttribute("DeviceGUID", string.Empty);
+            string deviceName = node.GetAttribute("DeviceName", string.Empty);
             if (deviceGuid.Length > 0 || deviceName.Length > 0)
             {
                 job.Device = devices.FirstOrDefault(d => d.GUID == deviceGuid)

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
 using Ellemex.Recode.Helper.JobProcessing;
 using Ellemex.Recode.Utilities;
@@ -218,13 +217,13 @@ namespace Ellemex.Recode.JobManager
                 return containers;
             }
 
-            ShutDown = ProfileXml.GetInt(document, "ShutDown", ShutDown);
+            ShutDown = document.GetIntAttribute("ShutDown", ShutDown);
             foreach (var node in document.Elements("JobContainer"))
             {
                 var embeddedJobs = node.Elements("EmbeddedJobs").Elements("Job").Select(e => RecodeJob.Load(e, AllDevices)).ToList();
                 var jobNode = node.Element("Job");
                 RecodeSingleJobContainer container;
-                if (ProfileXml.GetBool(node, "Group", false))
+                if (node.GetBoolAttribute("Group", false))
                 {
                     container = new RecodeJobGroupContainer(embeddedJobs);
                 }
@@ -236,7 +235,7 @@ namespace Ellemex.Recode.JobManager
                 {
                     continue;
                 }
-                container.GlobalVideoQuality = ProfileXml.GetDouble(node, "GlobalVideoQuality", 0);
+                container.GlobalVideoQuality = node.GetDoubleAttribute("GlobalVideoQuality", 0);
                 containers.Add(container);
             }
             return containers;
@@ -299,7 +298,7 @@ namespace Ellemex.Recode.JobManager
                 var device = AllDevices.FirstOrDefault(d => SameGuid(d.GUID, (string)node.Attribute("GUID")));
                 if (device != null)
                 {
-                    device.UserSelectedProfileGUID = ProfileXml.GetString(node, "UserSelectedProfileGUID", string.Empty);
+                    device.UserSelectedProfileGUID = node.GetAttribute("UserSelectedProfileGUID", string.Empty);
                 }
             }
         }
@@ -308,14 +307,14 @@ namespace Ellemex.Recode.JobManager
         {
             var device = new RecodeDevice
             {
-                GUID = ProfileXml.GetString(node, "GUID", string.Empty),
-                Name = ProfileXml.GetString(node, "Name", string.Empty),
-                DefaultProfileGUID = ProfileXml.GetString(node, "DefaultProfile", string.Empty),
+                GUID = node.GetAttribute("GUID", string.Empty),
+                Name = node.GetAttribute("Name", string.Empty),
+                DefaultProfileGUID = node.GetAttribute("DefaultProfile", string.Empty),
             };
             foreach (var profileNode in node.Elements("BaseProfile"))
             {
                 var profile = new RecodeBaseProfile();
-                profile.CopyFrom(FindMaster(ProfileXml.GetString(profileNode, "Master", string.Empty)));
+                profile.CopyFrom(FindMaster(profileNode.GetAttribute("Master", string.Empty)));
                 profile.Load(profileNode);
                 profile.DeviceGUID = device.GUID;
                 device.BaseProfiles.Add(profile);
@@ -349,7 +348,7 @@ namespace Ellemex.Recode.JobManager
                         master.MasterGUID = master.GUID;
                         _masterProfiles.Add(master);
                     }
-                    _masterCustomProfile = FindMaster(ProfileXml.GetString(_catalogue, "MasterCustomProfile", string.Empty));
+                    _masterCustomProfile = FindMaster(_catalogue.GetAttribute("MasterCustomProfile", string.Empty));
                 }
                 return _catalogue;
             }
@@ -376,23 +375,7 @@ namespace Ellemex.Recode.JobManager
 
         private static XElement Read(string fileName)
         {
-            string path = GetFilePath(fileName);
-            if (!File.Exists(path))
-            {
-                return null;
-            }
-            try
-            {
-                return XElement.Load(path);
-            }
-            catch (XmlException)
-            {
-                return null;
-            }
-            catch (IOException)
-            {
-                return null;
-            }
+            return new XmlDoc(GetFilePath(fileName)).Xml;
         }
 
         private static void Save(XElement document, string fileName)

@@ -93,11 +93,7 @@ namespace Ellemex.Recode.Utilities
 
         public enum CombineRgnStyles
         {
-            RGN_AND = 1,
-            RGN_OR = 2,
-            RGN_XOR = 3,
-            RGN_DIFF = 4,
-            RGN_COPY = 5
+            RGN_OR = 2
         }
 
         [Flags]

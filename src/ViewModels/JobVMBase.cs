@@ -250,12 +250,12 @@ namespace Ellemex.Recode.ViewModels
 
         public ICommand PlayCommand
         {
-            get { return _playCommand ?? (_playCommand = new RelayCommand(p => OpenProducedFile(false), p => ProducedFile != null)); }
+            get { return _playCommand ?? (_playCommand = new RelayCommand(p => OpenProducedFile(ProducedFile, false), p => ProducedFile != null)); }
         }
 
         public ICommand BrowseCommand
         {
-            get { return _browseCommand ?? (_browseCommand = new RelayCommand(p => OpenProducedFile(true), p => ProducedFile != null)); }
+            get { return _browseCommand ?? (_browseCommand = new RelayCommand(p => OpenProducedFile(ProducedFile, true), p => ProducedFile != null)); }
         }
 
         public ICommand EditCommand
@@ -275,7 +275,10 @@ namespace Ellemex.Recode.ViewModels
             JobStack.StopContainer(this, askConfirmation && !Locator.Instance.MasterVM.IsAppClosing);
         }
 
-        private string ProducedFile
+        /// <summary>
+        /// The first existing file the completed job produced (null when none).
+        /// </summary>
+        internal string ProducedFile
         {
             get
             {
@@ -284,9 +287,8 @@ namespace Ellemex.Recode.ViewModels
             }
         }
 
-        private void OpenProducedFile(bool showInFolder)
+        internal static void OpenProducedFile(string file, bool showInFolder)
         {
-            string file = ProducedFile;
             if (file == null)
             {
                 return;

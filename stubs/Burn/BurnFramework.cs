@@ -19,12 +19,9 @@ namespace Ellemex.Framework.Burn
     {
         public BurnEngine(IBurnModel model)
         {
-            Model = model;
             Devices = new OpticalDeviceCollection { new OpticalDevice(DiscFolder.Configured) };
             Devices.CurrentItem = Devices[0];
         }
-
-        public IBurnModel Model { get; private set; }
 
         public OpticalDeviceCollection Devices { get; private set; }
 
@@ -232,11 +229,8 @@ namespace Ellemex.Framework.Burn.ViewModel
 
         public BurnContext(IBurnModel model)
         {
-            Model = model;
             Actions = new BurnActions(this);
         }
-
-        public IBurnModel Model { get; private set; }
 
         public OpticalDevice TargetDevice
         {

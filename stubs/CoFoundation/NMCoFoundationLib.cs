@@ -107,7 +107,7 @@ namespace NMCoFoundationLib
     {
         static NMCFMediaObjectMetaData() { Register(); }
 
-        public List<NMCFPropertyContainer> Streams { get; } = new List<NMCFPropertyContainer>();
+        internal List<NMCFPropertyContainer> Streams { get; } = new List<NMCFPropertyContainer>();
 
         public int GetStreamCount() { return Streams.Count; }
 
@@ -125,7 +125,7 @@ namespace NMCoFoundationLib
     {
         static NMCFStringListClass() { Register(); }
 
-        public List<string> Items { get; } = new List<string>();
+        internal List<string> Items { get; } = new List<string>();
 
         public void Add(string value) { Items.Add(value); }
     }

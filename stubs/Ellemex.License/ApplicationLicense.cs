@@ -17,7 +17,6 @@ namespace Ellemex.License
     /// <summary>State of one limitation; the name part after '_' is what logs show.</summary>
     public enum LicenseLimitationState
     {
-        LimitationState_Disabled = -1000,
         LimitationState_NotLicensed = 0
     }
 

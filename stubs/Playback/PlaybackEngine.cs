@@ -49,15 +49,11 @@ namespace NMPlaybackComponentLib
 
         internal int SubtitleIndex { get; set; } = -1;
 
-        internal bool SubtitlesShown { get; set; }
-
         internal int BdTitle { get; set; }
 
         internal int BdAngle { get; set; }
 
         internal int BdAudioStream { get; set; }
-
-        internal INMCFEventQueue EventQueue { get; set; }
 
         internal ContentKind Kind
         {
@@ -195,7 +191,6 @@ namespace NMPlaybackComponentLib
                 var subtitle = streams.FirstOrDefault(i => i.Type.EndsWith("StreamSubtitle", StringComparison.Ordinal));
                 AudioIndex = audio == null ? 0 : audio.Index;
                 SubtitleIndex = subtitle == null ? -1 : subtitle.Index;
-                SubtitlesShown = subtitle != null;
             }
         }
 
@@ -303,7 +298,7 @@ namespace NMPlaybackComponentLib
 
         void INMPCSetupEventQueue.SetupEventQueue(INMCFEventQueue queue, object eventFilter)
         {
-            core.EventQueue = queue;
+            // This engine posts no events.
         }
 
         int INMPCBDItemSelector.SelectTitle
@@ -782,10 +777,7 @@ namespace NMPlaybackComponentLib
 
         public void SetElementState(int index, bool enabled)
         {
-            if (!isAudio && (index == -1 || index == core.SubtitleIndex))
-            {
-                core.SubtitlesShown = enabled;
-            }
+            // Subtitles are not drawn here, so there is nothing to show or hide.
         }
     }
 

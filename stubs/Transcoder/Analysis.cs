@@ -40,6 +40,16 @@ namespace NMTTranscoderLib
             return new Node(title.Core, title, kind, metaType) { Duration = title.Duration, Size = size };
         }
 
+        /// <summary>A DVD or Blu-ray item (prefix "DvdItem" or "BdItem") with its type, id and name.</summary>
+        private static Node ItemNode(string prefix, Node parent, string kind, string type, string name)
+        {
+            var n = new Node(parent.Core, parent, kind, prefix + ".MetaData.Type." + type);
+            n.Meta[prefix + ".MetaData.Type"] = prefix + ".MetaData.Type." + type;
+            n.Meta[prefix + ".MetaData.Id"] = n.Id;
+            n.Meta[prefix + ".MetaData.Name"] = name;
+            return n;
+        }
+
         internal static void AddFile(TranscoderCore core, string path)
         {
             string ext = Path.GetExtension(path ?? string.Empty).ToLowerInvariant();
@@ -56,15 +66,6 @@ namespace NMTTranscoderLib
         }
 
         #region DVD
-
-        private static Node DvdNode(Node parent, string kind, string type, string name)
-        {
-            var n = new Node(parent.Core, parent, kind, "DvdItem.MetaData.Type." + type);
-            n.Meta["DvdItem.MetaData.Type"] = "DvdItem.MetaData.Type." + type;
-            n.Meta["DvdItem.MetaData.Id"] = n.Id;
-            n.Meta["DvdItem.MetaData.Name"] = name;
-            return n;
-        }
 
         private static string LanguageName(string code)
         {
@@ -93,11 +94,11 @@ namespace NMTTranscoderLib
             if (sets.Count == 0)
                 return;
 
-            var movie = DvdNode(root, "Category", "CategoryMovie", "Main movie");
-            var extras = sets.Count > 1 ? DvdNode(root, "Category", "CategoryExtra", "Extras") : null;
+            var movie = ItemNode("DvdItem", root, "Category", "CategoryMovie", "Main movie");
+            var extras = sets.Count > 1 ? ItemNode("DvdItem", root, "Category", "CategoryExtra", "Extras") : null;
             foreach (var set in sets)
             {
-                var title = DvdNode(set == sets[0] ? movie : extras, "Title", "Title", "Title " + int.Parse(set.Number, CultureInfo.InvariantCulture));
+                var title = ItemNode("DvdItem", set == sets[0] ? movie : extras, "Title", "Title", "Title " + int.Parse(set.Number, CultureInfo.InvariantCulture));
                 title.Files.AddRange(set.Files);
                 title.Size = set.Size;
                 title.Duration = Milliseconds(set.Size, DvdBitrate);
@@ -140,7 +141,7 @@ namespace NMTTranscoderLib
                 string codec = coding == 0 ? "AC3" : coding == 4 ? "LPCM" : coding == 6 ? "DTS" : "MPEG2";
                 int bitrate = coding == 4 ? 48000 * 16 * channels : coding == 6 ? 768000 : channels > 2 ? 448000 : 192000;
                 int ext = valid ? ifo[o + 5] : 1;
-                var a = DvdNode(title, "Audio", "StreamAudio", LanguageName(code));
+                var a = ItemNode("DvdItem", title, "Audio", "StreamAudio", LanguageName(code));
                 a.Size = (long)(bitrate / 8 * seconds);
                 a.Meta["DvdItem.MetaData.Audio.Codec"] = "DvdItem.MetaData.Audio.Codec." + codec;
                 a.Meta["DvdItem.MetaData.Audio.Channels"] = channels;
@@ -153,7 +154,7 @@ namespace NMTTranscoderLib
                 audios.Add(a);
             }
 
-            var video = DvdNode(title, "Video", "StreamVideo", "Video");
+            var video = ItemNode("DvdItem", title, "Video", "StreamVideo", "Video");
             title.Children.Remove(video);
             title.Children.Insert(0, video);
             video.Size = Math.Max(0, title.Size - audios.Sum(a => a.Size));
@@ -173,7 +174,7 @@ namespace NMTTranscoderLib
             {
                 int o = 0x256 + 6 * i;
                 string code = ifo[o + 2] != 0 ? Encoding.ASCII.GetString(ifo, o + 2, 2).ToLowerInvariant() : string.Empty;
-                var s = DvdNode(title, "Subtitle", "StreamSubtitle", LanguageName(code));
+                var s = ItemNode("DvdItem", title, "Subtitle", "StreamSubtitle", LanguageName(code));
                 s.Meta["DvdItem.MetaData.Subtitle.Language"] = LanguageName(code);
                 s.Meta["DvdItem.MetaData.Subtitle.ISO639Alpha2"] = code;
                 s.Meta["DvdItem.MetaData.Subtitle.Extension"] = "DvdItem.MetaData.Subtitle.Extension.Normal";
@@ -202,15 +203,6 @@ namespace NMTTranscoderLib
         #endregion
 
         #region Blu-ray
-
-        private static Node BdNode(Node parent, string kind, string type, string name)
-        {
-            var n = new Node(parent.Core, parent, kind, "BdItem.MetaData.Type." + type);
-            n.Meta["BdItem.MetaData.Type"] = "BdItem.MetaData.Type." + type;
-            n.Meta["BdItem.MetaData.Id"] = n.Id;
-            n.Meta["BdItem.MetaData.Name"] = name;
-            return n;
-        }
 
         private static void BdSizes(Node n)
         {
@@ -242,12 +234,12 @@ namespace NMTTranscoderLib
             root.Meta["BdItem.MetaData.Name"] = name.TrimEnd('\\', '/', ':');
             foreach (var file in streams)
             {
-                var title = BdNode(root, "Title", "Title", Path.GetFileNameWithoutExtension(file.Name));
+                var title = ItemNode("BdItem", root, "Title", "Title", Path.GetFileNameWithoutExtension(file.Name));
                 title.Files.Add(file.FullName);
                 title.Size = file.Length;
                 title.Duration = Milliseconds(file.Length, BdBitrate);
                 long audioSize = title.Duration * 640000 / 8000;
-                var video = BdNode(title, "Video", "StreamVideo", "Video");
+                var video = ItemNode("BdItem", title, "Video", "StreamVideo", "Video");
                 video.Duration = title.Duration;
                 video.Size = Math.Max(0, title.Size - audioSize);
                 video.Meta["BdItem.MetaData.Video.Codec"] = "BdItem.MetaData.Video.Codec.H264";
@@ -258,7 +250,7 @@ namespace NMTTranscoderLib
                 video.Meta["BdItem.MetaData.Video.AspectY"] = 9;
                 video.Meta["BdItem.MetaData.Video.BitRate"] = title.Duration > 0 ? (int)(video.Size * 8000 / title.Duration) : 0;
                 video.Meta["BdItem.MetaData.Video.Interlaced"] = 0;
-                var audio = BdNode(title, "Audio", "StreamAudio", string.Empty);
+                var audio = ItemNode("BdItem", title, "Audio", "StreamAudio", string.Empty);
                 audio.Duration = title.Duration;
                 audio.Size = Math.Min(audioSize, title.Size);
                 audio.Meta["BdItem.MetaData.Audio.Codec"] = "BdItem.MetaData.Audio.Codec.AC3";

@@ -83,7 +83,6 @@ namespace NMTTranscoderLib
                 case "ErrorCode":
                 case "Order":
                 case "GenericProfile":
-                case "AudioOnly":
                 case "Serialization":
                 case "CallbackRegistry": return true;
                 default: return false;
@@ -603,8 +602,7 @@ namespace NMTTranscoderLib
                 case "EstimatedSize":
                 case "ErrorCode":
                 case "Order":
-                case "GenericProfile":
-                case "AudioOnly": return new ValueOption(_node, name);
+                case "GenericProfile": return new ValueOption(_node, name);
                 default: return new ItemOption(_node);
             }
         }
@@ -636,8 +634,7 @@ namespace NMTTranscoderLib
                     case "EstimatedSize": return _node.EstimatedSize;
                     case "ErrorCode": return _node.Core.Error;
                     case "Order": return _node.Order;
-                    case "GenericProfile": return _node.Profile;
-                    default: return _node.AudioOnly;
+                    default: return _node.Profile;
                 }
             }
             set
@@ -648,7 +645,6 @@ namespace NMTTranscoderLib
                     case "TargetFolder": _node.Core.TargetFolder = (string)value; break;
                     case "Order": _node.Order = Convert.ToInt32(value); break;
                     case "GenericProfile": _node.Profile = value; break;
-                    case "AudioOnly": _node.AudioOnly = Convert.ToBoolean(value); break;
                     default: throw new COMException("Option is read only: " + _name, unchecked((int)0x80070005));
                 }
             }

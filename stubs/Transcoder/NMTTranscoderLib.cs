@@ -3,7 +3,7 @@
 // Typed options: Crop, Range (100 ns ticks; stop -1 = to the end), Chapters, UseItem, Reducibility, DisableStrategy,
 // VideoAnalysisResult, Serialization, CallbackRegistry. Value options (INMTranscoderOptionValue.Value):
 // OutputFileName (string), TargetFolder (string), EstimatedSize (long, bytes, read only), ErrorCode (NMT_ErrorCode),
-// Order (int), GenericProfile (INMTranscoderProfileGeneric), AudioOnly (bool). An unsupported option gives null.
+// Order (int), GenericProfile (INMTranscoderProfileGeneric). An unsupported option gives null.
 // Sources are set through GetTranscoderSource().GetSourceConfigurator(any id): AddSourceFile, SourcePath, VideoDvd, Timeline.
 using System;
 using System.Globalization;

@@ -11,7 +11,7 @@ namespace NEE
 {
     public enum TLAspectRatio { TLAspectRatio_Other, TLAspectRatio_4x3, TLAspectRatio_16x9, TLAspectRatio_2_00 }
 
-    public enum TLAudioChannels { TLAudioChannels_Mono = 1, TLAudioChannels_Stereo = 2 }
+    public enum TLAudioChannels { TLAudioChannels_Stereo = 2 }
 
     public enum TLColorSpace { TLColorSpace_RGB_32bpp }
 

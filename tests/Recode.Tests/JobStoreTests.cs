@@ -72,7 +72,8 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void JobListSavedAtCloseComesBackAtNextStart()
         {
-            var manager = new RecodeJobManager();
+            // RecodeJobStack.ShutDownIndex keeps the after-the-jobs choice in the manager; it is saved with the jobs.
+            var manager = new RecodeJobManager { ShutDown = (int)RecodeShutDown.Hibernate };
             var tablet = manager.GetDeviceByName("Tablet");
             var dvd = manager.GetDeviceByName("DVD");
             var host = NewJob("Holiday", RecodeJobType.VideoFileTranscodingJob, tablet, tablet.BaseProfiles[0]);
@@ -99,6 +100,7 @@ namespace Ellemex.Recode.Tests
             var loaded = next.LoadJobs().ToList();
 
             Assert.Equal(2, loaded.Count);
+            Assert.Equal(RecodeShutDown.Hibernate, (RecodeShutDown)next.ShutDown);
             Assert.IsNotType<RecodeJobGroupContainer>(loaded[0]);
             var job = loaded[0].Job;
             Assert.Equal(new object[] { host.GUID, "Holiday", (int)RecodeJobType.VideoFileTranscodingJob, host.MediaSourcePath, host.TargetPath, MediaSourceType.VideoFile, RecodeJobState.Stopped, true },

@@ -40,10 +40,6 @@ namespace Ellemex.Recode.Helper.JobProcessing
             TaskState = TaskState.Done;
         }
 
-        public override void Stop()
-        {
-        }
-
         /// <summary>
         /// Free bytes on the drive of the path, or -1 when the drive cannot be asked (e.g. a network share).
         /// </summary>

@@ -55,10 +55,6 @@ namespace Ellemex.Recode.Helper.JobProcessing
             TaskState = TaskState.Done;
         }
 
-        public override void Stop()
-        {
-        }
-
         /// <summary>
         /// Adds a line to the job log; does nothing while job logging is off.
         /// </summary>

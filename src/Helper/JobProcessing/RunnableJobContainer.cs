@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Ellemex.Recode.CommonContracts;
@@ -15,7 +13,7 @@ using Ellemex.Recode.ViewModels;
 
 namespace Ellemex.Recode.Helper.JobProcessing
 {
-    public class RunnableJobContainer : IRunnableJobContainer
+    public class RunnableJobContainer : NotifyPropertyBase, IRunnableJobContainer
     {
         private RecodeJobState _state = RecodeJobState.NotInitialized;
         private string _description = string.Empty;
@@ -35,13 +33,11 @@ namespace Ellemex.Recode.Helper.JobProcessing
             DeleteCommand = new RelayCommand(p => JobStack.DeleteContainer(this));
             PauseCommand = new RelayCommand(p => Pause(), p => CanPause);
             ResumeCommand = new RelayCommand(p => Resume(), p => State == RecodeJobState.Suspended);
-            PlayCommand = new RelayCommand(p => OpenProducedFile(false), p => ProducedFile != null);
-            BrowseCommand = new RelayCommand(p => OpenProducedFile(true), p => ProducedFile != null);
+            PlayCommand = new RelayCommand(p => JobVMBase.OpenProducedFile(ProducedFile, false), p => ProducedFile != null);
+            BrowseCommand = new RelayCommand(p => JobVMBase.OpenProducedFile(ProducedFile, true), p => ProducedFile != null);
             EditCommand = new RelayCommand(p => JobStack.EditContainer(this),
                 p => Jobs.Any() && State != RecodeJobState.Running && State != RecodeJobState.Suspended);
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public ICommand StartCommand { get; private set; }
         public ICommand StopCommand { get; private set; }
@@ -222,29 +218,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
         /// </summary>
         private string ProducedFile
         {
-            get
-            {
-                return Jobs.Where(j => j.State == RecodeJobState.Completed && j.Job.ProducedFiles != null)
-                    .SelectMany(j => j.Job.ProducedFiles)
-                    .FirstOrDefault(f => File.Exists(f) || Directory.Exists(f));
-            }
-        }
-
-        private void OpenProducedFile(bool showInFolder)
-        {
-            string file = ProducedFile;
-            if (file == null)
-            {
-                return;
-            }
-            if (showInFolder)
-            {
-                Process.Start("explorer.exe", string.Format("/select,\"{0}\"", file));
-            }
-            else
-            {
-                Process.Start(file);
-            }
+            get { return Jobs.Select(j => j.ProducedFile).FirstOrDefault(f => f != null); }
         }
 
         private void OnJobsChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -283,15 +257,6 @@ namespace Ellemex.Recode.Helper.JobProcessing
             this.UpdateDescription(State);
             ReportPropertyChanged("State");
             ReportPropertyChanged("CanPause");
-        }
-
-        private void ReportPropertyChanged(string propertyName)
-        {
-            var handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
     }
 }
