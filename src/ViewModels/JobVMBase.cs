@@ -213,7 +213,28 @@ namespace Ellemex.Recode.ViewModels
 
         public ICommand StartCommand
         {
-            get { return _startCommand ?? (_startCommand = new RelayCommand(p => JobStack.StartStackItem(this), p => State == RecodeJobState.NotAddedToStack)); }
+            get { return _startCommand ?? (_startCommand = new RelayCommand(p => StartThroughStack(), p => WaitsForStart)); }
+        }
+
+        /// <summary>
+        /// Waits for its own Start: not added to the stack (loaded, or a file job queued while the stack was
+        /// idle) or a disc job queued while the stack was idle (Paused, never run).
+        /// </summary>
+        internal bool WaitsForStart
+        {
+            get { return State == RecodeJobState.NotAddedToStack || State == RecodeJobState.Paused; }
+        }
+
+        /// <summary>
+        /// Starts the job through the stack, which starts a job that is not added to it.
+        /// </summary>
+        internal void StartThroughStack()
+        {
+            if (State == RecodeJobState.Paused)
+            {
+                State = RecodeJobState.NotAddedToStack;
+            }
+            JobStack.StartStackItem(this);
         }
 
         public ICommand StopCommand

@@ -131,7 +131,7 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void RestoreFromCacheGivesBackTheSettingsTheJobLeftTheEditorWith()
         {
-            var job = new ScriptedJobVM(new RecodeJob { TargetPath = "new" }, j => new RecodeTask[0]);
+            var job = new ScriptedJobVM(new RecodeJob { TargetPath = "new" }, j => new RecodeTask[0]) { State = RecodeJobState.Importing };
             job.Job.TargetPath = "first";
             job.State = RecodeJobState.Scheduled;
             job.Job.TargetPath = "edited";
@@ -140,6 +140,26 @@ namespace Ellemex.Recode.Tests
 
             Assert.Equal("first", job.Job.TargetPath);
             Assert.Equal(RecodeJobState.Scheduled, job.Job.JobState);
+        }
+
+        // As TranscodeFileJobListVM.StartJob and RipDiscJobListVM.StartJob queue a finished editing: while the
+        // stack runs, as the NotInitialized jobs it runs next; while it is idle, as jobs that wait for their own
+        // Start (a disc job that never ran offers no Resume).
+        [Fact]
+        public void JobsQueuedByTheListsAreRunNextByTheStackOrWaitForTheirOwnStart()
+        {
+            Assert.Equal(RecodeJobState.NotInitialized, RecodeJobState.Scheduled);
+            Assert.Equal(RecodeJobState.NotInitialized, RecodeJobState.Waiting);
+
+            var file = new ScriptedJobVM(new RecodeJob(), j => new RecodeTask[0]) { State = RecodeJobState.Stopped };
+            var disc = new ScriptedJobVM(new RecodeJob(), j => new RecodeTask[0]) { State = RecodeJobState.Paused };
+
+            foreach (var job in new[] { file, disc })
+            {
+                Assert.True(job.StartCommand.CanExecute(null));
+                Assert.False(job.ResumeCommand.CanExecute(null));
+                Assert.False(job.StopCommand.CanExecute(null));
+            }
         }
 
         private static bool WaitFor(JobVMBase job, RecodeJobState state)

@@ -1,6 +1,7 @@
 // The jobs currently open in a job list view for editing (RecodeJobStack.ActiveJobs); the stack does not
 // run them meanwhile. A job leaves the list when its editing is finished (the list view sets it to
-// Scheduled or Stopped, the disc lists Waiting or Paused) or when the editing is cancelled: RestoreFromCache then removes the jobs that
+// Scheduled or Stopped, the disc lists Waiting or Paused; a job that already was in one of these states
+// is Idle while edited) or when the editing is cancelled: RestoreFromCache then removes the jobs that
 // were new and gives the others back their stored settings and their state from before the editing.
 using System;
 using System.Collections.Generic;
@@ -40,6 +41,11 @@ namespace Ellemex.Recode.Helper.JobProcessing
             }
 
             _entries[job] = new EditEntry { WasNew = string.IsNullOrEmpty(job.Job.UniqueMediaID), State = job.State };
+            if (IsQueued(job))
+            {
+                // Under editing, as the disc lists put their new jobs, so that queueing it again is a change.
+                job.State = RecodeJobState.Idle;
+            }
             job.PropertyChanged += OnJobPropertyChanged;
             if (insertIndex >= 0 && insertIndex <= Items.Count)
             {
@@ -91,11 +97,16 @@ namespace Ellemex.Recode.Helper.JobProcessing
         private void OnJobPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var job = sender as JobVMBase;
-            if (e.PropertyName == "State" && job != null && (job.State == RecodeJobState.Scheduled || job.State == RecodeJobState.Stopped || job.State == RecodeJobState.Waiting || job.State == RecodeJobState.Paused))
+            if (e.PropertyName == "State" && job != null && IsQueued(job))
             {
                 // Queued: the list view sets the states while it walks through Items.
                 job.Dispatcher.BeginInvoke(new Action(() => Remove(job)));
             }
+        }
+
+        private static bool IsQueued(JobVMBase job)
+        {
+            return job.State == RecodeJobState.Scheduled || job.State == RecodeJobState.Stopped || job.State == RecodeJobState.Waiting || job.State == RecodeJobState.Paused;
         }
     }
 }

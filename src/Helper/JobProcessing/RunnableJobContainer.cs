@@ -26,7 +26,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
             Jobs = new ObservableCollection<JobVMBase>();
             Jobs.CollectionChanged += OnJobsChanged;
 
-            StartCommand = new RelayCommand(p => Start(), p => Jobs.Any(j => j.State == RecodeJobState.NotAddedToStack));
+            StartCommand = new RelayCommand(p => Start(), p => Jobs.Any(j => j.WaitsForStart));
             StopCommand = new RelayCommand(p => Stop(), p => State == RecodeJobState.Running || State == RecodeJobState.Suspended);
             RestartCommand = new RelayCommand(p => JobStack.RestartContainer(this),
                 p => State == RecodeJobState.Failed || State == RecodeJobState.NotInitialized || State == RecodeJobState.Cancelled);
@@ -185,11 +185,11 @@ namespace Ellemex.Recode.Helper.JobProcessing
         }
 
         /// <summary>
-        /// Queues the jobs not yet added to the stack and starts the first of them.
+        /// Queues the jobs that wait for their Start and starts the first of them.
         /// </summary>
         private void Start()
         {
-            var jobs = Jobs.Where(j => j.State == RecodeJobState.NotAddedToStack).ToList();
+            var jobs = Jobs.Where(j => j.WaitsForStart).ToList();
             if (jobs.Count == 0)
             {
                 return;
@@ -198,7 +198,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
             {
                 job.State = RecodeJobState.NotInitialized;
             }
-            JobStack.StartStackItem(jobs[0]);
+            jobs[0].StartThroughStack();
         }
 
         /// <summary>
