@@ -107,7 +107,7 @@ namespace Ellemex.Recode.Helper
                     if (App.Current.License.IsApplicationStartable(App.EllemexAppId))
                     {
                         //import after Recode startup
-                        Locator.Instance.HomeVM.ImportMedia(MediaSourceType.Video | MediaSourceType.Audio | MediaSourceType.Photo, list.ToArray(), AddingStrategy.Replace);
+                        Locator.Instance.HomeVM.ImportMedia(MediaSourceType.Video | MediaSourceType.Audio | MediaSourceType.Photo | MediaSourceType.Folder, list.ToArray(), AddingStrategy.Replace);
                     }
                 }
             }

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.Helper;
 using Xunit;
 
@@ -70,6 +71,41 @@ namespace Ellemex.Recode.Tests
             Assert.Equal("MainViewMode.Undefined", LaunchInfoManager.Instance.GetViewModeFromXml(unknown));
             Assert.Equal("Home", LaunchInfoManager.Instance.GetViewModeFromXml(broken, "Home"));
             Assert.Equal("Home", LaunchInfoManager.Instance.GetViewModeFromXml(Path.Combine(_dir, "none.xml"), "Home"));
+        }
+        // The scan HomeVM.ImportMedia starts for LoadD2DXml and ParseKwikFileList: ThreadedPathScanner counts only
+        // the found kinds that were asked for, and the kind it accepts picks the job list (HomeVM.GetJobList).
+        // A launch file's VIDEO_TS or BDMV folder must count as DVD or BD, a Kwik list's files as video files.
+        [Fact]
+        public void LaunchFileDiscAndKwikFilesAreFoundAsAskedForKinds()
+        {
+            string videoTs = Directory.CreateDirectory(Path.Combine(_dir, "MYMOVIE", "VIDEO_TS")).FullName;
+            foreach (string name in new[] { "VIDEO_TS.IFO", "VIDEO_TS.BUP", "VTS_01_0.IFO", "VTS_01_0.BUP", "VTS_01_1.VOB" })
+            {
+                File.WriteAllBytes(Path.Combine(videoTs, name), new byte[16]);
+            }
+            string bd = Path.Combine(_dir, "MYBD");
+            Directory.CreateDirectory(Path.Combine(bd, "BDMV", "STREAM"));
+            Directory.CreateDirectory(Path.Combine(bd, "BDMV", "PLAYLIST"));
+            File.WriteAllBytes(Path.Combine(bd, "BDMV", "MovieObject.bdmv"), new byte[16]);
+            string[] clips = { Path.Combine(_dir, "a.avi"), Path.Combine(_dir, "b.mkv") };
+            foreach (string clip in clips)
+            {
+                File.WriteAllBytes(clip, new byte[16]);
+            }
+            const MediaSourceType launchFile = MediaSourceType.Video | MediaSourceType.Audio | MediaSourceType.Photo | MediaSourceType.Folder;
+            const MediaSourceType kwik = MediaSourceType.Video | MediaSourceType.Audio | MediaSourceType.Photo;
+
+            Assert.Equal(new[] { MediaSourceType.DVD + ":" + videoTs }, Counted(launchFile, videoTs));
+            Assert.Equal(new[] { MediaSourceType.BD + ":" + bd }, Counted(launchFile, bd));
+            Assert.Equal(clips.Select(clip => MediaSourceType.ContentVideo + ":" + clip), Counted(kwik, clips).OrderBy(entry => entry));
+        }
+
+        private static string[] Counted(MediaSourceType asked, params string[] paths)
+        {
+            var scanner = new ImportPathScanner(asked, paths);
+            Assert.Equal(PathScannerResult.Ok, scanner.StartScan());
+            return scanner.Where(entry => (scanner.RequestedSouceTypes & entry.Type) != MediaSourceType.None)
+                          .Select(entry => entry.Type + ":" + entry.Path).ToArray();
         }
     }
 }
