@@ -21,9 +21,10 @@ namespace Ellemex.Recode.Encoding
                     case ContainerFormats.VCD:
                     case ContainerFormats.SVCD:
                     case ContainerFormats.MPEG_PS:
+                    case ContainerFormats.M2TS:
                     case ContainerFormats.MP4:
                         return TranscodeHelper.CreateProfileNG("NMT.ProfileType.EllemexDigital.Generic..{3A1C53C4-A946-4218-939F-B744F03318F3}");
-                    case ContainerFormats.MPEG4:
+                    case ContainerFormats.MPEG_4:
                         return TranscodeHelper.CreateProfileNG("NMT.ProfileType.Video.MPEG..{8A09E08B-3357-4107-96EE-31A8418A33F6}");
                     case ContainerFormats.WMV:
                         return TranscodeHelper.CreateProfileNG("NMT.ProfileType.WindowsMedia.Generic..{C541A5C6-985F-4266-8D6B-BDD107D24900}");

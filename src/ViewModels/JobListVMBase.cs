@@ -570,7 +570,7 @@ namespace Ellemex.Recode.ViewModels
 
         public bool IsSplitFileAvailable
         {
-            get { return CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.AVCHDContainer &&
+            get { return CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.M2TS &&
                 (CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.MPEG2 || CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.AVC); }
         }
 
@@ -1094,8 +1094,8 @@ namespace Ellemex.Recode.ViewModels
         {
             get
             {
-                return CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.MP4Container
-                    || CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.AVCHDContainer && CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.AVC;
+                return CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.MP4
+                    || CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.M2TS && CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.AVC;
             }
         }
         public bool HWAIsAvailable

@@ -439,7 +439,7 @@ namespace Ellemex.Recode.ViewModels
                         CurrentBaseProfileInfo.OutputSplitSizeID.NumValue > 0 &&
                         CurrentBaseProfileInfo.ContainerID.ID == ContainerFormats.M2TS &&
                         (CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.MPEG2 ||
-                        CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.AVCHD);
+                        CurrentBaseProfileInfo.VideoFormatID.ID == VideoEncoding.AVC);
             }
         }
 

@@ -1,5 +1,7 @@
 // Stand-in for the encoding profiles of the maker's transcoding engine NMTTranscoderLib; not the real library.
 // A profile is a set of property containers (general, video, audio per stream) holding typed values with their restrictions.
+// An EllemexDigital profile gets the encoder tools (reference frames, GOP, deblocking, B-frames, CABAC) once an ND profile
+// is named in NMT.GeneralProperty.NDProfileType, as the tools belong to the ND encoder profile.
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
@@ -143,11 +145,25 @@ namespace NMTTranscoderLib
                 v.Add("NMT.VideoProperty.FramePlacement", "FramePlacement.Letterbox", new object[] { "FramePlacement.Letterbox", "FramePlacement.PanAndScan", "FramePlacement.Stretch" });
                 v.Add("NMT.VideoProperty.SignalType", "SignalType.Progressive", new object[] { "SignalType.Progressive", "SignalType.TopFieldFirst", "SignalType.BottomFieldFirst", "SignalType.PassThrough" });
                 Video = v;
+                if (type.StartsWith("NMT.ProfileType.EllemexDigital."))
+                    general.OnSet(name => { if (name == "NMT.GeneralProperty.NDProfileType") AddEncoderTools(); });
             }
             AddAudioStream();
         }
 
         private readonly string[] _audioEncodings;
+
+        private void AddEncoderTools()
+        {
+            if (Video.get_IsPropertySupported("NMT.VideoProperty.Cabac"))
+                return;
+            Video.Add("NMT.VideoProperty.MaxReferenceFrames", 1, null, 1, 16, 1);
+            Video.Add("NMT.VideoProperty.MaxGopSize", 300, null, 1, 600, 1);
+            Video.Add("NMT.VideoProperty.Deblocking", 1, new object[] { 0, 1 });
+            Video.Add("NMT.VideoProperty.MaxConsecutiveBFrames", 0, new object[] { 0, 1, 2, 3 });
+            Video.Add("NMT.VideoProperty.Cabac", 0, new object[] { 0, 1 });
+        }
+
         internal List<PropertyContainer> Audio { get; } = new List<PropertyContainer>();
         internal PropertyContainer General { get; private set; }
         internal PropertyContainer Video { get; private set; }
@@ -200,6 +216,11 @@ namespace NMTTranscoderLib
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         private readonly Dictionary<string, PropertyValues> _restrictions = new Dictionary<string, PropertyValues>();
 
+        private Action<string> _set;
+
+        /// <summary>Calls <paramref name="set"/> with the name of each property set.</summary>
+        internal void OnSet(Action<string> set) { _set = set; }
+
         internal void Add(string name, object value, object[] list = null, object min = null, object max = null, object step = null)
         {
             _names.Add(name);
@@ -218,6 +239,7 @@ namespace NMTTranscoderLib
         {
             object old = _values[Check(bstrProperty)];
             _values[bstrProperty] = Convert.ChangeType(pvarValue, old.GetType(), System.Globalization.CultureInfo.InvariantCulture);
+            _set?.Invoke(bstrProperty);
         }
 
         private string Check(string name)

@@ -1,4 +1,5 @@
 // Output and source container formats; Helper.DeviceHelper.Ext derives the file extension from the lower-case name.
+// One container has one member: M2TS is the AVCHD container; MPEG_4 (the engine's MPEG video profile) is not MP4.
 namespace Ellemex.Recode.CommonContracts.Encoding
 {
     public enum ContainerFormats
@@ -10,18 +11,11 @@ namespace Ellemex.Recode.CommonContracts.Encoding
         SVCD,
         DVD,
         M2TS,
-        AVCHDContainer,
         MP4,
-        MP4Container,
-        MPEG4,
-        Container_MP4,
+        MPEG_4,
         _3GP,
-        Container_3GP,
         Avi,
-        Container_AVI,
         MKV,
-        MATROSKA,
-        Container_MKV,
         Container_FLV,
         WMV,
         WMA,

@@ -22,7 +22,6 @@ namespace Ellemex.Recode.CommonContracts.Encoding
         H264,
         H264HP,
         AVC,
-        AVCHD,
         H265,
         FlashVideo,
         wmv,

@@ -77,8 +77,8 @@ namespace Ellemex.Recode.Encoding.PTT
         public static bool IsHWASupported(RecodeBaseProfile baseProfile)
         {
             return (EncoderGlobalSettings.DefaultHwaMode != HardwareAccelerationMode.NoneOnly
-                    && (baseProfile.ContainerID.ID == ContainerFormats.MPEG4
-                        || (baseProfile.ContainerID.ID == ContainerFormats.MATROSKA
+                    && (baseProfile.ContainerID.ID == ContainerFormats.MP4
+                        || (baseProfile.ContainerID.ID == ContainerFormats.MKV
                             && baseProfile.VideoFormatID.ID == VideoEncoding.AVC)));
         }
 

@@ -70,7 +70,7 @@ namespace Ellemex.Recode.Encoding.PTT
                                             : AudioEncoding.MPEG_2_Layer_II;
                     }
 
-                    if (container == ContainerFormats.MPEG4)
+                    if (container == ContainerFormats.MP4)
                     {
                         audioEncoding = AudioEncoding.AAC;
                     }

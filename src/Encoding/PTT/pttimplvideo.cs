@@ -88,16 +88,16 @@ namespace Ellemex.Recode.Encoding.PTT
 				var containerId = _encoder.BaseProfile.ContainerID.ID;
 				switch (containerId)
 				{
-					case ContainerFormats.Container_3GP:
+					case ContainerFormats._3GP:
 						ndProfileGuid = NDGuids.CLSID_EllemexDigital_Profile_MPEG4_3GPP;
 						break;
-					case ContainerFormats.Container_AVI:
+					case ContainerFormats.Avi:
 						ndProfileGuid = NDGuids.CLSID_EllemexDigital_Profile_AVI_Generic;
 						break;
-					case ContainerFormats.Container_MKV:
+					case ContainerFormats.MKV:
 						ndProfileGuid = NDGuids.GetMkvGUID(_encoder.BaseProfile);
 						break;
-					case ContainerFormats.Container_MP4:
+					case ContainerFormats.MP4:
 						ndProfileGuid = NDGuids.GetMp4GUID(_encoder.BaseProfile.VideoFormatID.ID, _encoder.BaseProfile);
 						break;
 					case ContainerFormats.Container_FLV:
@@ -108,9 +108,9 @@ namespace Ellemex.Recode.Encoding.PTT
 				}
 
 				PttEncoderVideoEncodingProperty encodingProperty = null;
-				if (containerId == ContainerFormats.Container_MP4)
+				if (containerId == ContainerFormats.MP4)
 					encodingProperty = new PttMp4VideoEncodingProperty(_propertyWrapper, _encoder);
-				else if (containerId == ContainerFormats.Container_MKV)
+				else if (containerId == ContainerFormats.MKV)
 					encodingProperty = new PttMkvVideoEncodingProperty(_propertyWrapper, _encoder);
 				else
 					encodingProperty = new PttEncoderVideoEncodingProperty(_propertyWrapper);
