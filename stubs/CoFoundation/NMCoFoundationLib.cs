@@ -1,4 +1,5 @@
 // Stand-in for the maker's COM foundation library NMCoFoundationLib (dictionaries, events, metadata containers); not the real library.
+// Also holds the nominal media values by which all the stand-ins read a media file without decoding it (NominalMedia).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -119,6 +120,16 @@ namespace NMCoFoundationLib
         static NMCFMediaObjectMetaDataFactoryClass() { Register(); }
 
         public INMCFMediaObjectMetaData CreateContainer() { return new NMCFMediaObjectMetaData(); }
+    }
+
+    /// <summary>What the stand-ins take a media file to be, so that they all give it one length and picture: a file with
+    /// video runs at VideoFileBitRate in all, AudioBitRate of it for its sound; a file of sound only at AudioBitRate.</summary>
+    internal static class NominalMedia
+    {
+        internal const int VideoFileBitRate = 2000000;
+        internal const int AudioBitRate = 128000;
+        internal const int Width = 1280;
+        internal const int Height = 720;
     }
 
     public partial class NMCFStringListClass : ComStandIn

@@ -1,5 +1,5 @@
 // Stand-in for the maker's metadata and thumbnail data services NMDataServicesLib; not the real library.
-// Metadata comes from the stream's first bytes (container signature) and its length at a nominal bitrate.
+// Metadata comes from the stream's first bytes (container signature), its length at the nominal bitrate and the nominal picture size.
 using System;
 using System.IO;
 using System.Text;
@@ -55,11 +55,15 @@ namespace NMDataServicesLib
             else if (ascii.StartsWith("OggS")) { audio = "VORBIS"; }
             else throw new System.Runtime.InteropServices.COMException("Unknown media format", unchecked((int)0x80004005));
 
-            // nominal bitrates: 2 Mbit/s with video, 128 kbit/s audio only
-            double seconds = length * 8.0 / (video != null ? 2000000 : 128000);
+            double seconds = length * 8.0 / (video != null ? NominalMedia.VideoFileBitRate : NominalMedia.AudioBitRate);
             var target = (NMCFMediaObjectMetaData)metaData;
             if (video != null)
-                target.Streams.Add(MakeStream(ids, "VIDEO", video, seconds));
+            {
+                var picture = MakeStream(ids, "VIDEO", video, seconds);
+                if (ids.Items.Contains("NMDS.MetaData.Resolution"))
+                    picture["NMDS.MetaData.Resolution"] = new[] { NominalMedia.Width, NominalMedia.Height };
+                target.Streams.Add(picture);
+            }
             target.Streams.Add(MakeStream(ids, "AUDIO", audio, seconds));
         }
 

@@ -151,7 +151,7 @@ namespace NMPlaybackComponentLib
     /// <summary>What an opened source holds: its kind, titles and (DVD) item tree.</summary>
     internal sealed class MediaContent
     {
-        internal const double FileBitrate = 2000000;
+        internal const double FileBitrate = NominalMedia.VideoFileBitRate;
         internal const double DvdBitrate = 5000000;
         internal const double BdBitrate = 20000000;
         internal const double AudioCdBitrate = 1411200;

@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using NMCoFoundationLib;
 
 namespace NMTTranscoderLib
 {
@@ -15,7 +16,7 @@ namespace NMTTranscoderLib
     {
         private static readonly string[] AudioExtensions = { ".mp3", ".wav", ".wma", ".aac", ".m4a", ".flac", ".ogg", ".oga", ".ape", ".aif", ".aiff", ".ac3", ".amr", ".mpc", ".opus" };
         private static readonly string[] VideoExtensions = { ".avi", ".mp4", ".m4v", ".mkv", ".mov", ".wmv", ".asf", ".mpg", ".mpeg", ".m2v", ".vob", ".ts", ".mts", ".m2ts", ".flv", ".3gp", ".3g2", ".divx", ".webm", ".ogv" };
-        private const long VideoBitrate = 2000000, AudioBitrate = 128000, DvdBitrate = 5000000, BdBitrate = 20000000;
+        private const long VideoBitrate = NominalMedia.VideoFileBitRate, AudioBitrate = NominalMedia.AudioBitRate, DvdBitrate = 5000000, BdBitrate = 20000000;
 
         private static long Milliseconds(long bytes, long bitsPerSecond) { return bytes * 8000 / bitsPerSecond; }
 

@@ -1,12 +1,19 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CommonContracts;
+using Ellemex.Framework.SmmAppConfig;
+using Ellemex.Framework.SmmBasics;
+using Ellemex.Framework.SmmContracts;
 using Ellemex.Recode.CommonContracts;
 using Ellemex.Recode.Encoding;
 using Ellemex.Recode.Encoding.PTT.Helpers;
 using Ellemex.Recode.Encoding.PTT.MediaSource;
+using Ellemex.Recode.Helper;
 using Ellemex.Recode.Helper.JobProcessing;
+using Ellemex.Recode.ViewModels;
+using NMTTranscoderLib;
 using Xunit;
 
 namespace Ellemex.Recode.Tests
@@ -50,6 +57,47 @@ namespace Ellemex.Recode.Tests
                 failed.Start();
                 Assert.Equal(ProgressedOperationResult.ProgressedOperationResult_Failed, failed.State);
             }
+        }
+
+        // J22: the trim handles are placed on the job's timeline (the length the media library gives the file, taken by
+        // PttFileMediaSource from its first title) and the transcoder cuts by its own reading of the file. The file source
+        // needs SmmHelper (App) and StringLoader, not under Mono: the title is made as it makes it, the library composed as
+        // SmmHelper composes it, and the transcode run as PrepareItemsForTranscoding and StartAndWaitTranscoder run it.
+        [Fact]
+        public void TrimOfTheMiddleHalfOfAFileGivesHalfTheOutput()
+        {
+            string clip = Path.Combine(_dir, "clip.mp4");
+            File.WriteAllBytes(clip, new byte[800000]);
+
+            long whole = Transcode(clip, "whole.mp4", title => { });
+            long middle = Transcode(clip, "middle.mp4", title =>
+            {
+                var trim = new VideoTrimVM(title, TimeSpan.FromMilliseconds(title.Duration));
+                trim.RangeStart = TimeSpan.FromMilliseconds(title.Duration / 4);
+                trim.RangeEnd = TimeSpan.FromMilliseconds(title.Duration * 3 / 4);
+                trim.UpdateMediaItem();
+            });
+
+            Assert.InRange(middle / (double)whole, 0.45, 0.55);
+        }
+
+        private long Transcode(string path, string targetName, Action<PttItem> edit)
+        {
+            IObjectMetadata metadata = new SmmDependencyBuilder().CreateCompositionContainer(0, PolicyParameters.None).GetExportedValue<IGlobalMetadataProvider>()
+                .GetMetadata(new MediaPath(path), MetadataHelper.PropertySets.All, null, GmdsUpdate.DoNotPerformUpdate);
+            INMTranscoder transcoder = new NMTranscoderManagerOutProcClass().CreateTranscoder("NMT.TranscoderId.File..{3E857FFE-9C32-4BC5-A1A7-016B2C4926EB}");
+            TranscodeHelper.AddSourceFile(transcoder, path);
+            INMTranscoderItemConfigurator root = transcoder.GetRootItemConfigurator();
+            var title = new PttFileStreamContainer(metadata.GetStreamMetadata(0), root.GetChildItemConfigurator(root.GetChildItemId(0)), null, null, "Title0");
+            edit(title);
+
+            string target = Path.Combine(_dir, targetName);
+            OptionsHelper.SetOutputFileName(title.PttConfigurator.GetItemOptions(), target, false);
+            TranscodeHelper.SetTargetFolder(transcoder, _dir);
+            transcoder.StartTranscoder();
+            INMTranscoderProgress progress = transcoder.GetTranscoderProgress();
+            Assert.True(SpinWait.SpinUntil(() => progress.GetJobState() == NMT_PROGRESS_JOBSTATE.NMT_PROGS_Completed, 5000));
+            return new FileInfo(target).Length;
         }
 
         // As DVDImportTask opens it: the VIDEO_TS folder as a shrinking (DvdToDvd) source whose titles carry the

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using Ellemex.Framework.SmmBasics;
 using Ellemex.Framework.SmmContracts;
+using NMCoFoundationLib;
 
 namespace Ellemex.Framework.SmmAppConfig
 {
@@ -13,12 +14,13 @@ namespace Ellemex.Framework.SmmAppConfig
     /// </summary>
     internal static class FileMetadataReader
     {
-        private const int NominalVideoBitRate = 4000000;
-        private const int NominalAudioBitRate = 192000;
+        // shared with the other stand-ins (NominalMedia): picture and sound of a file with video make its VideoFileBitRate
+        private const int NominalVideoBitRate = NominalMedia.VideoFileBitRate - NominalMedia.AudioBitRate;
+        private const int NominalAudioBitRate = NominalMedia.AudioBitRate;
         private const int SampleRate = 48000;
         private const int Channels = 2;
-        private const int Width = 1280;
-        private const int Height = 720;
+        private const int Width = NominalMedia.Width;
+        private const int Height = NominalMedia.Height;
         private const double FrameRate = 25.0;
 
         /// <summary>Extension: video codec (null for sound only) and audio codec.</summary>
