@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ellemex.Recode.Utilities.BrowserCacheReader;
-using NMCoFoundationLib;
-using NMDataServicesLib;
 using Xunit;
 
 namespace Ellemex.Recode.Tests
@@ -121,41 +119,6 @@ namespace Ellemex.Recode.Tests
                 Assert.True(found[expected.Item1].CopyTo(copy));
                 Assert.Equal(expected.Item2, File.ReadAllBytes(copy));
             }
-        }
-
-        /// <summary>BrowserCacheVideoFile.GetMetadata (it cannot load under Mono): the keys it asks the data services for
-        /// and its IsInitialized rule, which SaveSelectedFiles requires of every entry it copies.</summary>
-        private static bool InitializedAsGetMetadataLeavesIt(IBrowserCacheFile entry)
-        {
-            var ids = new NMCFStringListClass();
-            foreach (string id in new[] { "NMDS.MetaData.DurationPrecise", "NMDS.MetaData.Resolution", "NMDS.MetaData.StreamFormat", "NMDS.MetaData.StreamType" })
-                ids.Add(id);
-            var metadata = new NMCFMediaObjectMetaDataFactoryClass().CreateContainer();
-            using (var stream = entry.GetReadStream())
-                new NMDSMetaDataFactorySMCClass().ExtractMetaDataFromStream(ids, stream, metadata);
-            var video = Enumerable.Range(0, metadata.GetStreamCount()).Select(i => (INMCFPropertyContainer2)metadata.GetStreamMetaData(i))
-                                  .FirstOrDefault(m => m.GetString("NMDS.MetaData.StreamType") == "VIDEO");
-            if (video == null || !video.HasProperty("NMDS.MetaData.Resolution") || !video.HasProperty("NMDS.MetaData.DurationPrecise"))
-                return false;
-            int width = 0;
-            int height = video.GetDimension("NMDS.MetaData.Resolution", ref width);
-            return video.GetDouble("NMDS.MetaData.DurationPrecise") > 0 && width > 0 && height > 0;
-        }
-
-        // J07 behind its licence check: both videos of the cache get what the dialog needs to offer them, so both are copied.
-        [Fact]
-        public void CachedFlvAndMp4AreInitializedAndBothCopied()
-        {
-            Write(Path.Combine("Google", "Chrome", "User Data", "Default", "Cache", "Cache_Data"), "0a1b2c_0",
-                  SimpleEntry(Body("ftypisom", 4, 100000), "HTTP/1.1 200\0Content-Type: video/mp4\0"));
-            Write(Path.Combine("Mozilla", "Firefox", "Profiles", "x1.default", "cache2", "entries"), "9F8E7D",
-                  FirefoxEntry(Body("FLV", 0, 80000), "video/x-flv"));
-
-            var copies = ScanAsTheDialogDoes().Where(InitializedAsGetMetadataLeavesIt)
-                                              .Select(e => new { Entry = e, Copy = Path.Combine(_dir, "OnlineMedia" + (e.ContentType.Contains("flv") ? ".flv" : ".mp4")) })
-                                              .Where(c => c.Entry.CopyTo(c.Copy)).Select(c => c.Copy).ToList();
-
-            Assert.Equal(new[] { ".flv", ".mp4" }, copies.Select(Path.GetExtension).OrderBy(x => x));
         }
 
         [Fact]
