@@ -73,8 +73,8 @@ namespace Ellemex.Recode.ViewModels
         }
 
         /// <summary>
-        /// Also stored in the job. The job's settings are remembered for RestoreFromCache whenever the job
-        /// leaves the editor (Scheduled, Stopped, Waiting, Paused) or starts running.
+        /// Also stored in the job. The job's settings are remembered for RestoreFromCache whenever the job is
+        /// queued (Scheduled, Stopped, Waiting, Paused: on leaving the editor, or by the stack) or starts running.
         /// </summary>
         public RecodeJobState State
         {
