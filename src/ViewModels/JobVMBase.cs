@@ -87,8 +87,7 @@ namespace Ellemex.Recode.ViewModels
                 }
                 _state = value;
                 Job.JobState = value;
-                if (value == RecodeJobState.Scheduled || value == RecodeJobState.Stopped || value == RecodeJobState.Waiting
-                    || value == RecodeJobState.Paused || value == RecodeJobState.Running)
+                if (IsQueued || value == RecodeJobState.Running)
                 {
                     CacheJob();
                 }
@@ -214,6 +213,18 @@ namespace Ellemex.Recode.ViewModels
         public ICommand StartCommand
         {
             get { return _startCommand ?? (_startCommand = new RelayCommand(p => StartThroughStack(), p => WaitsForStart)); }
+        }
+
+        /// <summary>
+        /// Queued by a job list on leaving the editor (Scheduled, Stopped, Waiting, Paused), or by the stack.
+        /// </summary>
+        internal bool IsQueued
+        {
+            get
+            {
+                return State == RecodeJobState.Scheduled || State == RecodeJobState.Stopped || State == RecodeJobState.Waiting
+                    || State == RecodeJobState.Paused;
+            }
         }
 
         /// <summary>

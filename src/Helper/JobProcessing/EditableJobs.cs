@@ -41,7 +41,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
             }
 
             _entries[job] = new EditEntry { WasNew = string.IsNullOrEmpty(job.Job.UniqueMediaID), State = job.State };
-            if (IsQueued(job))
+            if (job.IsQueued)
             {
                 // Under editing, as the disc lists put their new jobs, so that queueing it again is a change.
                 job.State = RecodeJobState.Idle;
@@ -97,16 +97,11 @@ namespace Ellemex.Recode.Helper.JobProcessing
         private void OnJobPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var job = sender as JobVMBase;
-            if (e.PropertyName == "State" && job != null && IsQueued(job))
+            if (e.PropertyName == "State" && job != null && job.IsQueued)
             {
                 // Queued: the list view sets the states while it walks through Items.
                 job.Dispatcher.BeginInvoke(new Action(() => Remove(job)));
             }
-        }
-
-        private static bool IsQueued(JobVMBase job)
-        {
-            return job.State == RecodeJobState.Scheduled || job.State == RecodeJobState.Stopped || job.State == RecodeJobState.Waiting || job.State == RecodeJobState.Paused;
         }
     }
 }
