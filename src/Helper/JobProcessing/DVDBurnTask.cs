@@ -158,6 +158,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
             _compilationSize = ((IDVDVideoCompilation)videocompilation).GetSize();
 
             _newThread = new Thread(BurnBabyBurn);
+            TaskState = TaskState.Running;
             _newThread.Start();
             
             
