@@ -2,6 +2,8 @@
 // Also holds the nominal media values by which all the stand-ins read a media file without decoding it (NominalMedia).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace NMCoFoundationLib
@@ -123,13 +125,28 @@ namespace NMCoFoundationLib
     }
 
     /// <summary>What the stand-ins take a media file to be, so that they all give it one length and picture: a file with
-    /// video runs at VideoFileBitRate in all, AudioBitRate of it for its sound; a file of sound only at AudioBitRate.</summary>
+    /// video runs at VideoFileBitRate in all, AudioBitRate of it for its sound; a file of sound only at AudioBitRate,
+    /// a .wav at PcmBitRate.</summary>
     internal static class NominalMedia
     {
         internal const int VideoFileBitRate = 2000000;
         internal const int AudioBitRate = 128000;
+        internal const int SampleRate = 48000;
+        internal const int Channels = 2;
+        /// <summary>16-bit PCM at SampleRate and Channels.</summary>
+        internal const int PcmBitRate = SampleRate * Channels * 16;
         internal const int Width = 1280;
         internal const int Height = 720;
+
+        /// <summary>The extensions of the files of sound only.</summary>
+        internal static readonly string[] SoundExtensions = { ".mp3", ".mp2", ".wav", ".wma", ".aac", ".m4a", ".flac", ".ogg", ".oga", ".ape", ".aif", ".aiff", ".ac3", ".amr", ".mpc", ".opus" };
+
+        /// <summary>The bitrate at which the whole file runs, by its extension.</summary>
+        internal static int FileBitRate(string path)
+        {
+            string extension = Path.GetExtension(path ?? string.Empty).ToLowerInvariant();
+            return extension == ".wav" ? PcmBitRate : SoundExtensions.Contains(extension) ? AudioBitRate : VideoFileBitRate;
+        }
     }
 
     public partial class NMCFStringListClass : ComStandIn

@@ -186,12 +186,12 @@ namespace NMPlaybackComponentLib
 
                 System.Runtime.InteropServices.ComTypes.STATSTG stat;
                 stream.Stat(out stat, 1);
-                return SingleTitle(stat.cbSize);
+                return SingleTitle(stat.cbSize, FileBitrate);
             }
 
             if (File.Exists(path))
             {
-                return SingleTitle(new FileInfo(path).Length);
+                return SingleTitle(new FileInfo(path).Length, NominalMedia.FileBitRate(path));
             }
 
             if (!Directory.Exists(path))
@@ -217,9 +217,9 @@ namespace NMPlaybackComponentLib
             return new MediaContent(ContentKind.AudioCd, tracks.Select(f => new Title(Ticks(new FileInfo(f).Length, AudioCdBitrate), 1, 0, null)).ToList());
         }
 
-        private static MediaContent SingleTitle(long bytes)
+        private static MediaContent SingleTitle(long bytes, double bitrate)
         {
-            return new MediaContent(ContentKind.File, new List<Title> { new Title(Ticks(bytes, FileBitrate), 1, 0, null) });
+            return new MediaContent(ContentKind.File, new List<Title> { new Title(Ticks(bytes, bitrate), 1, 0, null) });
         }
 
         private static long Ticks(long bytes, double bitrate)

@@ -14,7 +14,6 @@ namespace NMTTranscoderLib
 {
     internal static class Analysis
     {
-        private static readonly string[] AudioExtensions = { ".mp3", ".wav", ".wma", ".aac", ".m4a", ".flac", ".ogg", ".oga", ".ape", ".aif", ".aiff", ".ac3", ".amr", ".mpc", ".opus" };
         private static readonly string[] VideoExtensions = { ".avi", ".mp4", ".m4v", ".mkv", ".mov", ".wmv", ".asf", ".mpg", ".mpeg", ".m2v", ".vob", ".ts", ".mts", ".m2ts", ".flv", ".3gp", ".3g2", ".divx", ".webm", ".ogv" };
         private const long VideoBitrate = NominalMedia.VideoFileBitRate, AudioBitrate = NominalMedia.AudioBitRate, DvdBitrate = 5000000, BdBitrate = 20000000;
 
@@ -54,11 +53,11 @@ namespace NMTTranscoderLib
         internal static void AddFile(TranscoderCore core, string path)
         {
             string ext = Path.GetExtension(path ?? string.Empty).ToLowerInvariant();
-            bool audio = AudioExtensions.Contains(ext), video = VideoExtensions.Contains(ext);
+            bool audio = NominalMedia.SoundExtensions.Contains(ext), video = VideoExtensions.Contains(ext);
             if (!File.Exists(path) || !(audio || video))
                 return;
             long size = new FileInfo(path).Length;
-            var title = new Node(core, core.Root, "Title", "Title") { Size = size, Duration = Milliseconds(size, video ? VideoBitrate : AudioBitrate) };
+            var title = new Node(core, core.Root, "Title", "Title") { Size = size, Duration = Milliseconds(size, NominalMedia.FileBitRate(path)) };
             title.Files.Add(path);
             title.Meta["NMT.MetaData.Name"] = Path.GetFileNameWithoutExtension(path);
             if (video)

@@ -81,6 +81,35 @@ namespace Ellemex.Recode.Tests
             Assert.InRange(middle / (double)whole, 0.45, 0.55);
         }
 
+        // J05, J21, J22 for sound only: the media library, the transcoder and the preview's playback session give a song
+        // one length, so trim handles placed on the duration the preview reports (MasterPlaybackVM hands it to
+        // VideoTrimVM) cut the middle half. The playback session is set up paused, as the job view does before playing.
+        [Fact]
+        public void SongHasOneLengthAndTrimOnThePreviewDurationGivesHalfTheOutput()
+        {
+            foreach (string name in new[] { "song.mp3", "song.wav" })
+            {
+                string song = Path.Combine(_dir, name);
+                File.WriteAllBytes(song, new byte[1000000]);
+                var playback = new PttMediaPlayback();
+                playback.Setup(new MediaPlayerSetupEventArgs { Source = new Uri(song), SourceType = "NMPC.SourceType.File..{33E82F21-E596-4dce-B21E-9E6E38DCE7A9}", IsPaused = true });
+                playback.UpdateDuration();
+                TimeSpan preview = playback.Duration;
+                playback.ReleaseAllPlaybackResources();
+
+                long whole = Transcode(song, "whole" + name, title => Assert.InRange(title.Duration - preview.TotalMilliseconds, -1, 1));
+                long middle = Transcode(song, "middle" + name, title =>
+                {
+                    var trim = new VideoTrimVM(title, preview);
+                    trim.RangeStart = TimeSpan.FromTicks(preview.Ticks / 4);
+                    trim.RangeEnd = TimeSpan.FromTicks(preview.Ticks * 3 / 4);
+                    trim.UpdateMediaItem();
+                });
+
+                Assert.InRange(middle / (double)whole, 0.45, 0.55);
+            }
+        }
+
         private long Transcode(string path, string targetName, Action<PttItem> edit)
         {
             IObjectMetadata metadata = new SmmDependencyBuilder().CreateCompositionContainer(0, PolicyParameters.None).GetExportedValue<IGlobalMetadataProvider>()

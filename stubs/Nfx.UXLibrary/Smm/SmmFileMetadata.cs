@@ -17,8 +17,8 @@ namespace Ellemex.Framework.SmmAppConfig
         // shared with the other stand-ins (NominalMedia): picture and sound of a file with video make its VideoFileBitRate
         private const int NominalVideoBitRate = NominalMedia.VideoFileBitRate - NominalMedia.AudioBitRate;
         private const int NominalAudioBitRate = NominalMedia.AudioBitRate;
-        private const int SampleRate = 48000;
-        private const int Channels = 2;
+        private const int SampleRate = NominalMedia.SampleRate;
+        private const int Channels = NominalMedia.Channels;
         private const int Width = NominalMedia.Width;
         private const int Height = NominalMedia.Height;
         private const double FrameRate = 25.0;
@@ -56,7 +56,7 @@ namespace Ellemex.Framework.SmmAppConfig
                 return null;
             }
             bool hasVideo = codecs[0] != null;
-            int audioBitRate = codecs[1] == "PCM" ? SampleRate * Channels * 16 : NominalAudioBitRate;
+            int audioBitRate = codecs[1] == "PCM" ? NominalMedia.PcmBitRate : NominalAudioBitRate;
             double seconds = size * 8.0 / ((hasVideo ? NominalVideoBitRate : 0) + audioBitRate);
 
             var general = new PropertyContainer(storedGeneral)
