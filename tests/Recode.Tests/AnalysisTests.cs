@@ -20,26 +20,14 @@ namespace Ellemex.Recode.Tests
 {
     // Source analysis of the imports: a media file (J04, J05) and a DVD-Video folder (J08). The file import
     // itself (FileImportTask, PttFileMediaSource) can't be built under Mono: see the report.
-    public class AnalysisTests : IDisposable
+    public class AnalysisTests : TempFolderTestBase
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        public AnalysisTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
         [Fact]
         public void FileAnalysisSucceedsOnAMediaFileAndFailsOnAMissingOrNonMediaFile()
         {
-            string clip = Path.Combine(_dir, "clip.mp4");
+            string clip = Path.Combine(Folder, "clip.mp4");
             File.WriteAllBytes(clip, new byte[1 << 20]);
-            string text = Path.Combine(_dir, "notes.txt");
+            string text = Path.Combine(Folder, "notes.txt");
             File.WriteAllText(text, "not media");
             var analysis = new FileAnalysis(clip);
             double reported = 0;
@@ -51,7 +39,7 @@ namespace Ellemex.Recode.Tests
             Assert.Equal(1.0, reported);
             Assert.NotNull(analysis.CropRectangle);
             Assert.NotNull(analysis.Chapters);
-            foreach (string path in new[] { Path.Combine(_dir, "gone.mp4"), text })
+            foreach (string path in new[] { Path.Combine(Folder, "gone.mp4"), text })
             {
                 var failed = new FileAnalysis(path);
                 failed.Start();
@@ -66,7 +54,7 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void TrimOfTheMiddleHalfOfAFileGivesHalfTheOutput()
         {
-            string clip = Path.Combine(_dir, "clip.mp4");
+            string clip = Path.Combine(Folder, "clip.mp4");
             File.WriteAllBytes(clip, new byte[800000]);
 
             long whole = Transcode(clip, "whole.mp4", title => { });
@@ -89,7 +77,7 @@ namespace Ellemex.Recode.Tests
         {
             foreach (string name in new[] { "song.mp3", "song.wav" })
             {
-                string song = Path.Combine(_dir, name);
+                string song = Path.Combine(Folder, name);
                 File.WriteAllBytes(song, new byte[1000000]);
                 var playback = new PttMediaPlayback();
                 playback.Setup(new MediaPlayerSetupEventArgs { Source = new Uri(song), SourceType = "NMPC.SourceType.File..{33E82F21-E596-4dce-B21E-9E6E38DCE7A9}", IsPaused = true });
@@ -120,9 +108,9 @@ namespace Ellemex.Recode.Tests
             var title = new PttFileStreamContainer(metadata.GetStreamMetadata(0), root.GetChildItemConfigurator(root.GetChildItemId(0)), null, null, "Title0");
             edit(title);
 
-            string target = Path.Combine(_dir, targetName);
+            string target = Path.Combine(Folder, targetName);
             OptionsHelper.SetOutputFileName(title.PttConfigurator.GetItemOptions(), target, false);
-            TranscodeHelper.SetTargetFolder(transcoder, _dir);
+            TranscodeHelper.SetTargetFolder(transcoder, Folder);
             transcoder.StartTranscoder();
             INMTranscoderProgress progress = transcoder.GetTranscoderProgress();
             Assert.True(SpinWait.SpinUntil(() => progress.GetJobState() == NMT_PROGRESS_JOBSTATE.NMT_PROGS_Completed, 5000));
@@ -144,7 +132,7 @@ namespace Ellemex.Recode.Tests
                 Assert.Single(main.ImmediateChildren().OfType<IVideoStream>());
                 Assert.Equal("English AC3 5.1", main.ImmediateChildren().OfType<IAudioStream>().Single().Name);
             }
-            string photos = Directory.CreateDirectory(Path.Combine(_dir, "Photos")).FullName;
+            string photos = Directory.CreateDirectory(Path.Combine(Folder, "Photos")).FullName;
             Assert.Null(PttDvdMediaSourceFactory.Create(photos, PttDvdMediaSourceType.DvdToDvd));
         }
 
@@ -171,7 +159,7 @@ namespace Ellemex.Recode.Tests
         /// </summary>
         private string MakeDvdFolder()
         {
-            string videoTs = Path.Combine(_dir, "MYMOVIE", "VIDEO_TS");
+            string videoTs = Path.Combine(Folder, "MYMOVIE", "VIDEO_TS");
             Directory.CreateDirectory(videoTs);
             File.WriteAllBytes(Path.Combine(videoTs, "VIDEO_TS.IFO"), new byte[2048]);
             WriteTitleSetIfo(Path.Combine(videoTs, "VTS_01_0.IFO"));

@@ -10,22 +10,20 @@ namespace Ellemex.Recode.Tests
     // J07: the browser-cache scan as ImportOnlineMediaVM.ReloadCache runs it (its reader call and content-type
     // filter) and the copy SaveSelectedFiles makes. The VM itself cannot be built under Mono: its list holds
     // BrowserCacheVideoFile, which has a BitmapImage field (PresentationCore).
-    public class BrowserCacheTests : IDisposable
+    public class BrowserCacheTests : TempFolderTestBase
     {
         private const ulong SimpleInitialMagic = 0xfcfb6d1ba7725c30, SimpleFinalMagic = 0xf4fa6f45970d41d8;
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly string _oldLocalAppData = Environment.GetEnvironmentVariable("LocalAppData");
 
         public BrowserCacheTests()
         {
-            Directory.CreateDirectory(_dir);
-            Environment.SetEnvironmentVariable("LocalAppData", _dir);
+            Environment.SetEnvironmentVariable("LocalAppData", Folder);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Environment.SetEnvironmentVariable("LocalAppData", _oldLocalAppData);
-            Directory.Delete(_dir, true);
+            base.Dispose();
         }
 
         /// <summary>The reader call and filter of ImportOnlineMediaVM.ReloadCache.</summary>
@@ -85,7 +83,7 @@ namespace Ellemex.Recode.Tests
 
         private string Write(string relativeFolder, string name, byte[] content)
         {
-            string folder = Path.Combine(_dir, relativeFolder);
+            string folder = Path.Combine(Folder, relativeFolder);
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, name);
             File.WriteAllBytes(path, content);
@@ -114,7 +112,7 @@ namespace Ellemex.Recode.Tests
 
             foreach (var expected in new[] { Tuple.Create(chrome, mp4), Tuple.Create(firefox, flv), Tuple.Create(edge, plainFlv) })
             {
-                string copy = Path.Combine(_dir, "OnlineMedia" + Guid.NewGuid().ToString("N"));
+                string copy = Path.Combine(Folder, "OnlineMedia" + Guid.NewGuid().ToString("N"));
                 Assert.Equal(expected.Item2.Length, found[expected.Item1].Size);
                 Assert.True(found[expected.Item1].CopyTo(copy));
                 Assert.Equal(expected.Item2, File.ReadAllBytes(copy));

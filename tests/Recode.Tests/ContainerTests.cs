@@ -15,20 +15,8 @@ using Xunit;
 namespace Ellemex.Recode.Tests
 {
     // The catalogue's video profiles on the way to the encoder and the output files (J13, J20, J26).
-    public class ContainerTests : IDisposable
+    public class ContainerTests : TempFolderTestBase
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        public ContainerTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
         private static RecodeBaseProfile VideoForPc(string profileName)
         {
             return new RecodeJobManager().GetDeviceByName("Video for PC").BaseProfiles.Single(p => p.ProfileName == profileName);
@@ -58,7 +46,7 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void AvchdJobWithASplitSizeIsSplitIntoPartsOfThatSize()
         {
-            string produced = Path.Combine(_dir, "Holiday.m2ts");
+            string produced = Path.Combine(Folder, "Holiday.m2ts");
             var bytes = new byte[2500 * 1024];
             new Random(18).NextBytes(bytes);
             File.WriteAllBytes(produced, bytes);

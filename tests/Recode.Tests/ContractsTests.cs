@@ -10,16 +10,15 @@ namespace Ellemex.Recode.Tests
 {
     // The media item tree and the trim/crop values of the editing jobs (J22, J23), over a DVD folder opened
     // through the program's own factory (the file source needs SmmHelper, which needs App: not under Mono).
-    public class ContractsTests : IDisposable
+    public class ContractsTests : TempFolderTestBase
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly PttDvdMediaSource _source;
         private readonly PttItem _main;
 
         public ContractsTests()
         {
             // A 16:9 PAL title set of 10 s in two parts (main movie) and one of 2 s (extras); no audio streams.
-            string videoTs = Path.Combine(_dir, "MOVIE", "VIDEO_TS");
+            string videoTs = Path.Combine(Folder, "MOVIE", "VIDEO_TS");
             Directory.CreateDirectory(videoTs);
             var ifo = new byte[0x400];
             System.Text.Encoding.ASCII.GetBytes("DVDVIDEO-VTS").CopyTo(ifo, 0);
@@ -34,10 +33,10 @@ namespace Ellemex.Recode.Tests
             _main = (PttItem)((IItem)_source.MainMovies).FirstChild;
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _source.Dispose();
-            Directory.Delete(_dir, true);
+            base.Dispose();
         }
 
         private static void MakeFile(string path, long length)

@@ -9,32 +9,20 @@ namespace Ellemex.Recode.Tests
     // PttTranscodingBase.PrepareItemsForTranscoding, RipDvdJobVM) cannot run under Mono (view models reach
     // RecodeJobStack or Locator.Options, the transcoding task StringLoader), so the DefaultPaths rules are
     // called here with the arguments those callers pass.
-    public class DefaultPathsTests : IDisposable
+    public class DefaultPathsTests : TempFolderTestBase
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        public DefaultPathsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void TargetThatExistsAlreadyGetsTheNextFreeNumber()
         {
-            string target = Path.Combine(_folder, "Holiday.mp4");
+            string target = Path.Combine(Folder, "Holiday.mp4");
             string unique;
             Assert.True(DefaultPaths.GetUniqueFilePath(target, out unique, 200));
             Assert.Equal(target, unique);
 
             File.WriteAllText(target, "old output");
-            Directory.CreateDirectory(Path.Combine(_folder, "Holiday(1).mp4"));
+            Directory.CreateDirectory(Path.Combine(Folder, "Holiday(1).mp4"));
             Assert.True(DefaultPaths.GetUniqueFilePath(target, out unique, 200));
-            Assert.Equal(Path.Combine(_folder, "Holiday(2).mp4"), unique);
+            Assert.Equal(Path.Combine(Folder, "Holiday(2).mp4"), unique);
 
             File.WriteAllText(unique, "older output");
             Assert.False(DefaultPaths.GetUniqueFilePath(target, out unique, 2));

@@ -13,25 +13,14 @@ namespace Ellemex.Recode.Tests
     // The job runner (JobVMBase) under every job view model (J26-J33). The program's job view models all
     // derive from MediaContentJobVM, whose constructor needs the job stack (not constructible under Mono),
     // so the runner is driven here by a job whose task list is given by the test.
-    public class JobRunnerTests : IDisposable
+    public class JobRunnerTests : TempFolderTestBase
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        public JobRunnerTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
 
         [Fact]
         public void JobRunsItsTasksOneAfterTheOtherToCompleted()
         {
-            string target = Path.Combine(_dir, "Movie");
+            string target = Path.Combine(Folder, "Movie");
             Directory.CreateDirectory(target);
             var job = new ScriptedJobVM(new RecodeJob { TargetPath = target }, RipToFolderTasks);
             var states = new List<RecodeJobState>();
@@ -43,7 +32,7 @@ namespace Ellemex.Recode.Tests
             Assert.Equal(new[] { RecodeJobState.Running, RecodeJobState.Completed }, states.ToArray());
             Assert.Equal(1.0, job.Progress);
             Assert.Equal(string.Empty, job.ErrorMessage);
-            Assert.True(Directory.Exists(Path.Combine(_dir, "Movie(1)", "VIDEO_TS")));
+            Assert.True(Directory.Exists(Path.Combine(Folder, "Movie(1)", "VIDEO_TS")));
         }
 
         // As RipDvdJobVM.GenerateTasksList does: the list is made while the job runs, so a task sees what the
@@ -60,7 +49,7 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void FailedTaskFailsTheJobSkipsTheRestAndRestartRunsItAgain()
         {
-            string blocker = Path.Combine(_dir, "file");
+            string blocker = Path.Combine(Folder, "file");
             File.WriteAllText(blocker, string.Empty);
             var later = new List<StepTask>();
             var job = new ScriptedJobVM(new RecodeJob { TargetPath = Path.Combine(blocker, "Movie") }, j => FolderThenStep(j, later));

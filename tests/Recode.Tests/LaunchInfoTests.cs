@@ -11,27 +11,15 @@ namespace Ellemex.Recode.Tests
 {
     // J02/J03: what LaunchInfoManager makes of the paths handed to the program. The file lists themselves
     // (LoadD2DXml, ParseKwikFileList, LoadFromEllemexLaunch) go only to App/HomeVM and cannot run under Mono.
-    public class LaunchInfoTests : IDisposable
+    public class LaunchInfoTests : TempFolderTestBase
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        public LaunchInfoTests()
-        {
-            Directory.CreateDirectory(_dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
         [Fact]
         public void HandedOverPathsAreClassifiedByPrefixAndName()
         {
-            string d2d = Path.Combine(_dir, "Disc.LaunchInfo.XML");
-            string kwikProject = Path.Combine(_dir, "Kwik2RecodeProject.launchinfo.xml");
-            string other = Path.Combine(_dir, "list.xml");
-            string launched = Path.Combine(_dir, "a.mp4") + "|" + Path.Combine(_dir, "b.mp4");
+            string d2d = Path.Combine(Folder, "Disc.LaunchInfo.XML");
+            string kwikProject = Path.Combine(Folder, "Kwik2RecodeProject.launchinfo.xml");
+            string other = Path.Combine(Folder, "list.xml");
+            string launched = Path.Combine(Folder, "a.mp4") + "|" + Path.Combine(Folder, "b.mp4");
             var received = new ConcurrentDictionary<string, SourceType>();
             var all = new CountdownEvent(4);
             LaunchInfoManager.LaunchInfoAddEventHandler handler = (sender, e) =>
@@ -63,14 +51,14 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void LaunchFileWithoutARippingTypeKeepsTheDefaultView()
         {
-            string unknown = Path.Combine(_dir, "hd.launchinfo.xml");
+            string unknown = Path.Combine(Folder, "hd.launchinfo.xml");
             File.WriteAllText(unknown, "<LaunchInfo Type=\" HDDVD \" SourcePath=\"E:\\\" />");
-            string broken = Path.Combine(_dir, "broken.launchinfo.xml");
+            string broken = Path.Combine(Folder, "broken.launchinfo.xml");
             File.WriteAllText(broken, "<LaunchInfo Type=\"dvd\"");
 
             Assert.Equal("MainViewMode.Undefined", LaunchInfoManager.Instance.GetViewModeFromXml(unknown));
             Assert.Equal("Home", LaunchInfoManager.Instance.GetViewModeFromXml(broken, "Home"));
-            Assert.Equal("Home", LaunchInfoManager.Instance.GetViewModeFromXml(Path.Combine(_dir, "none.xml"), "Home"));
+            Assert.Equal("Home", LaunchInfoManager.Instance.GetViewModeFromXml(Path.Combine(Folder, "none.xml"), "Home"));
         }
         // The scan HomeVM.ImportMedia starts for LoadD2DXml and ParseKwikFileList: ThreadedPathScanner counts only
         // the found kinds that were asked for, and the kind it accepts picks the job list (HomeVM.GetJobList).
@@ -78,16 +66,16 @@ namespace Ellemex.Recode.Tests
         [Fact]
         public void LaunchFileDiscAndKwikFilesAreFoundAsAskedForKinds()
         {
-            string videoTs = Directory.CreateDirectory(Path.Combine(_dir, "MYMOVIE", "VIDEO_TS")).FullName;
+            string videoTs = Directory.CreateDirectory(Path.Combine(Folder, "MYMOVIE", "VIDEO_TS")).FullName;
             foreach (string name in new[] { "VIDEO_TS.IFO", "VIDEO_TS.BUP", "VTS_01_0.IFO", "VTS_01_0.BUP", "VTS_01_1.VOB" })
             {
                 File.WriteAllBytes(Path.Combine(videoTs, name), new byte[16]);
             }
-            string bd = Path.Combine(_dir, "MYBD");
+            string bd = Path.Combine(Folder, "MYBD");
             Directory.CreateDirectory(Path.Combine(bd, "BDMV", "STREAM"));
             Directory.CreateDirectory(Path.Combine(bd, "BDMV", "PLAYLIST"));
             File.WriteAllBytes(Path.Combine(bd, "BDMV", "MovieObject.bdmv"), new byte[16]);
-            string[] clips = { Path.Combine(_dir, "a.avi"), Path.Combine(_dir, "b.mkv") };
+            string[] clips = { Path.Combine(Folder, "a.avi"), Path.Combine(Folder, "b.mkv") };
             foreach (string clip in clips)
             {
                 File.WriteAllBytes(clip, new byte[16]);

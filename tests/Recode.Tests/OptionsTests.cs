@@ -14,20 +14,13 @@ namespace Ellemex.Recode.Tests
     // (XmlDoc.Save of the serialized pages, new XmlDoc(path) and XmlDeserialize of each page's element).
     // RecodeOptions itself cannot be built under Mono (RecodeOptionsMisc holds a GridLength; RecodeOptionsGeneral,
     // RecodeOptionsImport and RecodeOptionsOutput reach App or Locator), so pages that load are joined as it joins them.
-    public class OptionsTests : IDisposable
+    public class OptionsTests : TempFolderTestBase
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly string _file;
 
         public OptionsTests()
         {
-            Directory.CreateDirectory(_dir);
-            _file = Path.Combine(_dir, "RecodeOptions.xml");
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
+            _file = Path.Combine(Folder, "RecodeOptions.xml");
         }
 
         [Fact]
@@ -83,7 +76,7 @@ namespace Ellemex.Recode.Tests
 
             File.WriteAllText(_file, "<RecodeOptions><Playback Volume=");
             Assert.False(new XmlDoc(_file).IsLoaded);
-            Assert.False(new XmlDoc(Path.Combine(_dir, "missing.xml")).IsLoaded);
+            Assert.False(new XmlDoc(Path.Combine(Folder, "missing.xml")).IsLoaded);
         }
     }
 }

@@ -12,20 +12,14 @@ namespace Ellemex.Recode.Tests
 {
     // J21 under Mono: Player and the controllers cannot load here (Player holds a D3DImage), so these tests drive the
     // playback session they sit on, PttMediaPlayback, on its own thread the way Player.PlaybackThreadProc does.
-    public sealed class PlaybackTests : IDisposable
+    public sealed class PlaybackTests : TempFolderTestBase
     {
         private const string FileSource = "NMPC.SourceType.File..{33E82F21-E596-4dce-B21E-9E6E38DCE7A9}";
         private const long MovieBytes = 250000000;
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private Thread thread;
         private Dispatcher loop;
         private PttMediaPlayback session;
-
-        public PlaybackTests()
-        {
-            Directory.CreateDirectory(folder);
-        }
 
         [Fact]
         public void PlayingSeekingAndPausingReportPositionAndState()
@@ -81,7 +75,7 @@ namespace Ellemex.Recode.Tests
         public void SetupRefusesWhatItCannotPlay()
         {
             var missing = Movie();
-            missing.Source = new Uri(Path.Combine(folder, "missing.mp4"));
+            missing.Source = new Uri(Path.Combine(Folder, "missing.mp4"));
             Assert.Throws<FileNotFoundException>(() => Start(missing));
 
             var noSource = Movie();
@@ -93,7 +87,7 @@ namespace Ellemex.Recode.Tests
             Assert.Throws<InvalidOperationException>(() => Start(unknownType));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             // PttMediaPlayback.BeginDispose ends its loop with Dispatcher.BeginInvokeShutdown, which Mono does not
             // implement: release the resources and leave the loop here instead (Mono runs one loop at a time).
@@ -107,12 +101,12 @@ namespace Ellemex.Recode.Tests
                 thread.Join(5000);
             }
 
-            Directory.Delete(folder, true);
+            base.Dispose();
         }
 
         private MediaPlayerSetupEventArgs Movie()
         {
-            var path = Path.Combine(folder, "movie.mp4");
+            var path = Path.Combine(Folder, "movie.mp4");
             if (!File.Exists(path))
             {
                 using (var file = File.Create(path))
