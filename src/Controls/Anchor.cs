@@ -157,7 +157,7 @@ namespace Ellemex.Recode.Controls
 
         private void child_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            ForceOffScreen = e.NewSize.Height < 3;
+            ForceOffScreen = Visibility != Visibility.Visible || e.NewSize.Height < 3;
             UpdateChildPosition();
         }
 
@@ -209,7 +209,7 @@ namespace Ellemex.Recode.Controls
                     {
                         var anchorPointIndex = AnchorPoints.IndexOf(anchorPointFallback);
 
-                        offset = GetChildPositionFor(anchorPointFallback, AnchoredPoints.ElementAt(anchorPointIndex));
+                        offset = GetChildPositionFor(anchorPointFallback, anchorPointIndex >= 0 ? AnchoredPoints.ElementAt(anchorPointIndex) : AnchoredPoints.First());
                     }
 
                     anchorPoint = anchorPointFallback;
@@ -237,7 +237,7 @@ namespace Ellemex.Recode.Controls
                 //== update outside/inside position for visibility changes....
                 bool PrevForceOffScreen = ForceOffScreen;
                 ForceOffScreen = ((Visibility)e.NewValue) != Visibility.Visible
-                                 || (((Visibility)e.NewValue) == Visibility.Visible && child.ActualHeight < 3); //== sizechanged has not updated child size
+                                 || (((Visibility)e.NewValue) == Visibility.Visible && (child == null || child.ActualHeight < 3)); //== sizechanged has not updated child size
 
                 if (PrevForceOffScreen != ForceOffScreen)                  
                     UpdateChildPosition();
@@ -287,7 +287,7 @@ namespace Ellemex.Recode.Controls
             var dipPoint = new System.Drawing.Point(NativeMethods.ConvertDIUToPixel(point.X), NativeMethods.ConvertDIUToPixel(point.Y));
 
             var workingArea = Screen.FromPoint(dipPoint).WorkingArea;
-            return point.X < 0 || point.Y < 0 || dipPoint.X > workingArea.Right || dipPoint.Y > workingArea.Bottom;
+            return dipPoint.X < workingArea.Left || dipPoint.Y < workingArea.Top || dipPoint.X > workingArea.Right || dipPoint.Y > workingArea.Bottom;
         }
 
         private Point GetChildPositionFor(AnchorPoint anchorPoint, AnchoredPoint anchoredPoint)
