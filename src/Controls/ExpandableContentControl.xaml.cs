@@ -21,9 +21,9 @@ namespace Ellemex.Recode.Controls
 
         public object ExpandableContent
         {
-            get { return GetValue(ContentControl.ContentProperty); }
+            get { return GetValue(ExpandableContentProperty); }
 
-            set { SetValue(ContentControl.ContentProperty, value); }
+            set { SetValue(ExpandableContentProperty, value); }
         }
 
         public string HeaderTitle
