@@ -8,6 +8,7 @@
  */
 #region Using directives
 
+using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
@@ -30,6 +31,8 @@ namespace Ellemex.Recode.Controls {
         public static readonly DependencyProperty IsImportingProperty = DependencyProperty.Register(
             "IsImporting", typeof(bool), typeof(ImportProgresBar), new UIPropertyMetadata(false, (d, e) => ((ImportProgresBar)d).ImportProgressStateChanged()));
 
+        private JobListVMBase subscribedVm;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="ImportProgresBar"/> class.
         /// </summary>
@@ -50,9 +53,9 @@ namespace Ellemex.Recode.Controls {
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void ImportProgresBar_Unloaded(object sender, RoutedEventArgs e) {
-            // The data context is read again at unload time, and the handler is removed only if
-            // that context is a JobListVMBase.
-            var vm = this.DataContext as JobListVMBase;
+            // The handler is removed from the view model that was subscribed at load time.
+            var vm = this.subscribedVm;
+            this.subscribedVm = null;
             if (vm != null) {
                 vm.PropertyChanged -= vm_PropertyChanged;
             }
@@ -69,6 +72,7 @@ namespace Ellemex.Recode.Controls {
             var vm = this.DataContext as JobListVMBase;
             if (vm != null) {
                 vm.PropertyChanged += vm_PropertyChanged;
+                this.subscribedVm = vm;
             }
         }
 
@@ -80,6 +84,10 @@ namespace Ellemex.Recode.Controls {
         private void vm_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             if (e.PropertyName == "IsImporting") {
             }
+        }
+
+        private void FadeOut_Completed(object sender, EventArgs e) {
+            this.Visibility = Visibility.Collapsed;
         }
 
         #endregion Event handlers
@@ -112,9 +120,8 @@ namespace Ellemex.Recode.Controls {
                         }
                         // Collapsing waits for Completed so the 0.3-second fade to zero opacity
                         // can be seen; collapsing first would hide the overlay at once.
-                        storyboard.Completed += (s, e) => {
-                            this.Visibility = Visibility.Collapsed;
-                        };
+                        storyboard.Completed -= FadeOut_Completed;
+                        storyboard.Completed += FadeOut_Completed;
                         this.BeginStoryboard(storyboard);
                     }
                 });
