@@ -17,12 +17,14 @@ namespace Ellemex.Recode.Controls
 
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            e.Handled = !DefaultPaths.PreCheckFileNameValid(e.Text) || ((sender as TextBox).Text.Length > DefaultPaths.MaxPathLength);
+            e.Handled = !DefaultPaths.PreCheckFileNameValid(e.Text) || ((sender as TextBox).Text.Length >= DefaultPaths.MaxPathLength);
         }
 
         private void txtFileNameValue_TextChanged(object sender, TextChangedEventArgs e)
         {
+            int caretIndex = txtFileNameValue.CaretIndex;
             txtFileNameValue.Text = DefaultPaths.ReplaceInvalidChar(txtFileNameValue.Text);
+            txtFileNameValue.CaretIndex = System.Math.Min(caretIndex, txtFileNameValue.Text.Length);
         }
     }
 }
