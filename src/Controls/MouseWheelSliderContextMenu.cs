@@ -51,7 +51,7 @@ namespace Ellemex.Recode.Controls
                 if (System.Math.Abs(mouseDelta) < 1.0) {
                     mouseDelta = 1.0;
                 }
-                double newOffset = 6.0d * sliderRange / mouseDelta;
+                double newOffset = 6.0d * sliderRange * mouseDelta / ((double)Mouse.MouseWheelDeltaForOneLine * Mouse.MouseWheelDeltaForOneLine);
                 WheelControlledSlider.Value = System.Math.Min(System.Math.Max(WheelControlledSlider.Value + newOffset, WheelControlledSlider.Minimum), WheelControlledSlider.Maximum);
                 e.Handled = true;
             } else {
