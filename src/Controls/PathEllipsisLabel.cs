@@ -92,9 +92,13 @@ namespace Ellemex.Recode.Controls {
 
         public void UpdateText(string newText) {
             // Before layout ActualWidth is 0, so nothing is computed until OnRenderSizeChanged
-            // runs; for null or empty text, CompactedText and IsCompacted keep their previous
-            // values.
-            if (string.IsNullOrEmpty(newText) || this.ActualWidth <= 0) {
+            // runs; null or empty text clears CompactedText and resets IsCompacted.
+            if (string.IsNullOrEmpty(newText)) {
+                CompactedText = string.Empty;
+                IsCompacted = false;
+                return;
+            }
+            if (this.ActualWidth <= 0) {
                 return;
             }
             var typeFace = new Typeface(this.FontFamily, this.FontStyle, this.FontWeight, this.FontStretch);
