@@ -7,7 +7,8 @@ namespace Ellemex.Recode.Controls
 {
   public partial class PlaybackTimeControl : UserControl
   {
-    public static readonly DependencyProperty DurationProperty = DependencyProperty.Register("Duration", typeof(TimeSpan), typeof(PlaybackTimeControl));
+    public static readonly DependencyProperty DurationProperty = DependencyProperty.Register("Duration", typeof(TimeSpan), typeof(PlaybackTimeControl),
+      new PropertyMetadata((d, e) => { ((PlaybackTimeControl)d).UpdateTime(); }));
     public static readonly DependencyProperty PositionProperty = DependencyProperty.Register("Position", typeof(TimeSpan), typeof(PlaybackTimeControl),
       new PropertyMetadata((d, e) => { ((PlaybackTimeControl)d).UpdateTime(); }));
     public static readonly DependencyProperty RemainingTimeProperty = DependencyProperty.Register("RemainingTime", typeof(TimeSpan), typeof(PlaybackTimeControl));
