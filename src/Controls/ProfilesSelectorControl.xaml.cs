@@ -75,7 +75,15 @@ namespace Ellemex.Recode.Controls
     {
       try
       {
+        ObservableCollection<DevicePresenterWrapper> oldList = DevicesList;
         DevicesList = new ObservableCollection<DevicePresenterWrapper>(Devices.Select(i => new DevicePresenterWrapper(i, HandleProfileSelected)));
+        if (oldList != null)
+        {
+          foreach (DevicePresenterWrapper oldWrapper in oldList)
+          {
+            oldWrapper.Detach();
+          }
+        }
 
         CalculateButtonSize();
       }
@@ -169,6 +177,7 @@ namespace Ellemex.Recode.Controls
     /// Gets the device.
     /// </summary>
     public DevicePresenter Device { get; private set; }
+    private System.ComponentModel.PropertyChangedEventHandler devicePropertyChangedHandler;
     #endregion
     #region Constructors
 
@@ -179,15 +188,24 @@ namespace Ellemex.Recode.Controls
     {
       this.Handler = handler;
       this.Device = device;
-      this.Device.PropertyChanged += delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+      this.devicePropertyChangedHandler = delegate(object sender, System.ComponentModel.PropertyChangedEventArgs e)
       {
         if (e.PropertyName == "Profiles")
         {
           SetProfiles();
         }
       };
+      this.Device.PropertyChanged += this.devicePropertyChangedHandler;
 
       SetProfiles();
+    }
+
+    /// <summary>
+    /// Stops listening to changes of the device.
+    /// </summary>
+    internal void Detach()
+    {
+      this.Device.PropertyChanged -= this.devicePropertyChangedHandler;
     }
     #endregion
     #region Event Handlers
@@ -256,7 +274,7 @@ namespace Ellemex.Recode.Controls
         }
         listCurrent.Add(pp);
       }
-      this.HasNew = Profiles.Any(i => (i is ProfilePresenterWrapper_Profile) && ((ProfilePresenterWrapper_Profile)i).Profile.ProfileInfo.IsNew) || containsNew;
+      this.HasNew = Profiles.Any(i => (i is ProfilePresenterWrapper_Profile) && ((ProfilePresenterWrapper_Profile)i).Profile.ProfileInfo != null && ((ProfilePresenterWrapper_Profile)i).Profile.ProfileInfo.IsNew) || containsNew;
       ReportPropertyChanged("Profiles");
     }
     #endregion
