@@ -83,6 +83,7 @@ namespace Ellemex.Recode.Controls
             {
                 return;
             }
+            RangeSlider_Unloaded(sender, e);
 
             // The controller subscription is made only when the data context is a MasterPlaybackVM
             // with a controller; the slider handlers are attached in either case.
@@ -222,7 +223,7 @@ namespace Ellemex.Recode.Controls
             {
                 this.PlaybackSlider.Value = value;
             }
-            if(_playbackVM != null)
+            if(_playbackVM != null && _playbackVM.Controller != null)
             {
                 if (stop && _playbackVM.Controller.IsPlaying)
                 {
@@ -237,7 +238,7 @@ namespace Ellemex.Recode.Controls
         {
             // In trim mode, moving the upper handle seeks the player and scrubber to it, except
             // while the controller is at position zero.
-            if (this.IsTrimMode && _playbackVM.Controller.Position != TimeSpan.Zero)
+            if (this.IsTrimMode && _playbackVM != null && _playbackVM.Controller != null && _playbackVM.Controller.Position != TimeSpan.Zero)
             {
                 this.UpdatePlayerPosition(this.UpperSlider.Value,false,true);
             }
