@@ -23,6 +23,16 @@ namespace Ellemex.Recode.Controls
 
     private void root_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
+      MediaContentJobVM oldViewModel = e.OldValue as MediaContentJobVM;
+      if (oldViewModel != null)
+      {
+        oldViewModel.ProfileHasChanged -= HandleProfileHasChanged;
+      }
+      MediaContentJobVM newViewModel = e.NewValue as MediaContentJobVM;
+      if (newViewModel != null && IsLoaded)
+      {
+        newViewModel.ProfileHasChanged += HandleProfileHasChanged;
+      }
       Update();
     }
 
