@@ -24,6 +24,8 @@ namespace Ellemex.Recode.Controls
     {
         private delegate void SwapAction<T>(T itemA, T itemB);
 
+        private JobVMBase subscribedJobVM;
+
         /// <summary>
         /// Static ctor to activate the designer support.
         /// </summary>
@@ -38,6 +40,7 @@ namespace Ellemex.Recode.Controls
         public StreamSelectionControl()
         {
             this.InitializeComponent();
+            this.DataContextChanged += (s, e) => { if (this.IsLoaded) this.SubscribeJob(DataContext as JobVMBase); };
         }
 
 		private void root_Loaded(object sender, RoutedEventArgs e)
@@ -47,11 +50,7 @@ namespace Ellemex.Recode.Controls
 
             DragDropHelper.EndDragDrop += OnEndDragDrop;
 
-            var mediaContentJobVM = DataContext as JobVMBase;
-            if (mediaContentJobVM != null)
-            {
-                mediaContentJobVM.ProfileResetComplete += HandleProfileResetComplete;
-            }
+            this.SubscribeJob(DataContext as JobVMBase);
 
             this.UpdateStreams();
         }
@@ -66,11 +65,7 @@ namespace Ellemex.Recode.Controls
             this.SubtitleStreams = null;
             this.LocalEncoder = null;
 
-            var mediaContentJobVM = DataContext as JobVMBase;
-            if (mediaContentJobVM != null)
-            {
-                mediaContentJobVM.ProfileResetComplete -= HandleProfileResetComplete;
-            }
+            this.SubscribeJob(null);
         }
         
         #region MoveUpCommand / MoveDownCommand
@@ -181,6 +176,15 @@ namespace Ellemex.Recode.Controls
         private void HandleProfileResetComplete()
         {
             this.UpdateStreams();
+        }
+
+        private void SubscribeJob(JobVMBase jobVM)
+        {
+            if (this.subscribedJobVM != null)
+                this.subscribedJobVM.ProfileResetComplete -= HandleProfileResetComplete;
+            this.subscribedJobVM = jobVM;
+            if (jobVM != null)
+                jobVM.ProfileResetComplete += HandleProfileResetComplete;
         }
 
         private void FinalizeStreams(IStreamContainer streamContainer)
