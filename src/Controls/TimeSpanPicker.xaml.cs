@@ -21,6 +21,7 @@ namespace Ellemex.Recode.Controls
         private TextBox _lastFocusedTextBox;
         private StructToObjectBox<TimeSpan> _timeSpanObject;
         private bool _skipUpdate;
+        private ICollectionView _parts;
 
         public TimeSpanPicker()
         {
@@ -32,6 +33,12 @@ namespace Ellemex.Recode.Controls
 
             Loaded += delegate
             {
+                if (_parts != null)
+                {
+                    PartsEditBox.Parts = _parts;
+                    return;
+                }
+
                 IList dateTimeParts = new ObservableCollection<object>();
 
                 dateTimeParts.Add(new LongHourPart(_timeSpanObject, "HH"));
@@ -42,7 +49,8 @@ namespace Ellemex.Recode.Controls
                 dateTimeParts.Add(new StringPart("."));
                 dateTimeParts.Add(new MilliSecondPart(_timeSpanObject, "fff"));
 
-                PartsEditBox.Parts = CollectionViewSource.GetDefaultView(dateTimeParts);
+                _parts = CollectionViewSource.GetDefaultView(dateTimeParts);
+                PartsEditBox.Parts = _parts;
             };
         }
 
@@ -376,7 +384,7 @@ namespace Ellemex.Recode.Controls
 
         protected override void OnDataValueChanged()
         {
-            InternalDisplayValue = FormatInteger(TimeSpan.Hours);
+            InternalDisplayValue = FormatInteger((int)TimeSpan.TotalHours);
         }
 
         protected override int? TryParseDisplayValue(string value, bool isEntirely)
@@ -386,7 +394,7 @@ namespace Ellemex.Recode.Controls
 
         protected override TimeSpan OnDisplayValueChanged(int value, bool isAbsolute)
         {
-            return TimeSpan.Add(TimeSpan.FromHours(isAbsolute ? value - TimeSpan.Hours : value));
+            return TimeSpan.Add(TimeSpan.FromHours(isAbsolute ? value - (int)TimeSpan.TotalHours : value));
         }
     }
 
