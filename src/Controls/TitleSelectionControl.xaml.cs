@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
@@ -36,7 +37,7 @@ namespace Ellemex.Recode.Controls
                 //(to ensure playing is as long as possible, even falls back to overlapping with treelist)
                 if (columnDefinitions[0].ActualWidth <= columnDefinitions[0].MinWidth)
                 {
-                    columnDefinitions[2].Width = new GridLength(e.NewSize.Width - columnDefinitions[1].ActualWidth - columnDefinitions[0].ActualWidth);
+                    columnDefinitions[2].Width = new GridLength(Math.Max(0, e.NewSize.Width - columnDefinitions[1].ActualWidth - columnDefinitions[0].ActualWidth));
                 }
             }
         }
