@@ -20,8 +20,10 @@ namespace Ellemex.Recode.Controls
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
     {
       VideoPlaybackStateWindow child = Child;
-      if (child == null)
+      if (child == null) {
+        base.OnPropertyChanged(e);
         return;
+      }
 
       if (e.Property == CurrentAnchorPointProperty)
         child.AnchorPoint = CurrentAnchorPoint;
