@@ -101,7 +101,11 @@ namespace Ellemex.Recode.Controls
           UpdateVideoPlaybackState();
           return;
         case "IsUserOperationUnavailable":
-          if (!Controller.IsStarting) UpdateVideoPlaybackState();
+          if (!Controller.IsStarting)
+          {
+            VideoPlaybackFeedback = VideoPlaybackFeedback.UserOperationUnavailable;
+            UpdateStateAnimation(VideoPlaybackFeedback);
+          }
           return;
         case "Speed":
           UpdateVideoPlaybackState();
@@ -181,7 +185,7 @@ namespace Ellemex.Recode.Controls
         case VideoPlaybackFeedback.Pause:
           if (Controller.CurrentItem != null && !Controller.IsStarting)
           {
-            IsOpen = !IsOpen;
+            IsOpen = true;
             timeoutTimer.Start();
           }
           else
