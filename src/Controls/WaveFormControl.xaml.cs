@@ -44,6 +44,10 @@ namespace Ellemex.Recode.Controls
 
     private void Grid_SizeChanged(object sender, SizeChangedEventArgs e)
     {
+      if (_bitmap != null)
+      {
+        _bitmap.Dispose();
+      }
       _bitmap = new Bitmap((int)e.NewSize.Width, (int)e.NewSize.Height, PixelFormat.Format32bppArgb);
       UpdateWaveForm();
     }
