@@ -38,12 +38,18 @@ namespace Ellemex.Recode.Converters
                 {
                     var ar  = (double)value;
                     var epsilon = ar * 1e-2;
+                    string match = null;
                     foreach (var i in _table)
                     {
                         if ( Math.Abs(i.Key - ar) <= epsilon)
                         {
-                            return i.Value;
+                            match = i.Value;
+                            epsilon = Math.Abs(i.Key - ar);
                         }
+                    }
+                    if (match != null)
+                    {
+                        return match;
                     }
                     return string.Format("{0:0.##}", ar);
                 }
