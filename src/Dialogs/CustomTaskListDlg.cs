@@ -135,6 +135,8 @@ namespace Ellemex.Recode.Dialogs
                 // example Cancel in DeleteRunningJobDlg.
                 Result = (SelectedTask as ModeChoice).ID;
             }
+
+            base.OnClosed(e);
         }
     }
 }
