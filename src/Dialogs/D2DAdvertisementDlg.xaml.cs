@@ -38,7 +38,7 @@ namespace Ellemex.Recode.Dialogs
 
         private void TextBlock_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         private void ToolWindow_Loaded(object sender, RoutedEventArgs e)
