@@ -85,7 +85,7 @@ namespace Ellemex.Recode.Dialogs
     public partial class DVDLanguageSelection
     {
         /// <summary>
-        /// Replaced rather than cleared each time PreselectedStrings is set.
+        /// Cleared and refilled each time PreselectedStrings is set.
         /// </summary>
         ObservableCollection<LanguageItem> _languageItems = new ObservableCollection<LanguageItem>();
 
@@ -110,7 +110,11 @@ namespace Ellemex.Recode.Dialogs
             {
                 _preselectedStrings = value;
                 // Rebuilding the list here throws away any ticks made so far.
-                _languageItems = LangHelper.CreateLanguageItems(_preselectedStrings);
+                _languageItems.Clear();
+                foreach (LanguageItem item in LangHelper.CreateLanguageItems(_preselectedStrings))
+                {
+                    _languageItems.Add(item);
+                }
             }
         }
         #endregion
