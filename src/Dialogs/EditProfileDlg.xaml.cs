@@ -184,6 +184,10 @@ namespace Ellemex.Recode.Dialogs
                 // saved state as unchanged.
                 _editProfileViewModel.OriginalProfile.CopyFrom(CreatedProfile, true, false);
             }
+            else
+            {
+                return;
+            }
             _editProfileViewModel.SaveProfilesToXml();
             _editProfileViewModel.ProfileIsChanged = false;
 
