@@ -47,8 +47,17 @@ namespace Ellemex.Recode.Dialogs
 				// do opeation in background
 				Thread thread = new Thread(new ThreadStart(() =>
 					{
-						ProgressedOperation.Start();
-						Dispatcher.BeginInvoke(new Action(() => this.Close()));
+						try
+						{
+							ProgressedOperation.Start();
+						}
+						catch (Exception)
+						{
+						}
+						finally
+						{
+							Dispatcher.BeginInvoke(new Action(() => this.Close()));
+						}
 				}));
 				thread.Start();
 			}
