@@ -87,7 +87,7 @@ namespace Ellemex.Recode.Dialogs
 
         private void TextBlock_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         #endregion
