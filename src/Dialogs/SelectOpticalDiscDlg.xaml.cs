@@ -129,8 +129,6 @@ namespace Ellemex.Recode.Dialogs
                 return;
             }
 
-            driveIcon = Utils.GetIcon(drive.Name);
-
             // index which defines the position in the task list
             insertIndex = 0;
 
@@ -154,7 +152,12 @@ namespace Ellemex.Recode.Dialogs
                 insertIndex++;
             }
 
-            this.AddTask(drive.Name, mediaLabel, drive.Name, BitmapUtils.BitmapToBitmapImage(driveIcon.ToBitmap()), insertIndex);
+            driveIcon = Utils.GetIcon(drive.Name);
+            using (driveIcon)
+            using (var driveBitmap = driveIcon.ToBitmap())
+            {
+                this.AddTask(drive.Name, mediaLabel, drive.Name, BitmapUtils.BitmapToBitmapImage(driveBitmap), insertIndex);
+            }
         }
 
         private void HandleDeviceArrived(object sender, DeviceDetectorEventArgs e)
