@@ -87,7 +87,7 @@ namespace Ellemex.Recode.Encoding
                 {
                     if (channelProperty == AudioChannel.Automatic)
                     {
-                        int numChannels = masterProfile.Audio.AudioChannelID.GetValueWithinAllowedRange(audioStream.Channels);
+                        int numChannels = masterProfile != null ? masterProfile.Audio.AudioChannelID.GetValueWithinAllowedRange(audioStream.Channels) : audioStream.Channels;
                         if (numChannels == 1)
                         {
                             channelProperty = AudioChannel.Mono;
@@ -185,8 +185,12 @@ namespace Ellemex.Recode.Encoding
 
                 var rate = audioAttributes.AudioBitRateID.ID;
                 int bitrateProperty = rate == AudioBitRate.Automatic ?
-                                        masterProfile.Audio.AudioBitRateID.GetValueWithinAllowedRange(audioStream != null && audioStream.BitRate > 0 ? audioStream.BitRate : (int)rateProperty)
+                                        (audioStream != null && audioStream.BitRate > 0 ? audioStream.BitRate : (int)rateProperty)
                                         : (int)rate;
+                if (rate == AudioBitRate.Automatic && masterProfile != null)
+                {
+                    bitrateProperty = masterProfile.Audio.AudioBitRateID.GetValueWithinAllowedRange(bitrateProperty);
+                }
 
                 NumericPropertiesHelper.SetBestMatchingSupportedValue(audioEncoder.Bitrate, bitrateProperty);
             }
@@ -374,7 +378,7 @@ namespace Ellemex.Recode.Encoding
             {
                 targetSize = maxBitrateSize;
             }
-            int adaptedBitrate = (int)(((double)(targetSize - minBitrateSize) / (maxBitrateSize - minBitrateSize)) * (maxBitrate - minBitrate)) + minBitrate;
+            int adaptedBitrate = maxBitrateSize == minBitrateSize ? minBitrate : (int)(((double)(targetSize - minBitrateSize) / (maxBitrateSize - minBitrateSize)) * (maxBitrate - minBitrate)) + minBitrate;
             adaptedBitrate = ((adaptedBitrate + step / 2) / step) * step;
 
             foreach (IEncoder encoder in encoderContainer.Encoders)
@@ -421,7 +425,7 @@ namespace Ellemex.Recode.Encoding
                         try
                         {
                             double framerate = profile.FrameRateID.ID == FrameRate.Automatic && videoStream != null ? videoStream.FrameRate : (double)(profile.FrameRateID.NumValue) / 1000;
-                            if (profile.FrameRateID.ID == FrameRate.Automatic)
+                            if (profile.FrameRateID.ID == FrameRate.Automatic && masterProfile != null)
                             {
                                 framerate = masterProfile.FrameRateID.GetValueWithinAllowedRange((int)(1000 * framerate)) / 1000d;
                             }
