@@ -291,7 +291,7 @@ namespace Ellemex.Recode.Encoding
                     int min = Math.Max(BitrateRange.Min, GetBitrateForQualityFactor(Qualities.ThresholdLow));
                     int max = Math.Min(BitrateRange.Max, GetBitrateForQualityFactor(Qualities.ThresholdTooHigh));
 
-                    if (isFromVideoList && Encoding == VideoEncoding.H263)
+                    if (isFromVideoList && Encoding == VideoEncoding.H264)
                     {
                         string key = String.Format("{0}x{1}", Width, Height);
                         int val = 0;
