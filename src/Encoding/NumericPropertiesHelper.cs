@@ -49,7 +49,7 @@ namespace Ellemex.Recode.Encoding
                 case PropertyRestriction.List:
                     {
                         // find the closest value in set (smaller or equal than the desired value)
-                        int closestValue = 0;
+                        int closestValue = numProperty.SupportedValues.FirstOrDefault();
                         foreach (int val in numProperty.SupportedValues)
                         {
                             if (val == desiredValue)
@@ -125,7 +125,7 @@ namespace Ellemex.Recode.Encoding
                 case PropertyRestriction.List:
                     {
                         // find the closest value in set (smaller than the desired value)
-                        double closestValue = 0;
+                        double closestValue = numProperty.SupportedValues.FirstOrDefault();
                         foreach (double val in numProperty.SupportedValues)
                         {
                             if (val.Equals(desiredValue))
