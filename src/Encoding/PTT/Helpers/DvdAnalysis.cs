@@ -144,7 +144,9 @@ namespace Ellemex.Recode.Encoding.PTT.Helpers
             NMTTranscoderLib.INMTranscoderProgress progress = _transcoder.GetTranscoderProgress();
             if (progress != null)
             {
-                if (progress.GetJobState() == NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_PROCESSING)
+                NMTTranscoderLib.NMT_PROGRESS_JOBSTATE jobState = progress.GetJobState();
+                if ((jobState == NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_PROCESSING) ||
+                    (jobState == NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_PAUSED))
                 {
                     // stop transcoder
                     _transcoder.CancelTranscoder();
@@ -284,15 +286,37 @@ namespace Ellemex.Recode.Encoding.PTT.Helpers
                     {
                         try
                         {
-                            NMTTranscoderLib.INMTranscoderOptionChapters chaptersOption = OptionsHelper.GetSafeOption<NMTTranscoderLib.INMTranscoderOptionChapters>(sourceChildItemConfigurator.GetItemOptions(), "NMT.Option.Chapters..{C6394028-4D19-4B1B-9CBA-46DFA0923CEE}");
-                            NMTTranscoderLib.INMTranscoderOptionChapters targetChapterOption = OptionsHelper.GetSafeOption<NMTTranscoderLib.INMTranscoderOptionChapters>(targetChildItemConfigurator.GetItemOptions(), "NMT.Option.Chapters..{C6394028-4D19-4B1B-9CBA-46DFA0923CEE}");
-
-                            if ((chaptersOption != null) && (targetChapterOption != null))
+                            var sourceItemOptions = sourceChildItemConfigurator.GetItemOptions();
+                            var targetItemOptions = targetChildItemConfigurator.GetItemOptions();
+                            try
                             {
-                                ChaptersHelper.SetChapters(targetChapterOption, ChaptersHelper.GetChapters(chaptersOption));
+                                NMTTranscoderLib.INMTranscoderOptionChapters chaptersOption = OptionsHelper.GetSafeOption<NMTTranscoderLib.INMTranscoderOptionChapters>(sourceItemOptions, "NMT.Option.Chapters..{C6394028-4D19-4B1B-9CBA-46DFA0923CEE}");
+                                NMTTranscoderLib.INMTranscoderOptionChapters targetChapterOption = OptionsHelper.GetSafeOption<NMTTranscoderLib.INMTranscoderOptionChapters>(targetItemOptions, "NMT.Option.Chapters..{C6394028-4D19-4B1B-9CBA-46DFA0923CEE}");
 
-                                Marshal.ReleaseComObject(chaptersOption);
-                                Marshal.ReleaseComObject(targetChapterOption);
+                                if ((chaptersOption != null) && (targetChapterOption != null))
+                                {
+                                    ChaptersHelper.SetChapters(targetChapterOption, ChaptersHelper.GetChapters(chaptersOption));
+                                }
+
+                                if (chaptersOption != null)
+                                {
+                                    Marshal.ReleaseComObject(chaptersOption);
+                                }
+                                if (targetChapterOption != null)
+                                {
+                                    Marshal.ReleaseComObject(targetChapterOption);
+                                }
+                            }
+                            finally
+                            {
+                                if (sourceItemOptions != null)
+                                {
+                                    Marshal.ReleaseComObject(sourceItemOptions);
+                                }
+                                if (targetItemOptions != null)
+                                {
+                                    Marshal.ReleaseComObject(targetItemOptions);
+                                }
                             }
                         }
                         catch (Exception)
