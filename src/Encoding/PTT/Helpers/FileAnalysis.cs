@@ -111,45 +111,56 @@ namespace Ellemex.Recode.Encoding.PTT.Helpers
         private void DoAnalysis(string filePath)
         {
             NMTTranscoderLib.INMTranscoderManager transcoderManager = new NMTTranscoderLib.NMTranscoderManagerClass();
-            NMTTranscoderLib.INMTranscoder transcoder = transcoderManager.CreateTranscoder("NMT.TranscoderId.FileAnalysis..{B9FACCA1-63F9-4AAD-9808-193F49CBAC85}");
+            NMTTranscoderLib.INMTranscoder transcoder = null;
+            NMTTranscoderLib.INMTranscoderProgress progress = null;
 
-            TranscodeHelper.AddSourceFile(transcoder, filePath);
-            transcoder.StartTranscoder();
-
-            NMTTranscoderLib.INMTranscoderProgress progress = transcoder.GetTranscoderProgress();
-            bool loop = true;
-
-            while (loop)
+            try
             {
-                if (State == ProgressedOperationResult.ProgressedOperationResult_Aborted)
+                transcoder = transcoderManager.CreateTranscoder("NMT.TranscoderId.FileAnalysis..{B9FACCA1-63F9-4AAD-9808-193F49CBAC85}");
+
+                TranscodeHelper.AddSourceFile(transcoder, filePath);
+                transcoder.StartTranscoder();
+
+                progress = transcoder.GetTranscoderProgress();
+                bool loop = true;
+
+                while (loop)
                 {
-                    transcoder.CancelTranscoder();
-                    break;
-                }
-
-                // update progress
-                Progress = progress.GetProgress();
-
-                // check for transcoding end
-                switch (progress.GetJobState())
-                {
-                    case NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_FINISHED:
-                        GetAnalysisResults(transcoder);
-                        State = ProgressedOperationResult.ProgressedOperationResult_Succeeded;
-                        loop = false;
+                    if (State == ProgressedOperationResult.ProgressedOperationResult_Aborted)
+                    {
+                        transcoder.CancelTranscoder();
                         break;
+                    }
 
-                    case NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_FAILED:
-                        State = ProgressedOperationResult.ProgressedOperationResult_Failed;
-                        loop = false;
-                        break;
+                    // update progress
+                    Progress = progress.GetProgress();
+
+                    // check for transcoding end
+                    switch (progress.GetJobState())
+                    {
+                        case NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_FINISHED:
+                            GetAnalysisResults(transcoder);
+                            State = ProgressedOperationResult.ProgressedOperationResult_Succeeded;
+                            loop = false;
+                            break;
+
+                        case NMTTranscoderLib.NMT_PROGRESS_JOBSTATE.NMT_PROGRESS_JOBSTATE_FAILED:
+                            State = ProgressedOperationResult.ProgressedOperationResult_Failed;
+                            loop = false;
+                            break;
+                    }
+
+                    System.Threading.Thread.Sleep(250);
                 }
-
-                System.Threading.Thread.Sleep(250);
             }
-
-            Marshal.ReleaseComObject(progress);
-            Marshal.ReleaseComObject(transcoderManager);
+            finally
+            {
+                if (progress != null)
+                    Marshal.ReleaseComObject(progress);
+                if (transcoder != null)
+                    Marshal.ReleaseComObject(transcoder);
+                Marshal.ReleaseComObject(transcoderManager);
+            }
         }
 
     }
