@@ -81,9 +81,9 @@ namespace Ellemex.Recode.Encoding.PTT.Helpers
                     // get culture information from the lookup table
                     System.Globalization.CultureInfo ci;
                     string twoLetterIsoLanguageNameLowerCase = twoLetterISOLanguageName.ToLower();
-                    if (cultureTable.TryGetValue(twoLetterIsoLanguageNameLowerCase, out ci))
+                    if (cultureTable.TryGetValue(twoLetterIsoLanguageNameLowerCase, out ci) && !_availableLanguages.ContainsKey(twoLetterIsoLanguageNameLowerCase))
                     {
-                        _availableLanguages.Add(twoLetterIsoLanguageNameLowerCase, new Language(twoLetterIsoLanguageNameLowerCase, threeLetterISOLanguageNameEnglish.ToLower(), threeLetterWindowsLanguageName.ToLower(), ci.DisplayName));
+                        _availableLanguages.Add(twoLetterIsoLanguageNameLowerCase, new Language(twoLetterIsoLanguageNameLowerCase, threeLetterISOLanguageNameEnglish.ToLower(), ci.ThreeLetterISOLanguageName.ToLower(), ci.DisplayName));
                     }
                 }
             }
