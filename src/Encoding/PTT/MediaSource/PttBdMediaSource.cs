@@ -46,10 +46,19 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 
             if (metaData != null)
             {
-                IAppFormat appFormat = new AppFormatDetectorClass().Detect(sourcePath);
+                AppFormatDetectorClass detector = new AppFormatDetectorClass();
+                IAppFormat appFormat = detector.Detect(sourcePath);
                 SourceType = appFormat.ApplicationType == AppTypes.AppTypeBdvMux 
                     ? MediaSourceType.WwwOrNetwork 
                     : MediaSourceType.RetailMedia;
+                if (Marshal.IsComObject(appFormat))
+                {
+                    Marshal.ReleaseComObject(appFormat);
+                }
+                if (Marshal.IsComObject(detector))
+                {
+                    Marshal.ReleaseComObject(detector);
+                }
 
                 try
                 {
@@ -64,11 +73,14 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 						}
 					}
 
-					Marshal.ReleaseComObject(metaData);
                 }
                 catch (Exception)
                 {
 
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(metaData);
                 }
             }
             else
@@ -77,6 +89,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
             }
 
             Uri = new Uri(sourcePath);
+            SourcePath = sourcePath;
 
             FixItemNames(this);
             PostConstruct();
@@ -90,9 +103,17 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
             INMTranscoder transcoder = manager.CreateTranscoder("NMT.TranscoderId.BdToFile..{40CD3572-130F-45F7-8557-4AC5010B1D96}");
             Marshal.ReleaseComObject(manager);
 
-            TranscodeHelper.SetSourcePath(transcoder, sourcePath);
+            try
+            {
+                TranscodeHelper.SetSourcePath(transcoder, sourcePath);
 
-            mediaSource = new PttBdMediaSource(transcoder, transcoder.GetRootItemConfigurator(), null, sourcePath);
+                mediaSource = new PttBdMediaSource(transcoder, transcoder.GetRootItemConfigurator(), null, sourcePath);
+            }
+            catch
+            {
+                Marshal.ReleaseComObject(transcoder);
+                throw;
+            }
 
             if (mediaSource != null)
             {
@@ -258,9 +279,10 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
             }
             set
             {
+                bool wasAudioOnly = _isAudioOnly;
                 _isAudioOnly = value;
 
-                if (_isAudioOnly)
+                if (_isAudioOnly || wasAudioOnly)
                 {
                     foreach (INMTranscoderItemConfigurator configurator in PttConfigurator.Descendants())
                     {
@@ -269,7 +291,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
                             INMTranscoderOptions options = configurator.GetItemOptions();
                             if (options != null)
                             {
-                                options.SetAudioOnly(true);
+                                options.SetAudioOnly(_isAudioOnly);
                                 Marshal.ReleaseComObject(options);
                             }
                         }
