@@ -40,13 +40,16 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 			}
 
 			// fill dictionary
-			_itemDict[UniqueId] = this;
-			foreach (var item in this.Descendants().ToList())
+			lock (_updateItemLocker)
 			{
-				var dvdItem = item as PttDvdItem;
-				if (null != dvdItem)
+				_itemDict[UniqueId] = this;
+				foreach (var item in this.Descendants().ToList())
 				{
-					_itemDict[item.UniqueId] = item as PttDvdItem;
+					var dvdItem = item as PttDvdItem;
+					if (null != dvdItem)
+					{
+						_itemDict[item.UniqueId] = item as PttDvdItem;
+					}
 				}
 			}
 
