@@ -79,17 +79,25 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
             INMTranscoderManager manager = new NMTranscoderManagerOutProcClass();
             INMTranscoder transcoder = manager.CreateTranscoder("NMT.TranscoderId.Timeline..{1DEEF8A5-F0C0-4179-ADD4-11DAD26F5E87}");
             Marshal.ReleaseComObject(manager);
-            timelineBuilder.AttachToTranscoder(transcoder);
-
-            App app = System.Windows.Application.Current as App;
-            if (app.JobLoggingIsEnabled)
+            try
             {
-                // Log timeline
-                JobLoggingTask task = new JobLoggingTask(masterVideoJob);
-                task.AppendInfo("\n\n=== Timeline data: ============================\n" + timelineBuilder.TimelineXmlData);
-            }
+                timelineBuilder.AttachToTranscoder(transcoder);
 
-            return new PttTimelineMediaSource(transcoder, transcoder.GetRootItemConfigurator(), masterVideoJob);
+                App app = System.Windows.Application.Current as App;
+                if (app.JobLoggingIsEnabled)
+                {
+                    // Log timeline
+                    JobLoggingTask task = new JobLoggingTask(masterVideoJob);
+                    task.AppendInfo("\n\n=== Timeline data: ============================\n" + timelineBuilder.TimelineXmlData);
+                }
+
+                return new PttTimelineMediaSource(transcoder, transcoder.GetRootItemConfigurator(), masterVideoJob);
+            }
+            catch
+            {
+                Marshal.ReleaseComObject(transcoder);
+                throw;
+            }
         }
 
 
@@ -100,7 +108,7 @@ namespace Ellemex.Recode.Encoding.PTT.MediaSource
 
             AddChildren(this, config);
 
-            Encoder = masterVideoJob.Encoder.Default;
+            Encoder = masterVideoJob?.Encoder.Default;
             SetEncoderProfile(Encoder as PttEncoder);
         }
 
