@@ -22,6 +22,7 @@ namespace Ellemex.Recode.Encoding.PTT
 			switch (Restriction)
 			{
 				case PropertyRestriction.NotSupported:
+				case PropertyRestriction.Infinite:
 					return true;
 				case PropertyRestriction.Range:
 					return RangeHelpers.IsValueInRange(SupportedRange, value);
