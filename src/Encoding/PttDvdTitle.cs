@@ -36,7 +36,7 @@ namespace Ellemex.Recode.Encoding
             {
                 // Do nothing, fall back to the container's crop detection.
             }
-            return title.GetAutoDetectedCrop();
+            return new CropRect();
         }
     }
 }
