@@ -56,10 +56,18 @@ namespace Ellemex.Recode.Encoding
             NMTranscoderManagerOutProcClass transcoderManager = new NMTranscoderManagerOutProcClass();
             INMTranscoder transcoder = transcoderManager.CreateTranscoder("NMT.TranscoderId.File..{3E857FFE-9C32-4BC5-A1A7-016B2C4926EB}");
             System.Runtime.InteropServices.Marshal.ReleaseComObject(transcoderManager);
-            TranscodeHelper.AddSourceFile(transcoder, path);
+            try
+            {
+                TranscodeHelper.AddSourceFile(transcoder, path);
 
-            // pass thumbnail to media source
-            mediaSource = new PttFileMediaSource(source.RetrievedMetaData, transcoder, transcoder.GetRootItemConfigurator(), path, source.Thumbnail);
+                // pass thumbnail to media source
+                mediaSource = new PttFileMediaSource(source.RetrievedMetaData, transcoder, transcoder.GetRootItemConfigurator(), path, source.Thumbnail);
+            }
+            catch
+            {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(transcoder);
+                throw;
+            }
 
             if (mediaSource != null)
             {
@@ -203,8 +211,14 @@ namespace Ellemex.Recode.Encoding
                 INMTranscoderOptions options = PttConfigurator.GetItemOptions();
                 if (options != null)
                 {
-                    CompressedSize = Ellemex.Recode.Helper.OptionsHelper.GetEstimatedSize(options);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(options);
+                    try
+                    {
+                        CompressedSize = Ellemex.Recode.Helper.OptionsHelper.GetEstimatedSize(options);
+                    }
+                    finally
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(options);
+                    }
                 }
             }
             catch (Exception)
