@@ -59,8 +59,14 @@ namespace Ellemex.Recode.Encoding
                 var options = PttConfigurator.GetItemOptions();
                 if (options != null)
                 {
-                    CompressedSize = OptionsHelper.GetEstimatedSize(options);
-                    Marshal.ReleaseComObject(options);
+                    try
+                    {
+                        CompressedSize = OptionsHelper.GetEstimatedSize(options);
+                    }
+                    finally
+                    {
+                        Marshal.ReleaseComObject(options);
+                    }
                 }
             }
             catch (Exception)
@@ -251,14 +257,19 @@ namespace Ellemex.Recode.Encoding
         public static PttDvdMediaSource Create(string sourcePath, PttDvdMediaSourceType type)
         {
             PttDvdMediaSource source = null;
+            NMTVideoDvdClass videoDvd = null;
             try
             {
-                var videoDvd = new NMTVideoDvdClass();
+                videoDvd = new NMTVideoDvdClass();
                 videoDvd.OpenVideoDvd(sourcePath);
                 source = CreateFromVideoDvd(videoDvd, type, sourcePath);
             }
             catch (Exception)
             {
+                if (videoDvd != null)
+                {
+                    Marshal.FinalReleaseComObject(videoDvd);
+                }
             }
 
             return source;
