@@ -96,7 +96,7 @@ namespace Ellemex.Recode.Encoding
 
                 bool pixelAspectIsSquare = (isCropped && pixelAspect.Value) || (pixelAspect.IsSupported && pixelAspect.Value);
                 double realAspect = (pixelAspectIsSquare && (videoStream.AspectRatio != 0.0) && !isCropped) ?
-                    videoStream.AspectRatio :
+                    ((rotate == 90 || rotate == 270) ? 1.0 / videoStream.AspectRatio : videoStream.AspectRatio) :
                     ((double)sourceRes.Horizontal / (double)sourceRes.Vertical);
 
                 int maxWidth = NumericPropertiesHelper.GetMaxValue(horizontalWidth, newRes.Horizontal);
@@ -120,7 +120,7 @@ namespace Ellemex.Recode.Encoding
                 
                 if (maxWidth < newRes.Horizontal || maxHeight < newRes.Vertical)
                 {
-                    if ((newRes.Horizontal - maxWidth) > (newRes.Vertical - maxHeight))
+                    if (((double)maxWidth / realAspect) <= maxHeight)
                     {
                         newRes.Horizontal = maxWidth;
                         newRes.Vertical = (int)(newRes.Horizontal / realAspect);
