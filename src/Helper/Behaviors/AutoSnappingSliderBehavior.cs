@@ -33,7 +33,7 @@ namespace Ellemex.Recode.Helper.Behaviors
 
     public static readonly DependencyProperty SnapValuesProperty =
       DependencyProperty.Register("SnapValues", typeof(string), typeof(AutoSnappingSliderBehavior),
-      new PropertyMetadata(""));
+      new PropertyMetadata("", (d, e) => ((AutoSnappingSliderBehavior)d).ParseSnapValues()));
 
     public string SnapValues
     {
