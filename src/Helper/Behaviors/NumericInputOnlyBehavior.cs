@@ -21,6 +21,7 @@ namespace Ellemex.Recode.Helper.Behaviors
     {
       AssociatedObject.PreviewTextInput -= AssociatedObject_PreviewTextInput;
       AssociatedObject.PreviewKeyDown -= AssociatedObject_PreviewKeyDown;
+      DataObject.RemovePastingHandler(AssociatedObject, AssociatedObject_Pasting);
 
       base.OnDetaching();
     }
