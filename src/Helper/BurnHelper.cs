@@ -130,6 +130,7 @@ namespace Ellemex.Recode.Helper
             _burnContext = new BurnContext(_burnModel);
 
             // Observe for any changes for the device list and if a new media is in drive.
+            _burnEngine.Devices.CollectionChanged -= DriveChange;
             _burnEngine.Devices.CollectionChanged += DriveChange; 
             // These are instance handlers on the static engine, so each constructed instance adds
             // its own subscription until Dispose removes it.
@@ -322,6 +323,7 @@ namespace Ellemex.Recode.Helper
                 	if (opticalDevice == null) continue;
 
                     DependencyPropertyDescriptor tmpDependencyPropertyDescriptor = DependencyPropertyDescriptor.FromProperty(OpticalDevice.DiscRecognitionStatusProperty, typeof(OpticalDevice));
+                    tmpDependencyPropertyDescriptor.RemoveValueChanged(opticalDevice, new EventHandler(MediaChange));
                     tmpDependencyPropertyDescriptor.AddValueChanged(opticalDevice, new EventHandler(MediaChange));
                 }
             }
@@ -439,7 +441,10 @@ namespace Ellemex.Recode.Helper
 			// The shared instance is disposed first so its handlers come off the engine's device
 			// list before the engine itself is disposed.
 			if (_ellemexWPFInstance != null)
+			{
 		        _ellemexWPFInstance.Dispose();
+		        _ellemexWPFInstance = null;
+			}
 				
             if (_burnEngine != null)
             {
@@ -484,7 +489,6 @@ namespace Ellemex.Recode.Helper
                     {
                         // Only this instance's handlers are detached; the static engine and model
                         // stay alive for other instances.
-                        _burnEngine.Devices.CollectionChanged -= DriveChange;
                         _burnEngine.Devices.CurrentChanged -= CurrentDeviceSelectionHasChanged;
                     }
                 }
@@ -521,9 +525,11 @@ namespace Ellemex.Recode.Helper
                 // The log content is the final error report from the burn progress, written as one
                 // block of text.
                 string bla = burnProgress.GetFinalErrorReport();
-                StreamWriter burnLog = new StreamWriter(dlg.FileName);
-                burnLog.Write(bla);
-                burnLog.Close();
+                using (StreamWriter burnLog = new StreamWriter(dlg.FileName))
+                {
+                    burnLog.Write(bla);
+                    burnLog.Close();
+                }
                 // The chosen folder is stored with a trailing backslash and used as the initial
                 // directory the next time a log is saved.
                 Locator.Options.Pathes.BurnLogFilePath = Path.GetDirectoryName(dlg.FileName) + "\\";
