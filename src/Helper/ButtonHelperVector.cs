@@ -142,7 +142,16 @@ namespace Ellemex.Recode.Helper
       }
       else
       {
-        icon = GetButtonIconDefault(button);
+        ToggleButton toggleButton = button as ToggleButton;
+        if (toggleButton != null && toggleButton.IsChecked == true)
+        {
+          icon = GetButtonIconChecked(button);
+        }
+
+        if (icon == null)
+        {
+          icon = GetButtonIconDefault(button);
+        }
       }
 
       if (icon != null)
@@ -201,7 +210,7 @@ namespace Ellemex.Recode.Helper
     #region ButtonIconChecked
 
     public static readonly DependencyProperty ButtonIconCheckedProperty =
-        DependencyProperty.RegisterAttached("ButtonIconChecked", typeof(ImageSource), typeof(ButtonHelperVector),
+        DependencyProperty.RegisterAttached("ButtonIconChecked", typeof(Style), typeof(ButtonHelperVector),
         new UIPropertyMetadata(null, ButtonIconCheckedChanged));
 
     public static Style GetButtonIconChecked(DependencyObject obj)
