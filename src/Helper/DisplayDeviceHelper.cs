@@ -26,8 +26,10 @@ namespace Ellemex.Recode.Helper
 
             Locator.Instance.SimpleLogger.WriteLine("DisplayDeviceHelper:", true);
 
-            System.Management.ManagementObjectSearcher search = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-            foreach (System.Management.ManagementObject obj in search.Get())
+            using (System.Management.ManagementObjectSearcher search = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+            using (System.Management.ManagementObjectCollection results = search.Get())
+            foreach (System.Management.ManagementObject obj in results)
+            using (obj)
             {
                 foreach (var prop in obj.Properties)
                 {
