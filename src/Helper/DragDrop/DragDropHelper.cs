@@ -59,6 +59,13 @@ namespace Ellemex.Recode.Helper.DragDrop
       if (fe != null)
       {
         IDragDropHandler handler = e.NewValue as IDragDropHandler;
+        IDragDropHandler oldHandler = e.OldValue as IDragDropHandler;
+
+        if (oldHandler != null)
+        {
+          oldHandler.Detach();
+          _handlers.Remove(fe);
+        }
 
         if (handler != null)
         {
