@@ -58,6 +58,7 @@ namespace Ellemex.Recode.Helper
         internal PathScannerResult StartScan()
         {
             this.Clear();
+            FoundTypes.Clear();
             foreach (var type in Enum.GetValues(typeof(MediaSourceType)))
             {
                 FoundTypes.Add((MediaSourceType)type, 0);
@@ -234,7 +235,11 @@ namespace Ellemex.Recode.Helper
 
                     foreach (var entry in subItems)
                     {
-                        CheckPath(entry);
+                        PathScannerResult subResult = CheckPath(entry);
+                        if (subResult != PathScannerResult.Ok)
+                        {
+                            return subResult;
+                        }
                     }
                 }
             }
