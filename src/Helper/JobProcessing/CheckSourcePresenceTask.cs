@@ -65,6 +65,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                 {
                     ErrorMessage = Resources.StringLoader.Load("idsSourceNotFoundDlgTitle") + ".";
                     TaskState = TaskState.Failed;
+                    return;
                 }
             }
             this.TaskState = TaskState.Done;
