@@ -157,6 +157,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
             _compilationSize = ((IDVDVideoCompilation)videocompilation).GetSize();
 
+            _stopRequested = false;
             _newThread = new Thread(BurnBabyBurn);
             TaskState = TaskState.Running;
             _newThread.Start();
@@ -165,6 +166,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
         }
 
         private bool bWaitForDiscFinished = false;
+        private volatile bool _stopRequested = false;
 
         private void BurnBabyBurn()
         {
@@ -240,7 +242,13 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
                     dsStatusPre = dsStatus;
                 }
-                while ((dsStatus != BurningDiscState.eDiscOk) && (!bWaitForDiscFinished));
+                while ((dsStatus != BurningDiscState.eDiscOk) && (!bWaitForDiscFinished) && !_stopRequested);
+
+                if (_stopRequested)
+                {
+                    this.TaskState = TaskState.Aborted;
+                    return;
+                }
 
                 CloseWaitForDiscDialog();
 
@@ -274,10 +282,10 @@ namespace Ellemex.Recode.Helper.JobProcessing
                             _targetDevice.SetWriteSpeed(speed[speed.Length - 1]);
                             break;
                         case RecorderSpeed.eSlowestAvailable:
-                            _targetDevice.SetWriteSpeed(11080u);
+                            _targetDevice.SetWriteSpeed(speed[0]);
                             break;
                         case RecorderSpeed.eDomainSetting:
-                            _targetDevice.SetWriteSpeed(speed[0]);
+                            _targetDevice.SetWriteSpeed(11080u);
                             break;
                     }
                 }
@@ -367,6 +375,9 @@ namespace Ellemex.Recode.Helper.JobProcessing
             }
             // The task needs to wait for its burn progress thread to end, otherwise it can be
             // disposed of before the thread has finished, leading to crashes if it still needs to access the task. (i.e. for preview data)
+
+            _stopRequested = true;
+            CloseWaitForDiscDialog();
 
             if (_newThread != null)
                 _newThread.Join();
