@@ -54,7 +54,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                 Logger.Debug("Destination ISO file already exists, so I rename it to: ");
                 index++;
                 tempTargetPath = _targetPath;
-                tempTargetPath = tempTargetPath.Replace(System.IO.Path.GetExtension(_targetPath), "");
+                tempTargetPath = tempTargetPath.Substring(0, tempTargetPath.Length - System.IO.Path.GetExtension(_targetPath).Length);
                 tempTargetPath = tempTargetPath + "(" + index.ToString() + ")" + System.IO.Path.GetExtension(_targetPath);
                 Logger.Debug(tempTargetPath.ToString());
                 _args.RenamedTo = tempTargetPath;
@@ -111,8 +111,8 @@ namespace Ellemex.Recode.Helper.JobProcessing
              }
              );
 
-            _newThread.Start();
             TaskState = TaskState.Running;
+            _newThread.Start();
         }
 
         public override void Stop()
