@@ -86,7 +86,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                                 // we need to round the zoom ratio due to the limitations of the xml based flow for
                                 // the server side encoding because this adds additional precision issues 
                                 // (we round to 100 instead of 10000 because we only use two decimals) 
-                                int ratio = (int)(scale * 100);
+                                int ratio = (int)Math.Round(scale * 100);
                                 propDouble.Value = ratio/100.0;
                                 set.SetProperty(nProp, propDouble);
                             }
