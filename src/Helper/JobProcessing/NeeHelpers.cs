@@ -25,6 +25,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
         public static FrameDuration ToFrameDuration(double frameRate)
         {
+            frameRate = Math.Round(frameRate, 3);
             if (frameRate == 23.976)
                 return FrameDuration.Fps23Point976;
             else if (frameRate == 24.000)
