@@ -212,7 +212,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                 Select(a => a as IMediaItem).
                 FirstOrDefault() as IMediaItem;
             TimeSpan tsMediaStart = mediaItem == null ? TimeSpan.FromSeconds(0) : mediaItem.Trim.Start;
-            TimeSpan tsMediaStop = mediaItem == null ? TimeSpan.FromSeconds(0) : mediaItem.Trim.End;
+            TimeSpan tsMediaStop = mediaItem == null ? new TimeSpan(-1) : mediaItem.Trim.End;
             int angle = mediaItem == null ? 0 : mediaItem.Rotate;
 
             var connected = from it in set
@@ -286,7 +286,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
                             var vSource = videoTrack.AddSource(0, videoJob.Job.MediaSourcePath, mediaTime, timelineTime, needMoreThumnbails);
                             var sar = streamMeta.GetDouble(PropertyKeyFactory.Create(PredefinedPropertyKey.DisplayAspectRatio));
-                            var scaleFactor = GetFitToScreenScale(new Size(dim.Width, dim.Height), format.Resolution, 2.00, format.AspectRatio, angle);
+                            var scaleFactor = GetFitToScreenScale(new Size(dim.Width, dim.Height), format.Resolution, sar, format.AspectRatio, angle);
 
                             if (crop != null)
                             {
