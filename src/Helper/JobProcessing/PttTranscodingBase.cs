@@ -114,7 +114,6 @@ namespace Ellemex.Recode.Helper.JobProcessing
                 TranscodeHelper.SetTargetFolder(_transcoder, directory);
                 Directory.CreateDirectory(directory);
 
-                _isStopped = false;
                 if (_transcoder == null || pttRugConfigurator == null)
                 {
                     TaskState = TaskState.Failed;
@@ -455,7 +454,16 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
             try
             {
-                _transcoder.StartTranscoder();
+                lock (_transcoderCreatedSyncObject)
+                {
+                    if (_isStopped)
+                    {
+                        TaskState = TaskState.Aborted;
+                        result = false;
+                    }
+                    else
+                        _transcoder.StartTranscoder();
+                }
             }
             catch (Exception)
             {
@@ -608,9 +616,12 @@ namespace Ellemex.Recode.Helper.JobProcessing
 
         public override void Stop()
         {
-            _isStopped = true;
-            if (_transcoder != null)
-                _transcoder.CancelTranscoder();
+            lock (_transcoderCreatedSyncObject)
+            {
+                _isStopped = true;
+                if (_transcoder != null)
+                    _transcoder.CancelTranscoder();
+            }
         }
 
         public override void Pause()
