@@ -469,7 +469,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
             get
             {
                 // Ensure the greenplus menu reflects the correct shutdown index
-                _shutDownIndex = this.JobManager.ShutDown == (int)RecodeShutDown.Hibernate ? 1 : 0;
+                _shutDownIndex = this.JobManager.ShutDown == (int)RecodeShutDown.Hibernate ? 1 : (this.JobManager.ShutDown == (int)RecodeShutDown.Shutdown ? 0 : _shutDownIndex);
                 return _shutDownIndex;
             }
             set
@@ -748,6 +748,8 @@ namespace Ellemex.Recode.Helper.JobProcessing
                         // paused or NotInitialized jobs. RunningJob is not this job, so the state
                         // handler does not advance the queue for it.
                         jobItem.State = RecodeJobState.Failed;
+                        this.StartNextJob(null);
+                        return;
                     }
                 }
             }
