@@ -105,11 +105,14 @@ namespace Ellemex.Recode.Helper.Logs
         }
         public void WriteLine(string message, bool flushImmediately = true)
         {
-            if (null == _textStream)
+            lock (lockObj)
             {
-                if (false == StartLogging((Application.Current as App).CommandLineArgs))
+                if (null == _textStream)
                 {
-                    return;
+                    if (false == StartLogging((Application.Current as App).CommandLineArgs))
+                    {
+                        return;
+                    }
                 }
             }
             lock (lockObj)
