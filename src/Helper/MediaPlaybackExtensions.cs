@@ -442,7 +442,6 @@ namespace Ellemex.Recode.Helper
                         remixSettings.UpmixMode = "NMPC.Settings.Value.Upmix.Mode.Default..{8C5381D4-CAC4-44df-B2DA-CC0F1A7BD73F}";
 
                     }
-                    Marshal.ReleaseComObject(remixSys);
                     remixSys = null;
                     break;
             }
