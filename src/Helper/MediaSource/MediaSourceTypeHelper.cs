@@ -46,9 +46,9 @@ namespace Ellemex.Recode.Helper.MediaSource
 
                             long testOffset = 0;
                             testOffset = (ExtensionDataOffset - 5);
-                            testOffset = file.Seek(testOffset, SeekOrigin.Begin);
+                            if (testOffset >= 0) testOffset = file.Seek(testOffset, SeekOrigin.Begin);
 
-                            file.Seek(ExtensionDataOffset, SeekOrigin.Begin);
+                            if (ExtensionDataOffset >= 0) file.Seek(ExtensionDataOffset, SeekOrigin.Begin);
                             appInfoLen = 0;
                             if (ExtensionDataOffset >= 0 && ExtensionDataOffset == file.Seek(ExtensionDataOffset, SeekOrigin.Begin) &&
                                 (4) == file.Read(data, 0, 4))
@@ -60,7 +60,7 @@ namespace Ellemex.Recode.Helper.MediaSource
                                     if ((nExtensions = (data[0 + 0] << 24 | data[0 + 1] << 16 | data[0 + 2] << 8 | data[0 + 3])) != 0)
                                     {
                                         nEntries = data[7];
-                                        if (nEntries != 0 && nEntries * DATAENTRYLEN == file.Read(data, DATAENTRYLEN, nEntries * DATAENTRYLEN))
+                                        if (nEntries != 0 && nEntries * DATAENTRYLEN == file.Read(data, 0, nEntries * DATAENTRYLEN))
                                         {
                                             for (int count = 0; count < 100; count++)
                                             {
