@@ -80,9 +80,12 @@ namespace Ellemex.Recode.Helper
 
             try
             {
-                System.IO.Stream stream = SmmHelper.GetInstance().GetThumbnailStream(mediaPath);
-                if (stream != null)
-                    thumbnail = new Bitmap(stream);
+                using (System.IO.Stream stream = SmmHelper.GetInstance().GetThumbnailStream(mediaPath))
+                {
+                    if (stream != null)
+                        using (Bitmap decoded = new Bitmap(stream))
+                            thumbnail = new Bitmap(decoded);
+                }
             }
             catch (Exception)
             {
@@ -135,8 +138,14 @@ namespace Ellemex.Recode.Helper
             long value = 0;
             if (dict != null)
             {
-                value = Convert.ToInt64(dict.GetValue(key));
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                try
+                {
+                    value = Convert.ToInt64(dict.GetValue(key));
+                }
+                finally
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                }
             }
 
             return value;
