@@ -98,6 +98,10 @@ namespace Ellemex.Recode.Helper
                 }
                 catch (Exception)
                 {
+                    _miniHubStub.Closed -= OnMiniHubClosed;
+                    _miniHubStub.FilesAdded -= OnFilesFromMiniHubAdded;
+                    _miniHubStub.KeysAdded -= OnKeysFromMiniHubAdded;
+                    throw;
                 }
                 
             }
