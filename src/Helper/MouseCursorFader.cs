@@ -66,7 +66,7 @@ namespace Ellemex.Recode.Helper
 			}
 
 			// Restart the hide timer once.
-			Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => Restart(timer)));
+			Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() => Reset()));
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace Ellemex.Recode.Helper
 
 			IsEnabled = owners.Any(item => item.IsLoaded);
 
-			Restart(timer);
+			Reset();
 		}
 
 		/// <summary>
