@@ -340,7 +340,10 @@ namespace Ellemex.Recode.Helper
                         DeleteSourceWhenNotNeeded = deleteSourceWhenNotNeeded
                     });
                 }
-                _timer.Dispose();
+                finally
+                {
+                    _timer.Dispose();
+                }
             });
             _scan.Start();
         }
