@@ -27,7 +27,7 @@ namespace Ellemex.Recode.Helper
 
         private static readonly NMPCMediaTargetFactory mediaTargetFactory = new NMPCMediaTargetFactoryClass();
         private static readonly NMPCMediaSourceFactory mediaSourceFactory = new NMPCMediaSourceFactoryClass();
-        private static bool _alreadyReleasing = false;
+        private bool _alreadyReleasing = false;
 
         private static readonly IEnumerable<double> predefinedSpeeds = new[]
             {
@@ -456,7 +456,7 @@ namespace Ellemex.Recode.Helper
                         mediaPlayback.TrySetFrameRateOptimization(e.IsFrameRateOptimizationEnabled);
                     }
 
-                    SetVideoRenderer(e.VideoRenderer);
+                    mediaPlayback.SetVideoRenderer(e.VideoRenderer);
                     SetHardwareAcceleration(e.HardwareAcceleration);
 
                     mediaPlayback.EndSetup();
@@ -929,7 +929,7 @@ namespace Ellemex.Recode.Helper
 
                         if (path.EndsWith("video_ts", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            path = path.Remove(path.IndexOf("video_ts", StringComparison.InvariantCultureIgnoreCase));
+                            path = path.Remove(path.Length - "video_ts".Length);
                         }
 
                         var medienSource = mediaSourceFactory.CreateMediaSourceByUri(path);
