@@ -121,13 +121,19 @@ namespace Ellemex.Recode.Helper
             if (!Directory.Exists(dirName))
                 Directory.CreateDirectory(dirName);
 
-            if (File.Exists(Utils.UserSettingsPath))
-                File.Delete(Utils.UserSettingsPath);
+            String tempPath = Utils.UserSettingsPath + ".tmp";
+            if (File.Exists(tempPath))
+                File.Delete(tempPath);
 
             XmlDoc doc = new XmlDoc(this.XmlSerialize());
             if (doc != null)
             {
-                doc.Save(Utils.UserSettingsPath, false);
+                if (!doc.Save(tempPath, false))
+                    return;
+                if (File.Exists(Utils.UserSettingsPath))
+                    File.Replace(tempPath, Utils.UserSettingsPath, null);
+                else
+                    File.Move(tempPath, Utils.UserSettingsPath);
             }
         }
 
