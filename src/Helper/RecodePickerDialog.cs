@@ -81,14 +81,21 @@ namespace Ellemex.Recode.Helper
                                         retVal = Marshal.PtrToStringUni(pointerCharName); // read wide unsigned string from pointer
                                         Marshal.FreeCoTaskMem(pointerCharName); // delete pointer
                                     }
+                                    Marshal.ReleaseComObject(shellItem);
                                 }
                             }
-
-                            Marshal.ReleaseComObject(defaultFolderShellItem);
                         }
                     }
                     catch (Exception)
                     {
+                    }
+                    finally
+                    {
+                        if (defaultFolderShellItem != null)
+                        {
+                            Marshal.ReleaseComObject(defaultFolderShellItem);
+                        }
+                        Marshal.ReleaseComObject(fileDialogInstance);
                     }
                 }
             }
