@@ -122,6 +122,12 @@ namespace Ellemex.Recode.Helper
                 {
                     mediaPlayer.RenderingSurfaceSource.OnSourceChanged -= HandleRenderSurfaceSourceChanged;
                 }
+                Panel parentPanel = renderTarget != null ? renderTarget.Parent as Panel : null;
+                if (parentPanel != null)
+                {
+                    parentPanel.SizeChanged -= renderingPanel_SizeChanged;
+                    parentPanel.Children.Remove(renderTarget);
+                }
                 if (renderTarget is IDisposable)
                 {
                     ((IDisposable)renderTarget).Dispose();
