@@ -68,6 +68,7 @@ namespace Ellemex.Recode.Helper
 					if (_instance != null)
 					{
 						_instance.Dispose();
+						_instance = null;
 					}
 				}
 			}
