@@ -1,3 +1,4 @@
+using System;
 using Ellemex.Recode.JobManager;
 using Ellemex.Recode.Utilities;
 using System.Xml.Linq;
@@ -67,7 +68,7 @@ namespace Ellemex.Recode.Helper.SubOptions
                     {
                         // The  "DeviceAndProfileList" will be some device GUID value + " - " + Some device Profile GUID value
                         string deviceGUID = initDevice.GUID;
-                        if (deviceGUID == str.Substring(0, deviceGUID.Length))
+                        if (!string.IsNullOrEmpty(deviceGUID) && str.StartsWith(deviceGUID, StringComparison.Ordinal))
                         {
                             if (str.Length <= deviceGUID.Length + 3)
                                 break;
