@@ -10,7 +10,7 @@ namespace Ellemex.Recode.Helper.SubOptions
         public CPUPriorityOption CPUPriority { get; set; }
         public Int64 ProcessorAffinityMask { get; set; }
 
-        public static Int64 MaxAffinityMask = (1 << Environment.ProcessorCount) - 1;
+        public static Int64 MaxAffinityMask = Environment.ProcessorCount >= 64 ? -1L : ((Int64)1 << Environment.ProcessorCount) - 1;
         static public bool CanChangeSettings { get; set; }
         
         public RecodeOptionsPerformance()
@@ -50,7 +50,14 @@ namespace Ellemex.Recode.Helper.SubOptions
                         //Threads' affinity must be explicitly set if multiple threads expected
                         for (int i = 0; i < System.Diagnostics.Process.GetCurrentProcess().Threads.Count; i++)
                         {
-                            System.Diagnostics.Process.GetCurrentProcess().Threads[i].ProcessorAffinity = currProcessorAffinity;
+                            try
+                            {
+                                System.Diagnostics.Process.GetCurrentProcess().Threads[i].ProcessorAffinity = currProcessorAffinity;
+                            }
+                            catch (Exception)
+                            {
+                                // A thread may have exited meanwhile; continue with the remaining ones
+                            }
                         }
 
                     }
