@@ -24,7 +24,8 @@ namespace Ellemex.Recode.Helper.SubOptions
             return new XElement(name,
                 new XAttribute("SourceInfoExpanded", SourceInfoExpanded),
                 new XAttribute("EditProfileAdvancedVideoSettingsExpanded", EditProfileAdvancedVideoSettingsExpanded),
-                new XAttribute("DisablePreviewChecked", DisablePreviewChecked)
+                new XAttribute("DisablePreviewChecked", DisablePreviewChecked),
+                new XAttribute("AudioTabMoreOptionsExpanded", AudioTabMoreOptionsExpanded)
                 );
         }
 
@@ -35,6 +36,7 @@ namespace Ellemex.Recode.Helper.SubOptions
                 SourceInfoExpanded = xmlElement.GetBoolAttribute("SourceInfoExpanded", SourceInfoExpanded);
                 EditProfileAdvancedVideoSettingsExpanded = xmlElement.GetBoolAttribute("EditProfileAdvancedVideoSettingsExpanded", EditProfileAdvancedVideoSettingsExpanded);
                 DisablePreviewChecked = xmlElement.GetBoolAttribute("DisablePreviewChecked", DisablePreviewChecked);
+                AudioTabMoreOptionsExpanded = xmlElement.GetBoolAttribute("AudioTabMoreOptionsExpanded", AudioTabMoreOptionsExpanded);
             }
         }
     }
