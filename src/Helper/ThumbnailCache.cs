@@ -35,7 +35,10 @@ namespace Ellemex.Recode.Helper
                     string thumbPath = GetThumbPath(uniqueMediaId);
                     if (File.Exists(thumbPath))
                     {
-                        retval = BitmapUtils.BitmapToBitmapImage(new Bitmap(thumbPath));
+                        using (Bitmap bitmap = new Bitmap(thumbPath))
+                        {
+                            retval = BitmapUtils.BitmapToBitmapImage(bitmap);
+                        }
                     }
                 }
             }
@@ -64,6 +67,7 @@ namespace Ellemex.Recode.Helper
                     if (!File.Exists(thumbPath))
                     {
                         thumb.Save(thumbPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        retval = true;
                     }
                 }
                 catch (Exception)
