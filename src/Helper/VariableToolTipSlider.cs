@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Threading;
+using System.Windows.Threading;
 using System.Reflection;
 
 namespace Ellemex.Recode.Helper
@@ -25,6 +26,8 @@ namespace Ellemex.Recode.Helper
         private bool sliderBusy = false;
 
         private bool isSnapped = false;
+
+        private int snapCount = 0;
 
         /// Called when the user has started to drag the thumb.
         protected override void OnThumbDragStarted(DragStartedEventArgs e)
@@ -137,6 +140,7 @@ namespace Ellemex.Recode.Helper
                     {
                         this.isSnapped = true;
                         this.moveDuringSnap = 0.0;
+                        int snapId = ++this.snapCount;
 
                         int snapDelay = this.SnapDelay;
                         this.Value = this.SnapValue;
@@ -144,7 +148,13 @@ namespace Ellemex.Recode.Helper
                         ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object o)
                         {
                             Thread.Sleep(snapDelay);
-                            isSnapped = false;
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
+                            {
+                                if (snapId == this.snapCount)
+                                {
+                                    this.isSnapped = false;
+                                }
+                            }));
                         }));
                     }
                     else
