@@ -53,7 +53,7 @@ namespace Ellemex.Recode.Helper
                 }
             }
 
-            return (T) view.CurrentItem;
+            return view.CurrentItem == null ? value : (T) view.CurrentItem;
         }
 
         public static T UpdateCurrentSelection<T>(this ICollectionView view, T value)
@@ -199,7 +199,8 @@ namespace Ellemex.Recode.Helper
                 //add the special bitrates for HE_AAC
                 HE_ACC_suppItems.Add(item32);
                 HE_ACC_suppItems.Add(item48);
-                HE_ACC_suppItems.Add(item64);
+                if (!HE_ACC_suppItems.Any(o => o != null && o.ID == AudioBitRate.BitRate64kBit))
+                    HE_ACC_suppItems.Add(item64);
 
                 // sort them accourding to the NumValue property
                 var orderedList = HE_ACC_suppItems.Where(a =>
