@@ -46,11 +46,12 @@ namespace Ellemex.Recode.Helper
                         {
                             // For Samples collections initial required size and have been estimated based on the song length.
                             this._numEstimatedTotalSamples = (int)(duration.TotalMilliseconds * 44.1);
-                            this._samples = new List<Sample>[2];
-                            for (int i = 0; i < this._samples.Length; i++)
+                            var samples = new List<Sample>[2];
+                            for (int i = 0; i < samples.Length; i++)
                             {
-                                this._samples[i] = new List<Sample>(this._numEstimatedTotalSamples / WaveformRenderer._sampleFrequency);
+                                samples[i] = new List<Sample>(this._numEstimatedTotalSamples / WaveformRenderer._sampleFrequency);
                             }
+                            this._samples = samples;
 
                             // Calculate min and max sample values
                             this.GetSamples(stream, callback);
