@@ -24,7 +24,7 @@ namespace Ellemex.Recode.Helper
         {
             get
             {
-                return new DrawingRectangle(this.TopLeft.X, this.TopLeft.Y, this.BottomRight.X - this.TopLeft.X + 1, this.BottomRight.Y - this.TopLeft.Y + 1);
+                return new DrawingRectangle(this.TopLeft.X, this.TopLeft.Y, this.BottomRight.X - this.TopLeft.X, this.BottomRight.Y - this.TopLeft.Y);
             }
         }
         #endregion public Members
@@ -68,7 +68,7 @@ namespace Ellemex.Recode.Helper
             {
                 this.TopLeft = new DrawingPoint(win32Placement.NormalPosition.Left, win32Placement.NormalPosition.Top);
                 this.BottomRight = new DrawingPoint(win32Placement.NormalPosition.Right, win32Placement.NormalPosition.Bottom);
-                this.ShowMode = (win32Placement.ShowCmd != 6u) ? (int)win32Placement.ShowCmd : 1;
+                this.ShowMode = (win32Placement.ShowCmd != 6u && win32Placement.ShowCmd != 2u) ? (int)win32Placement.ShowCmd : 1;
             }
         }
 
