@@ -135,7 +135,6 @@ namespace Ellemex.Recode
                 NativeMethods.CombineRgn(roundingRectRegion, roundingRectRegion, sizeGrip, NativeMethods.CombineRgnStyles.RGN_OR);
                 NativeMethods.DeleteObject(sizeGrip);
                 NativeMethods.SetWindowRgn(hWnd, roundingRectRegion, true);
-                NativeMethods.DeleteObject(roundingRectRegion);
             }
             else
             {
@@ -195,8 +194,8 @@ namespace Ellemex.Recode
         {
             NativeMethods.NativePoint point = new NativeMethods.NativePoint
             {
-                X = (short)(int)lParam,
-                Y = (short)((int)lParam >> (short)16)
+                X = (short)lParam.ToInt64(),
+                Y = (short)(lParam.ToInt64() >> (short)16)
             };
 
             NativeMethods.RECT rcWindow = new NativeMethods.RECT();
@@ -276,7 +275,7 @@ namespace Ellemex.Recode
             for (int i = 0; i < count; i++)
             {
                 DependencyObject childVisual = VisualTreeHelper.GetChild(visual, i);
-                if (childVisual is Button)
+                if (childVisual is Button && IsMouseOverControl(pt, childVisual))
                     return true;
                 if (IsMouseOverButtons(pt, childVisual))
                     return true;
@@ -402,7 +401,7 @@ namespace Ellemex.Recode
 
             if (RecodeJobStack.SysTrayNotifier != null)
             {
-                RecodeJobStack.SysTrayNotifier.RemoveClickEvent(OnWindowActivate);
+                RecodeJobStack.SysTrayNotifier.RemoveClickEvent(OnSysTrayIconClicked);
             }
 
             base.OnClosing(e);
