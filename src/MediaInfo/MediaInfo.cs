@@ -77,7 +77,10 @@ namespace Ellemex.Recode.MediaInfo
         public string GetProperty(Property property)
         {
             string value = string.Empty;
-            _propertyValues.TryGetValue(property, out value);
+            if (!_propertyValues.TryGetValue(property, out value))
+            {
+                value = string.Empty;
+            }
             return value;
         }
 
