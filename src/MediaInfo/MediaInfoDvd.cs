@@ -46,9 +46,12 @@ namespace Ellemex.Recode.MediaInfo
                     AudioBitRate = AudioStream.BitRate;
                     AudioChannels = AudioStream.Channels;
                     AudioSampleRate = AudioStream.SampleRate;
-                    foreach (var audioStream in mediaSource.MainMovies.Descendants().Where(a => a is IAudioStream).Select(a => (IAudioStream) a))
+                    if (mediaSource.MainMovies != null)
                     {
-                        AudioCodec = audioStream.Format.AddAudioCodec(AudioCodec);
+                        foreach (var audioStream in mediaSource.MainMovies.Descendants().Where(a => a is IAudioStream).Select(a => (IAudioStream) a))
+                        {
+                            AudioCodec = audioStream.Format.AddAudioCodec(AudioCodec);
+                        }
                     }
                 }
             }
