@@ -189,7 +189,7 @@ namespace Ellemex.Recode.MediaInfo
 
             try
             {
-                var fileName = Uri.UnescapeDataString(mediaSource.Uri.LocalPath);
+                var fileName = mediaSource.Uri.LocalPath;
 
                 FileName = Path.GetFileName(fileName);
                 FolderPath = Path.GetDirectoryName(fileName);
