@@ -31,12 +31,17 @@ namespace Ellemex.Recode.MediaInfo
         }
 
         /// <summary>
-        /// Only marks the group as disposed, and repeat calls return at once; the contained items
-        /// are not disposed here.
+        /// Marks the group as disposed and stops listening to the last item, and repeat calls
+        /// return at once; the contained items are not disposed here.
         /// </summary>
         protected virtual void Dispose(bool releaseManagedResources)
         {
             if (_isDisposed) return;
+
+            if (releaseManagedResources && _items.Count > 0)
+            {
+                _items[_items.Count - 1].PropertyChanged -= OnItemPropertyChanged;
+            }
 
             _isDisposed = true;
         }
