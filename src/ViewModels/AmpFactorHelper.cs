@@ -32,8 +32,8 @@ namespace Ellemex.Recode.ViewModels
         /// </summary>
         public static int FromSliderRange(double v)
         {
-            // The cast truncates toward zero instead of rounding.
-            return (int)(_a + _b * Math.Exp(_c * v));
+            // Rounded to the nearest integer before the cast.
+            return (int)Math.Round(_a + _b * Math.Exp(_c * v));
         }
     }
 }

@@ -371,8 +371,8 @@ namespace Ellemex.Recode.ViewModels
             get { return _ampFactorSliderValue; }
             set
             {
-                // The slider position becomes thousandths through the exponential curve; 0.5 lands
-                // at or just below the neutral 1000 because of truncation.
+                // The slider position becomes thousandths through the exponential curve, rounded;
+                // 0.5 lands on the neutral 1000.
                 int newValue = AmpFactorHelper.FromSliderRange(value);
                 // If the slider moves so little that the integer factor stays the same, neither
                 // the stored position nor the attribute changes.
