@@ -114,7 +114,10 @@ namespace Ellemex.Recode.ViewModels
             // Written to the field directly instead of through AmpFactor, so the encoder is not
             // touched and no change is reported; a stored factor of 1000 gives slider position
             // 0.5.
-            _ampFactorSliderValue = AmpFactorHelper.ToSliderRange(CurrentAudioAttributes.AmpFactor);
+            if (CurrentAudioAttributes != null)
+            {
+                _ampFactorSliderValue = AmpFactorHelper.ToSliderRange(CurrentAudioAttributes.AmpFactor);
+            }
             if (this.IsAmpFactorChangeable)
             {
                 this.IsAmpFactorChanged = (CurrentAudioAttributes.AmpFactor != 1000);
@@ -464,6 +467,7 @@ namespace Ellemex.Recode.ViewModels
             RefreshOneProp(ref _audioSamplingRates, callingObject, "AudioSamplingRates");
             RefreshOneProp(ref _audioChannels, callingObject, "AudioChannels");
             RefreshOneProp(ref _allAudioQualities, "AllAudioQualities");
+            RefreshOneProp(ref _allAudioCompressionLevels, "AllAudioCompressionLevels");
 
 	        // Bits per sample is rebuilt on every refresh, whichever presenter triggered it.
 	        _allBitsPerSample = null;
