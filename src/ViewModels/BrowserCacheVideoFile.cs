@@ -208,7 +208,7 @@ namespace Ellemex.Recode.ViewModels
 				    var stream = UriAccessFactory.OpenUriAs<NMDataServicesLib.INMDSGetObjectThumbnail2>(new Uri(path)).GetThumbnailStream("", 128, 3u);
 					using (var strm = new ComStreamAdapter(stream))
 					{
-						var bmp = new System.Drawing.Bitmap(strm);
+						using (var bmp = new System.Drawing.Bitmap(strm))
 						if (bmp != null)
 						{
 							return BitmapUtils.BitmapToBitmapImage(bmp);
