@@ -65,7 +65,7 @@ namespace Ellemex.Recode.ViewModels
 						return;
 					}
 				}
-				else
+				if (!_bDriveSet)
 				{
 					foreach (OpticalDevice device in BurnHelper.BurnEngine.Devices)
 					{
