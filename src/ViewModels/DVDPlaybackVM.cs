@@ -122,11 +122,19 @@ namespace Ellemex.Recode.ViewModels
                     if (CurrentlyPlayingTitle is IDvdCategory)
                     {
                         CurrentlyPlayingTitle = ((IItem)CurrentlyPlayingTitle).FirstChild as IMediaItem;
+                        if (isPlaying && !IsMenuTitleSelected)
+                        {
+                            controller.Play();
+                        }
                         return;
                     }
                     else if (CurrentlyPlayingTitle is IMultiAngleTitle)
                     {
                         CurrentlyPlayingTitle = (CurrentlyPlayingTitle as IMultiAngleTitle).FirstChild as IMediaItem;
+                        if (isPlaying && !IsMenuTitleSelected)
+                        {
+                            controller.Play();
+                        }
                         return;
                     }
                     else if(_currentJobViewModel != null)
