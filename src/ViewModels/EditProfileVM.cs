@@ -54,7 +54,7 @@ namespace Ellemex.Recode.ViewModels
 			AllPages = new Collection<SupportedProfileOptions>();
 			AllPages.Add(SupportedProfileOptions.Audio);
 
-			if (!EditExistingProfile)
+			if (!AudioOptionsOnly)
 			{
 				AllPages.Add(SupportedProfileOptions.Video);
 			}
@@ -876,7 +876,7 @@ namespace Ellemex.Recode.ViewModels
 			{
 				System.Diagnostics.Debug.Print(ex.ToString());
 			}
-			ReportPropertyChangedEx("AspectRatioID");
+			ReportPropertyChanged("AspectRatioID");
 			return _aspectRatios;
 		}
 
