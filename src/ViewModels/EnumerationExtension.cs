@@ -37,7 +37,7 @@ namespace Ellemex.Recode.ViewModels
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            var enumValues = Enum.GetValues(EnumType);
+            var enumValues = Enum.GetValues(Nullable.GetUnderlyingType(EnumType) ?? EnumType);
 
             return
                 (from object enumValue in enumValues
