@@ -147,6 +147,10 @@ namespace Ellemex.Recode.ViewModels
 			}
 			private set
 			{
+				foreach (var item in _cacheEntries)
+				{
+					item.PropertyChanged -= ItemPropertyChanged;
+				}
 				_cacheEntries = value;
 				foreach (var item in _cacheEntries)
 				{
@@ -201,6 +205,8 @@ namespace Ellemex.Recode.ViewModels
                     return;
                 }
 
+                try
+                {
 			    // set wait cursor
 			    Dispatcher.Invoke(() =>
 			    {
@@ -221,10 +227,18 @@ namespace Ellemex.Recode.ViewModels
 				Dispatcher.Invoke(() =>
 				{
 					CacheEntries = new ObservableCollection<BrowserCacheVideoFile>(cacheEntries);
-					System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+					System.Windows.Input.Mouse.OverrideCursor = null;
 				});
 
-                Interlocked.Exchange(ref _refreshRunningFlag, 0);
+                }
+                finally
+                {
+                    Dispatcher.Invoke(() =>
+                    {
+                        System.Windows.Input.Mouse.OverrideCursor = null;
+                    });
+                    Interlocked.Exchange(ref _refreshRunningFlag, 0);
+                }
 			});
 		}
 
