@@ -811,6 +811,8 @@ namespace Ellemex.Recode.ViewModels
                     _timerUpdateOutputFitToTargetSize.Elapsed += (source, e) =>
                     {
                         _timerUpdateOutputFitToTargetSize.Enabled = false;
+                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
                         ViewFactory.SetAttributeItem(_outputFitToTargetSizes, _outputFitToTargetSizeValue, CurrentBaseProfileInfo.OutputFitToTargetSizeID);
 
                         if ((String.Compare(_outputFitToTargetSizeValue, _noneOutputFitToTargetSizeID, StringComparison.CurrentCultureIgnoreCase)) == 0
@@ -832,6 +834,7 @@ namespace Ellemex.Recode.ViewModels
                             }
                         }));
                         ReportPropertyChanged("OutputFitToTargetSizeText");
+                        }));
                     };
                     ReportPropertyChanged("OutputFitToTargetSizeText");
                 }
