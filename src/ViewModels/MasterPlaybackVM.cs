@@ -387,6 +387,7 @@ namespace Ellemex.Recode.ViewModels
                 Thread playThread = new Thread(() =>
                     {
                         _renderingSurfaceContainerValid.WaitOne();
+                        _renderingSurfaceContainerValid.Set();
                         Play(mediaSource, startPaused);
                     });
                 playThread.IsBackground = true;
@@ -639,7 +640,7 @@ namespace Ellemex.Recode.ViewModels
                 _playbackController.CurrentItem = null;
             }
 
-            _editMode = VideoEditMode.None;
+            EditMode = VideoEditMode.None;
             MediaContentJobVM mediaContentJobVM = _currentJobViewModel as MediaContentJobVM;
             if (mediaContentJobVM != null)
             {
