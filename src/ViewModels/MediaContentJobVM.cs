@@ -750,7 +750,7 @@ namespace Ellemex.Recode.ViewModels
                 {
                     long targetSize = CurrentBaseProfileInfo.OutputFitToTargetSizeID.NumValue * 1024L * 1024L;
                     long currentSize = MediaSource.CompressedSize;
-                    int buffer = (int)Math.Max(1048576L, targetSize * 5L / 100L);
+                    long buffer = Math.Max(1048576L, targetSize * 5L / 100L);
                     return currentSize > targetSize + buffer;
                 }
                 return false;
@@ -789,7 +789,7 @@ namespace Ellemex.Recode.ViewModels
             {
                 var maxDuration = MediaSource.Descendants().Where(i => i is IAudioStream && i.Enabled)
                     .Select(i => new { item = i, audio = i as IAudioStream })
-                    .Max(a => (((IMediaItem)((IItem)a.audio).Parent).Trim.GetTrimmedDuration(((IMediaItem)a.audio).Duration)).TotalMilliseconds);
+                    .Max(a => (double?)(((IMediaItem)((IItem)a.audio).Parent).Trim.GetTrimmedDuration(((IMediaItem)a.audio).Duration)).TotalMilliseconds);
 
                 if (maxDuration > 45 * 60 * 1000)
                 {
