@@ -32,7 +32,14 @@ namespace Ellemex.Recode.ViewModels
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             ObjectProperty property;
-            if (_properties.TryGetValue(e.PropertyName, out property))
+            if (string.IsNullOrEmpty(e.PropertyName))
+            {
+                foreach (ObjectProperty p in _properties.Values)
+                {
+                    p.UpdateValue();
+                }
+            }
+            else if (_properties.TryGetValue(e.PropertyName, out property))
             {
                 property.UpdateValue();
             }
@@ -67,7 +74,7 @@ namespace Ellemex.Recode.ViewModels
             {
                 Value = _propertyInfo.GetValue(_item, null);
             }
-            catch (SystemException ex)
+            catch (Exception ex)
             {
                 Value = ex;
             }
