@@ -321,12 +321,16 @@ namespace Ellemex.Recode.ViewModels
                     }
                     else
                     {
-                        Directory.Delete(Path.Combine(Locator.Options.Pathes.TempPath, Job.GUID), true);
+                        if (Directory.Exists(Path.Combine(Locator.Options.Pathes.TempPath, Job.GUID)))
+                            Directory.Delete(Path.Combine(Locator.Options.Pathes.TempPath, Job.GUID), true);
 
                         if (removeTargetOutput && CurrentTargetID != TargetType.DISC)
                         {
                             // remove the ISO image target if exists
-                            File.Delete(Job.TargetPath);
+                            string isoPath = Directory.Exists(Job.TargetPath)
+                                ? Path.Combine(Job.TargetPath, Job.DiscName + ".iso")
+                                : Job.TargetPath;
+                            File.Delete(isoPath);
                         }
                     }
                 }
