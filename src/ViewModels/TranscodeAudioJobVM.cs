@@ -78,7 +78,7 @@ namespace Ellemex.Recode.ViewModels
           AudioStream = new AudioProfileEditVM(
             this,
             Encoder.Default.FirstAudio,
-            MediaSource.FirstChild.FirstChild as IAudioStream);
+            MediaSource.Descendants().OfType<IAudioStream>().First());
         }
 
         IsAudioBitrateComboVisible = AudioStream.AudioBitRates.Items != null && !AudioStream.AudioBitRates.Items.IsEmpty;
