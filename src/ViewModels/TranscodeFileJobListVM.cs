@@ -200,9 +200,9 @@ namespace Ellemex.Recode.ViewModels
                 var firstMedia = mediaSources.FirstOrDefault();
                 if (firstMedia != null && firstMedia.Duration != 0L)
                 {
-                    long bpm = firstMedia.CompressedSize / firstMedia.Duration;
+                    double bpm = (double)firstMedia.CompressedSize / firstMedia.Duration;
 
-                    return mediaSources.Sum(a => a.Duration) * bpm;
+                    return (long)(mediaSources.Sum(a => a.Duration) * bpm);
                 }
 
                 return mediaSources.Sum(a => a.CompressedSize);
@@ -360,7 +360,8 @@ namespace Ellemex.Recode.ViewModels
                     }));
                     if (bCancel)
                     {
-                        countofPath = _countOfTasks = Locator.Options.ImportOptions.AmountOfImportingFiles;
+                        countofPath = Locator.Options.ImportOptions.AmountOfImportingFiles;
+                        _countOfTasks -= e.FoundPaths.Length - countofPath;
 
                         var tasksCountInLog = _countOfTasks > 0 ? _countOfTasks : 1;
                         var finishedCounterInLog = _finishedTasksCounter < _countOfTasks ? _finishedTasksCounter + 1 : _countOfTasks;
