@@ -32,7 +32,6 @@ namespace Ellemex.Recode.Views
 
             DataContext = Locator.Instance.HomeVM;
             _fileDropManager = new FileDropManager(this, OnDragDrop);
-            ViewModel.JobStack.RunningJobHasChanged += new RecodeJobStack.OnRunningJobHasChangedHandler(OnRunningJobHasChanged);
         }
 
         private void OnRunningJobHasChanged(object sender, RunningJobHasChangedArgs e)
@@ -67,6 +66,7 @@ namespace Ellemex.Recode.Views
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             LaunchInfoManager.Instance.LaunchInfoAdding += Instance_LaunchInfoAdding;
+            ViewModel.JobStack.RunningJobHasChanged += new RecodeJobStack.OnRunningJobHasChangedHandler(OnRunningJobHasChanged);
 
             #region "Commandline"
             if (!_CommandLineArgsProcessed)
@@ -217,6 +217,7 @@ namespace Ellemex.Recode.Views
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             LaunchInfoManager.Instance.LaunchInfoAdding -= Instance_LaunchInfoAdding;
+            ViewModel.JobStack.RunningJobHasChanged -= new RecodeJobStack.OnRunningJobHasChangedHandler(OnRunningJobHasChanged);
             DragDropHelper.EndDragDrop -= OnJobListEndDragDrop;
         }
 
