@@ -443,7 +443,7 @@ namespace Ellemex.Recode.ViewModels
             for( int i = 0; i < Environment.ProcessorCount; ++i )
             {
                 ProcessorInfo info = new ProcessorInfo { Name = "CPU " + i, Index = i };
-                info.IsEnabled = ( ( 1 << i ) & Options.PerformanceOptions.ProcessorAffinityMask ) != 0 ? true : false;
+                info.IsEnabled = ( ( (long)1 << i ) & Options.PerformanceOptions.ProcessorAffinityMask ) != 0 ? true : false;
                 DependencyPropertyDescriptor.FromProperty( ProcessorInfo.IsEnabledProperty, typeof( OptionsDialogVM ) ).AddValueChanged( info, OnAllProcessorsStateChanged );
 
                 Processors.Add( info );
@@ -491,17 +491,17 @@ namespace Ellemex.Recode.ViewModels
                 ProcessorInfo changedInfo = sender as ProcessorInfo;
                 if( changedInfo.IsEnabled )
                 {
-                    Options.PerformanceOptions.ProcessorAffinityMask |= ( (uint)1 << changedInfo.Index );
+                    Options.PerformanceOptions.ProcessorAffinityMask |= ( (long)1 << changedInfo.Index );
                 }
                 else
                 {
-                    Options.PerformanceOptions.ProcessorAffinityMask ^= ( (uint)1 << changedInfo.Index );
+                    Options.PerformanceOptions.ProcessorAffinityMask ^= ( (long)1 << changedInfo.Index );
                 }
 
                 if( Options.PerformanceOptions.ProcessorAffinityMask == 0 )
                 {
                     changedInfo.IsEnabled = true;
-                    Options.PerformanceOptions.ProcessorAffinityMask |= ( (uint)1 << changedInfo.Index );
+                    Options.PerformanceOptions.ProcessorAffinityMask |= ( (long)1 << changedInfo.Index );
                 }
             }
             ReportPropertyChanged( "AllProcessors" );
