@@ -68,7 +68,7 @@ namespace Ellemex.Recode.MediaInfo
 
             try
             {
-                var fileName = Uri.UnescapeDataString(mediaSource.Uri.LocalPath);
+                var fileName = mediaSource.Uri.LocalPath;
                 FileName = System.IO.Path.GetFileName(fileName);
                 FolderPath = System.IO.Path.GetDirectoryName(fileName);
                 var info = new System.IO.DirectoryInfo(fileName);
