@@ -58,7 +58,7 @@ namespace Ellemex.Recode.MediaInfo
 
             try
             {
-                var fileName = Uri.UnescapeDataString(mediaSource.Uri.LocalPath);
+                var fileName = mediaSource.Uri.LocalPath;
                 FolderPath = System.IO.Path.GetDirectoryName(fileName);
                 var info = new System.IO.DirectoryInfo(fileName);
                 LastModified = info.LastWriteTime;
