@@ -87,6 +87,21 @@ namespace Ellemex.Recode.Tests
             Assert.Throws<InvalidOperationException>(() => Start(unknownType));
         }
 
+        [Fact]
+        public void DvdFolderOpensAlsoWhenItsParentNameHoldsVideoTs()
+        {
+            string videoTs = Path.Combine(Folder, "Video_TS backup", "VIDEO_TS");
+            Directory.CreateDirectory(videoTs);
+            File.WriteAllBytes(Path.Combine(videoTs, "VTS_01_1.VOB"), new byte[10000000]);
+            var args = Movie();
+            args.Source = new Uri(videoTs);
+            args.SourceType = "NMPC.SourceType.DVD..{4B4113EC-4603-4b89-BE65-F2DD971D15ED}";
+            args.IsPaused = true;
+
+            var playback = Start(args);
+            WaitUntil(() => playback.State == MediaPlayerState.Paused && playback.Duration == TimeSpan.FromSeconds(16), "DVD title of 16 s");
+        }
+
         public override void Dispose()
         {
             // PttMediaPlayback.BeginDispose ends its loop with Dispatcher.BeginInvokeShutdown, which Mono does not
