@@ -1,9 +1,11 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Xml.Linq;
 using Ellemex.Recode.Helper.SubOptions;
+using Ellemex.Recode.JobManager;
 using Ellemex.Recode.Utilities;
 using Ellemex.Recode.ViewModels;
 using Xunit;
@@ -56,6 +58,33 @@ namespace Ellemex.Recode.Tests
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void ExpandedAudioOptionsSurviveSaveAndLoad()
+        {
+            var viewPrefs = new RecodeOptionsViewPrefs { AudioTabMoreOptionsExpanded = true };
+            Assert.True(new XmlDoc(new XElement("RecodeOptions", viewPrefs.XmlSerialize("ViewPrefs"))).Save(_file, false));
+
+            var loaded = new RecodeOptionsViewPrefs();
+            loaded.XmlDeserialize(new XmlDoc(_file).Xml.Element("ViewPrefs"));
+
+            Assert.True(loaded.AudioTabMoreOptionsExpanded);
+        }
+
+        [Fact]
+        public void StoredDeviceProfilesReachOnlyTheirDevices()
+        {
+            var manager = new DefaultDeviceProfileManager();
+            manager.DeviceAndProfileList.Add("87FAECB3");
+            manager.DeviceAndProfileList.Add("24507F08-2D2A-4B16-A551-7DDAFF84D9EB - 5C2F1D3E-0A4B-4C5D-8E6F-7A8B9C0D1E2F");
+            var userDevice = new RecodeDevice();
+            var device = new RecodeDevice { GUID = "24507F08-2D2A-4B16-A551-7DDAFF84D9EB" };
+
+            manager.InitializeDeviceArray(new ObservableCollection<RecodeDevice> { userDevice, device });
+
+            Assert.Equal(string.Empty, userDevice.UserSelectedProfileGUID);
+            Assert.Equal("5C2F1D3E-0A4B-4C5D-8E6F-7A8B9C0D1E2F", device.UserSelectedProfileGUID);
         }
 
         [Fact]
