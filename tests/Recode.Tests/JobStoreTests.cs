@@ -172,6 +172,17 @@ namespace Ellemex.Recode.Tests
         }
 
         [Fact]
+        public void GainStoredInAProfileComesBackFromItsSliderPosition()
+        {
+            // AudioProfileEditVM shows the stored factor (thousandths) as a slider position and stores the position back.
+            for (int factor = 0; factor <= 5000; factor++)
+            {
+                Assert.Equal(factor, AmpFactorHelper.FromSliderRange(AmpFactorHelper.ToSliderRange(factor)));
+            }
+            Assert.Equal(1000, AmpFactorHelper.FromSliderRange(0.5));
+        }
+
+        [Fact]
         public void CatalogueProfilesStayAndSavingUnderAUsedNameReplacesTheUserProfile()
         {
             var manager = new RecodeJobManager();
