@@ -140,7 +140,7 @@ namespace Ellemex.Recode.ViewModels
                                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                                 var autoDetected = _mediaItem?.GetAutoDetectedCrop();
                                 Crop = new CropRectD(autoDetected);
-                                System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                                System.Windows.Input.Mouse.OverrideCursor = null;
                             });
                         });
                     }
