@@ -192,7 +192,7 @@ namespace Ellemex.Recode.ViewModels
 
                 DiscRippingProgressSplitter evenSplitter = new DiscRippingProgressSplitter(CurrentTargetID);
                 double importTaskProgress = 0;
-                string sourcePath = this.MediaSource == null ? "" : Uri.UnescapeDataString(this.MediaSource.Uri.LocalPath);
+                string sourcePath = this.MediaSource == null ? "" : this.MediaSource.Uri.LocalPath;
 
                 if (this.MediaSource == null || !Directory.Exists(sourcePath))
                 {
@@ -281,7 +281,7 @@ namespace Ellemex.Recode.ViewModels
 
                 // Reserve .05 for splitFile, so the rest 95 % are for ripping and compression.
                 double remainingProgress = splitFile ? 0.95 : 1.0;
-                string sourcePath = this.MediaSource == null ? "" : Uri.UnescapeDataString(this.MediaSource.Uri.LocalPath);
+                string sourcePath = this.MediaSource == null ? "" : this.MediaSource.Uri.LocalPath;
 
                 if (this.MediaSource == null || !Directory.Exists(sourcePath))
                 {
