@@ -59,7 +59,7 @@ namespace Ellemex.Recode.Controls
           MediaSource.SourceType == MediaSourceType.Local)
       {
         _renderer = new WaveformRenderer(
-          Uri.UnescapeDataString(MediaSource.Uri.LocalPath),
+          MediaSource.Uri.LocalPath,
           progress =>
           {
             Dispatcher.Invoke(new Action(() => UpdateWaveForm()));
