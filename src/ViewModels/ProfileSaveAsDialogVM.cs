@@ -1,4 +1,4 @@
-// Model of the "save profile as" dialog (J19): the name of the new profile and the device it is stored for,
+// Model of the "save profile as" dialog: the name of the new profile and the device it is stored for,
 // chosen among the devices that can take the medium. OnOK accepts only a name no other profile has.
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // The media item tree and the trim/crop values of the editing jobs (J22, J23), over a DVD folder opened
+    // The media item tree and the trim/crop values of the editing jobs, over a DVD folder opened
     // through the program's own factory (the file source needs SmmHelper, which needs App: not under Mono).
     public class ContractsTests : TempFolderTestBase
     {

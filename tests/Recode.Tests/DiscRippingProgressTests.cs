@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J29-J31: a disc job's progress is split between import, transcode, burn and image writing by its target.
+    // A disc job's progress is split between import, transcode, burn and image writing by its target.
     public class DiscRippingProgressTests
     {
         [Theory]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J42: option pages written to the options file and read back the way RecodeOptions.Save/Load do it
+    // Option pages written to the options file and read back the way RecodeOptions.Save/Load do it
     // (XmlDoc.Save of the serialized pages, new XmlDoc(path) and XmlDeserialize of each page's element).
     // RecodeOptions itself cannot be built under Mono (RecodeOptionsMisc holds a GridLength; RecodeOptionsGeneral,
     // RecodeOptionsImport and RecodeOptionsOutput reach App or Locator), so pages that load are joined as it joins them.

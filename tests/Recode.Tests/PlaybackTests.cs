@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J21 under Mono: Player and the controllers cannot load here (Player holds a D3DImage), so these tests drive the
+    // Under Mono: Player and the controllers cannot load here (Player holds a D3DImage), so these tests drive the
     // playback session they sit on, PttMediaPlayback, on its own thread the way Player.PlaybackThreadProc does.
     public sealed class PlaybackTests : TempFolderTestBase
     {

@@ -1,5 +1,5 @@
 // Copies the selected content of a DVD into a DVD-Video folder (VIDEO_TS) below the intermediate path,
-// shrunk to the target size by the DvdToDvd transcoder of the job's shrinking source (J29-J31). While it
+// shrunk to the target size by the DvdToDvd transcoder of the job's shrinking source. While it
 // runs, the job's target path is the intermediate folder, which is also what the task produces.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Transcodes the selected titles of an imported file (PttFileMediaSource) with the file transcoder the
-// import opened; one output file per title (J26, J27).
+// import opened; one output file per title.
 using System.Collections.Generic;
 using System.Linq;
 using Ellemex.Recode.Encoding;

@@ -1,5 +1,5 @@
 // Transcodes a job and the jobs merged into it (or a rotated file) into one output file: a timeline of
-// their sources (PttTimelineMediaSource, crop and rotation as effects) is run by the timeline transcoder (J15).
+// their sources (PttTimelineMediaSource, crop and rotation as effects) is run by the timeline transcoder.
 using System.Collections.Generic;
 using Ellemex.Recode.Encoding;
 using Ellemex.Recode.Encoding.PTT.MediaSource;

@@ -1,5 +1,5 @@
 // Aspect ratio helpers of the timeline code, the video format a timeline is made in, and the export of
-// jobs as a movie project (a timeline of their sources stored as XML) for the editing application (J39).
+// jobs as a movie project (a timeline of their sources stored as XML) for the editing application.
 using System;
 using System.Collections.Generic;
 using System.IO;
