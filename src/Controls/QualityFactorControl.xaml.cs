@@ -222,8 +222,7 @@ namespace Ellemex.Recode.Controls
                 }
                 // Maps the current Quality to a bitrate through the cached video properties,
                 // always with the quality output size type.
-                var bitrate = GetVideoProperties().GetBitrateForQualityValue(Quality, CommonContracts.Encoding.OutputSizeTypes.Quality);
-                return bitrate;
+                return GetVideoProperties().GetBitrateForQualityValue(Quality, CommonContracts.Encoding.OutputSizeTypes.Quality);
             }
             set
             {

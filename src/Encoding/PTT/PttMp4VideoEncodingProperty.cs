@@ -27,7 +27,7 @@ namespace Ellemex.Recode.Encoding.PTT
             set
             {
                 this.NDProfileGUID = NDGuids.GetMp4GUID(value, this._encoder.BaseProfile);
-                var modeSelected = this._encoder.BaseProfile.HardwareAcceleration; // save hw mode here, because GetMp4Guidy reads(!) it from profile
+                var modeSelected = this._encoder.BaseProfile.HardwareAcceleration; // save hw mode here, because GetMp4GUID reads(!) it from profile
 
                 var hwaModeProp = PttEncoderPropertyFactory.CreateHWAModeProperty(this._propertyWrapper.GeneralPropertyContainer);
                 hwaModeProp.SetValueIfSupported(modeSelected);

@@ -26,8 +26,7 @@ namespace Ellemex.Recode.Helper.SubOptions
 
         public XElement XmlSerialize(string name)
         {
-            XElement root = new XElement(name, OptionsXmlExtensions.WriteItemsList(DeviceAndProfileList, "DeviceAndProfileList"));
-            return root;
+            return new XElement(name, OptionsXmlExtensions.WriteItemsList(DeviceAndProfileList, "DeviceAndProfileList"));
         }
 
         public void XmlDeserialize(XElement xmlElement)
