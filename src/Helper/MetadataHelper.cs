@@ -160,8 +160,14 @@ namespace Ellemex.Recode.Helper
             int value = 0;
             if (dict != null)
             {
-                value = Convert.ToInt32(dict.GetValue(key));
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                try
+                {
+                    value = Convert.ToInt32(dict.GetValue(key));
+                }
+                finally
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                }
             }
 
             return value;
@@ -176,8 +182,14 @@ namespace Ellemex.Recode.Helper
             double value = 0;
             if (dict != null)
             {
-                value = Convert.ToDouble(dict.GetValue(key));
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                try
+                {
+                    value = Convert.ToDouble(dict.GetValue(key));
+                }
+                finally
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(dict);
+                }
             }
 
             return value;
