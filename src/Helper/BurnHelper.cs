@@ -524,10 +524,10 @@ namespace Ellemex.Recode.Helper
             {
                 // The log content is the final error report from the burn progress, written as one
                 // block of text.
-                string bla = burnProgress.GetFinalErrorReport();
+                string finalErrorReport = burnProgress.GetFinalErrorReport();
                 using (StreamWriter burnLog = new StreamWriter(dlg.FileName))
                 {
-                    burnLog.Write(bla);
+                    burnLog.Write(finalErrorReport);
                     burnLog.Close();
                 }
                 // The chosen folder is stored with a trailing backslash and used as the initial

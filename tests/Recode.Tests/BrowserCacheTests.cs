@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J07: the browser-cache scan as ImportOnlineMediaVM.ReloadCache runs it (its reader call and content-type
+    // The browser-cache scan as ImportOnlineMediaVM.ReloadCache runs it (its reader call and content-type
     // filter) and the copy SaveSelectedFiles makes. The VM itself cannot be built under Mono: its list holds
     // BrowserCacheVideoFile, which has a BitmapImage field (PresentationCore).
     public class BrowserCacheTests : TempFolderTestBase

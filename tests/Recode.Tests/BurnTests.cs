@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J30/J31 under Mono: DVDSaveISOTask and DVDBurnTask cannot load here (Locator; a Window field) and BurnHelper's
+    // Under Mono: DVDSaveISOTask and DVDBurnTask cannot load here (Locator; a Window field) and BurnHelper's
     // constructor needs DependencyPropertyDescriptor.AddValueChanged, which Mono lacks. What runs is the disc label rule
     // both tasks apply when the options do not allow 16-bit Unicode labels.
     public class BurnTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // The job runner (JobVMBase) under every job view model (J26-J33). The program's job view models all
+    // The job runner (JobVMBase) under every job view model. The program's job view models all
     // derive from MediaContentJobVM, whose constructor needs the job stack (not constructible under Mono),
     // so the runner is driven here by a job whose task list is given by the test.
     public class JobRunnerTests : TempFolderTestBase

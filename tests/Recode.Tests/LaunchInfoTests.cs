@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // J02/J03: what LaunchInfoManager makes of the paths handed to the program. The file lists themselves
+    // What LaunchInfoManager makes of the paths handed to the program. The file lists themselves
     // (LoadD2DXml, ParseKwikFileList, LoadFromEllemexLaunch) go only to App/HomeVM and cannot run under Mono.
     public class LaunchInfoTests : TempFolderTestBase
     {

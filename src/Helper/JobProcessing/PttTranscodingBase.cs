@@ -540,7 +540,7 @@ namespace Ellemex.Recode.Helper.JobProcessing
                             MetadataHelper.StoreFileMetaData(_addedFiles[0], (_jobViewModel.MediaSource as PttFileMediaSource).RetrievedMetaData);
                         }
 
-                        //dialog should be shown after jobs finish ( bug 40657)
+                        //dialog should be shown after jobs finish
                         if (session != null && !_isStopped)
                         {
                             session.DisplayMessages("");
