@@ -381,8 +381,9 @@ namespace Ellemex.Recode.Encoding
             get { return _isAudioOnly; }
             set
             {
+                bool wasAudioOnly = _isAudioOnly;
                 _isAudioOnly = value;
-                if (_isAudioOnly)
+                if (_isAudioOnly || wasAudioOnly)
                 {
                     // Set Audio Only option for all stream, which will be queried by ifolder and iexport.
                     foreach (INMTranscoderItemConfigurator configurator in
@@ -393,7 +394,7 @@ namespace Ellemex.Recode.Encoding
                             INMTranscoderOptions options = configurator.GetItemOptions();
                             if (options != null)
                             {
-                                Ellemex.Recode.Helper.OptionsHelper.SetAudioOnly(options, true);
+                                Ellemex.Recode.Helper.OptionsHelper.SetAudioOnly(options, _isAudioOnly);
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(options);
                             }
                         }
