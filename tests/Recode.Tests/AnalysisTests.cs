@@ -152,6 +152,28 @@ namespace Ellemex.Recode.Tests
             }
         }
 
+        // A DVD analysis the user paused and then stops ends, aborted, instead of waiting on the paused job for ever.
+        [Fact]
+        public void PausedDvdAnalysisEndsWhenStopped()
+        {
+            using (PttDvdMediaSource source = PttDvdMediaSourceFactory.Create(MakeDvdFolder(), PttDvdMediaSourceType.DvdToDvd))
+            {
+                var analysis = new DvdAnalysis(source);
+                var run = System.Threading.Tasks.Task.Run(() => analysis.Run(new ProgressTask()));
+                Assert.True(SpinWait.SpinUntil(() => analysis.IsRunning, 5000));
+                analysis.Pause();
+                Assert.True(analysis.IsPaused);
+
+                analysis.Stop();
+
+                bool ended = run.Wait(5000);
+                analysis.Resume();
+                Assert.True(ended);
+                Assert.False(run.Result);
+                Assert.True(analysis.Aborted);
+            }
+        }
+
         /// <summary>
         /// MYMOVIE\VIDEO_TS: title set 1 (two VOB parts, 1 MB) and title set 2 (0.1 MB), each with an IFO giving
         /// PAL 16:9 MPEG-2 video and one English AC-3 5.1 track (5.1: a mono or stereo track is named through
