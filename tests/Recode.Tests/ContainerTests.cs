@@ -40,6 +40,20 @@ namespace Ellemex.Recode.Tests
                 new[] { ContainerFormats.Avi, ContainerFormats.MKV, ContainerFormats._3GP, ContainerFormats.M2TS }.Select(DeviceHelper.Ext));
         }
 
+        // EncoderFactory sets the frame rate and an automatic sample rate from the source this way: a frame rate on the
+        // unrestricted property, and a sample rate below the encoder's list (8 kHz audio), the nearest listed one.
+        [Fact]
+        public void SourceFrameRateAndSampleRateReachTheMpeg4Encoder()
+        {
+            var encoder = EncoderFactory.CreateEncoder(VideoForPc("MPEG-4"), 1);
+
+            NumericPropertiesHelper.SetBestMatchingSupportedValue(encoder.Video.Framerate, 25.0);
+            NumericPropertiesHelper.SetBestMatchingSupportedValue(encoder.Audio(0).SampleRate, 8000);
+
+            Assert.Equal(25.0, encoder.Video.Framerate.Value);
+            Assert.Equal(44100, encoder.Audio(0).SampleRate.Value);
+        }
+
         // TranscodeFileJobVM.GenerateTasksList queues FileSplittingTask when IsSplittingEnabled; the list itself can't be
         // made under Mono (the transcoding task names itself through StringLoader), nor the job view model's constructor
         // run (it needs the job stack), so the job view model is made without it.
