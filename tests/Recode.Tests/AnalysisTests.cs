@@ -18,8 +18,8 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // Source analysis of the imports: a media file (J04, J05) and a DVD-Video folder (J08). The file import
-    // itself (FileImportTask, PttFileMediaSource) can't be built under Mono: see the report.
+    // Source analysis of the imports: a media file and a DVD-Video folder. The file import
+    // itself (FileImportTask, PttFileMediaSource) can't be built under Mono.
     public class AnalysisTests : TempFolderTestBase
     {
         [Fact]
@@ -47,7 +47,7 @@ namespace Ellemex.Recode.Tests
             }
         }
 
-        // J22: the trim handles are placed on the job's timeline (the length the media library gives the file, taken by
+        // The trim handles are placed on the job's timeline (the length the media library gives the file, taken by
         // PttFileMediaSource from its first title) and the transcoder cuts by its own reading of the file. The file source
         // needs SmmHelper (App) and StringLoader, not under Mono: the title is made as it makes it, the library composed as
         // SmmHelper composes it, and the transcode run as PrepareItemsForTranscoding and StartAndWaitTranscoder run it.
@@ -69,7 +69,7 @@ namespace Ellemex.Recode.Tests
             Assert.InRange(middle / (double)whole, 0.45, 0.55);
         }
 
-        // J05, J21, J22 for sound only: the media library, the transcoder and the preview's playback session give a song
+        // For sound only: the media library, the transcoder and the preview's playback session give a song
         // one length, so trim handles placed on the duration the preview reports (MasterPlaybackVM hands it to
         // VideoTrimVM) cut the middle half. The playback session is set up paused, as the job view does before playing.
         [Fact]

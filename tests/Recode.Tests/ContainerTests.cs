@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Ellemex.Recode.Tests
 {
-    // The catalogue's video profiles on the way to the encoder and the output files (J13, J20, J26).
+    // The catalogue's video profiles on the way to the encoder and the output files.
     public class ContainerTests : TempFolderTestBase
     {
         private static RecodeBaseProfile VideoForPc(string profileName)
