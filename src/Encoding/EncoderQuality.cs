@@ -303,8 +303,7 @@ namespace Ellemex.Recode.Encoding
                         }
                         else
                         {
-                            int val2 = -1;
-                            val2 = GetClosestMaxBitrate(Width, Height);
+                            int val2 = GetClosestMaxBitrate(Width, Height);
                             max = (val2 > 0) ? val2 : max;
                         }
      
