@@ -34,7 +34,7 @@ namespace Ellemex.Recode.Encoding
             }
             catch (Exception)
             {
-                // Do nothing, fall back to the container's crop detection.
+                // Do nothing, fall back to no crop, as the base item gives.
             }
             return new CropRect();
         }

@@ -528,7 +528,6 @@ namespace Ellemex.Recode.Helper
                 using (StreamWriter burnLog = new StreamWriter(dlg.FileName))
                 {
                     burnLog.Write(finalErrorReport);
-                    burnLog.Close();
                 }
                 // The chosen folder is stored with a trailing backslash and used as the initial
                 // directory the next time a log is saved.
