@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Threading;
+using Ellemex.Framework.Toolkit;
 using Ellemex.Toolkit.Wpf;
 using Ellemex.Recode.Utilities;
 
@@ -162,8 +163,15 @@ namespace Ellemex.Recode.Helper
           }
         }
 
-        // do task work
-        Action();
+        // do task work; a failing task is logged, so that the worker thread lives on and the UI is restored
+        try
+        {
+          Action();
+        }
+        catch (Exception ex)
+        {
+          Logger.Error("Background task failed: {0}", ex);
+        }
 
         showWaitIndicator = false;
 
