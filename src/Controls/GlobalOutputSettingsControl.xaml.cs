@@ -84,10 +84,6 @@ namespace Ellemex.Recode.Controls
 
         private void self_Unloaded(object sender, RoutedEventArgs e)
         {
-            // After the first unload, later Loaded events no longer attach to the view model,
-            // because both handlers are removed here.
-            this.Loaded -= new RoutedEventHandler(self_Loaded);
-            this.Unloaded -= new RoutedEventHandler(self_Unloaded);
             if (this._jobVM != null)
             {
                 this._jobVM.PropertyChanged -= OnViewModelPropertyChanged;
