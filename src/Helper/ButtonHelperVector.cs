@@ -177,7 +177,7 @@ namespace Ellemex.Recode.Helper
       return (Style)obj.GetValue(ButtonIconDisabledProperty);
     }
 
-    public static void SetButtonIconDisabled(DependencyObject obj, ImageSource value)
+    public static void SetButtonIconDisabled(DependencyObject obj, Style value)
     {
       if (obj == null)
       {
@@ -223,7 +223,7 @@ namespace Ellemex.Recode.Helper
       return (Style)obj.GetValue(ButtonIconCheckedProperty);
     }
 
-    public static void SetButtonIconChecked(DependencyObject obj, ImageSource value)
+    public static void SetButtonIconChecked(DependencyObject obj, Style value)
     {
       if (obj == null)
       {
